@@ -1,0 +1,43 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+using BRADEVAN;
+
+namespace GARLALIX
+{
+    [ValueConversion(typeof(LabelTemplateType), typeof(Visibility))]
+    class LabelTypeToVisibilityConverter : IValueConverter
+    {
+        public Visibility Prep { get; set; }
+        public Visibility PrepLarge { get; set; }
+        public Visibility Combo { get; set; }
+
+        /// <summary>
+        /// The unboxing casts throw unless the value is a LabelTemplateType.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Combo is checked first, so a combo label gets the Combo setting.
+            if ((LabelTemplateType)value == LabelTemplateType.combo) // If this is a combo label, show the combo area.
+            {
+                return Combo;
+            }
+            else if ((LabelTemplateType)value == LabelTemplateType.huge)
+            {
+                return PrepLarge;
+            }
+            else if ((LabelTemplateType)value == LabelTemplateType.standard || (LabelTemplateType)value == LabelTemplateType.huge)
+            {
+                return Prep;
+            }
+
+            return Visibility.Collapsed;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}
