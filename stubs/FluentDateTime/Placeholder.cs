@@ -1,0 +1,1 @@
+namespace FluentDateTime { public static class X {} }

@@ -1,0 +1,1 @@
+namespace Telerik.Windows.Controls { public class X {} }
