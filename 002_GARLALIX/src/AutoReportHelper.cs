@@ -52,7 +52,7 @@ namespace GARLALIX
             // until the next run.
             if (rep.IntervalSettingsDirty) return;
             List<TTEvent> source = null;
-            AutoReportReturnCode resultCode = AutoReportReturnCode.NOTHING_DONE;
+            AutoReportReturnCode resultCode = AutoReportReturnCode.No_Error;
             // && binds tighter than ||, so the loop runs when the scheduled time has passed and
             // that day is not yet reported, or when LastReportDate is more than one day behind the
             // target. The second clause catches up missed days one pass at a time. It must stay
@@ -86,7 +86,7 @@ namespace GARLALIX
                 }
                 resultCode = await GenerateAutoReport(rep, source, rep.LastReportDate.Date.AddDays(1), fileNameDate, ReportInterval.DAILY,
                     (AutoReportRetryCounter < AUTO_REPORT_LOG_LIMIT));
-                if (resultCode == AutoReportReturnCode.FILE_GENERATION_ERROR)
+                if (resultCode == AutoReportReturnCode.File_Generation_Error)
                 {
                     // Post-increment: the counter is compared before it rises, so only the first
                     // AUTO_REPORT_LOG_LIMIT failures (3) are logged, and GenerateAutoReport is
@@ -101,7 +101,7 @@ namespace GARLALIX
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
                     break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
                 }
-                else if (resultCode == AutoReportReturnCode.FILE_SAVE_ERROR)
+                else if (resultCode == AutoReportReturnCode.Save_Error)
                 {
                     if (AutoReportRetryCounter++ < AUTO_REPORT_LOG_LIMIT)
                         App.Logger.Log(LogLevel.Trace, "Auto-report of " + fileNameDate.ToString("yyyy-MM-dd") + " data scheduled for " +
@@ -115,7 +115,7 @@ namespace GARLALIX
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
                     break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
                 }
-                else if (resultCode == AutoReportReturnCode.FILE_EMAIL_ERROR)
+                else if (resultCode == AutoReportReturnCode.Email_Error)
                 {
                     if (AutoReportRetryCounter++ < AUTO_REPORT_LOG_LIMIT)
                         App.Logger.Log(NLog.LogLevel.Trace, "Auto-report of " + fileNameDate.ToString("yyyy-MM-dd") + " data scheduled for " +
@@ -128,7 +128,7 @@ namespace GARLALIX
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
                     break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
                 }
-                else if (resultCode == AutoReportReturnCode.FILE_SAVE_EMAIL_ERROR)
+                else if (resultCode == AutoReportReturnCode.Save_Email_Error)
                 {
                     if (AutoReportRetryCounter++ < AUTO_REPORT_LOG_LIMIT)
                         App.Logger.Log(LogLevel.Trace, "Auto-report of " + fileNameDate.ToString("yyyy-MM-dd") + " data scheduled for " +
@@ -137,45 +137,45 @@ namespace GARLALIX
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
                     break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
                 }
-                else if (resultCode == AutoReportReturnCode.NO_DATA)
+                else if (resultCode == AutoReportReturnCode.No_Data)
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + fileNameDate.ToString("yyyy-MM-dd") + " data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no data. No report generated per settings.");
-                else if (resultCode == AutoReportReturnCode.NO_ACTION_SET)
+                else if (resultCode == AutoReportReturnCode.No_Action_Set)
                 {
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + fileNameDate.ToString("yyyy-MM-dd") + " data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no action set.");
                     break;
                 }
-                else if (resultCode == AutoReportReturnCode.NO_SAVE_TEMPLATE)
+                else if (resultCode == AutoReportReturnCode.No_Save_Template)
                 {
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + fileNameDate.ToString("yyyy-MM-dd") + " data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no template available for auto-save.");
                     break;
                 }
-                else if (resultCode == AutoReportReturnCode.NO_EMAIL_TEMPLATE)
+                else if (resultCode == AutoReportReturnCode.No_Email_Template)
                 {
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + fileNameDate.ToString("yyyy-MM-dd") + " data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no template available for auto-email.");
                     break;
                 }
-                else if (resultCode == AutoReportReturnCode.NO_TEMPLATE_SELECTED)
+                else if (resultCode == AutoReportReturnCode.No_Template_Selected)
                 {
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + fileNameDate.ToString("yyyy-MM-dd") + " data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no selected templates.");
                     break;
                 }
-                else if (resultCode != AutoReportReturnCode.NOTHING_DONE) break;
+                else if (resultCode != AutoReportReturnCode.No_Error) break;
             // Reached by falling through, or by goto when only one of save and email failed while
             // the other was enabled. In both cases the period counts as done and is not retried,
             // so one working output is enough to advance.
             SkipSaveError:
                 rep.LastReportDate = rep.LastReportDate.AddDays(1).SetTime(GetHourIn24Clock(rep.ReportHour, rep.AMReport), (int)rep.ReportMin);
-                if (resultCode != AutoReportReturnCode.NO_DATA)
+                if (resultCode != AutoReportReturnCode.No_Data)
                     App.Logger.Log(LogLevel.Trace, App.CurrentVersionNum + "  – Generated daily report of " +
                         fileNameDate.ToString("yyyy-MM-dd") + " data scheduled for " +
                         string.Format("{0}:{1}{2} [LastReportDate: {3}]", rep.ReportHour,
@@ -184,7 +184,7 @@ namespace GARLALIX
             // The message box reflects only the code that ended the loop. Tolerated partial
             // failures that advanced the loop may be overwritten by a later day's result and not
             // shown.
-            if (resultCode == AutoReportReturnCode.FILE_GENERATION_ERROR)
+            if (resultCode == AutoReportReturnCode.File_Generation_Error)
             {
                 // Closes any earlier error box with the same caption so repeated retries do not
                 // stack dialogs.
@@ -193,21 +193,21 @@ namespace GARLALIX
                     AUTO_REPORT_ERR_MSG_CAPTION,
                     AutoMessageBoxButton.OK, AutoMessageBoxImage.Exclamation, AUTO_REPORT_ERR_NAME, or_type:0);
             }
-            else if (resultCode == AutoReportReturnCode.FILE_SAVE_ERROR)
+            else if (resultCode == AutoReportReturnCode.Save_Error)
             {
                 CloseAutoMessages(AUTO_REPORT_ERR_MSG_CAPTION);
                 AutoMessageBox.Show("An error occurred while attempting to save an auto-generated report. Verify you have access to the network/storage path specified in the Auto-Generated Reports section of Reports → [gear icon] tab.",
                     AUTO_REPORT_ERR_MSG_CAPTION,
                     AutoMessageBoxButton.OK, AutoMessageBoxImage.Exclamation, AUTO_REPORT_ERR_NAME, or_type:0);
             }
-            else if (resultCode == AutoReportReturnCode.FILE_EMAIL_ERROR)
+            else if (resultCode == AutoReportReturnCode.Email_Error)
             {
                 CloseAutoMessages(AUTO_REPORT_ERR_MSG_CAPTION);
                 AutoMessageBox.Show("An error occurred sending an auto-generated email report, and the message was not delivered. Verify your settings in the Email Account and Auto-Generated Report sections of Reports → [gear icon] tab.",
                     AUTO_REPORT_ERR_MSG_CAPTION,
                     AutoMessageBoxButton.OK, AutoMessageBoxImage.Exclamation, AUTO_REPORT_ERR_NAME, or_type:0);
             }
-            else if (resultCode == AutoReportReturnCode.FILE_SAVE_EMAIL_ERROR)
+            else if (resultCode == AutoReportReturnCode.Save_Email_Error)
             {
                 CloseAutoMessages(AUTO_REPORT_ERR_MSG_CAPTION);
                 AutoMessageBox.Show("An error occurred while attempting to save and email an auto-generated report. Verify your settings in the Email Account and Auto-Generated Report sections of Reports → [gear icon] tab.",
@@ -223,7 +223,7 @@ namespace GARLALIX
         {
             if (rep.IntervalSettingsDirty) return;
             List<TTEvent> source = null;
-            AutoReportReturnCode resultCode = AutoReportReturnCode.NOTHING_DONE;
+            AutoReportReturnCode resultCode = AutoReportReturnCode.No_Error;
             // Same catch-up rule as the daily version, but "behind" means more than 7 days.
             while (DateTime.Now >= targetReportDate && rep.LastReportDate < targetReportDate
                 || rep.LastReportDate < targetReportDate.AddDays(-7))
@@ -244,7 +244,7 @@ namespace GARLALIX
                 }
                 resultCode = await GenerateAutoReport(rep, source, rep.LastReportDate.Date.AddDays(7), startDate, ReportInterval.WEEKLY,
                     (AutoReportRetryCounter < AUTO_REPORT_LOG_LIMIT));
-                if (resultCode == AutoReportReturnCode.FILE_GENERATION_ERROR)
+                if (resultCode == AutoReportReturnCode.File_Generation_Error)
                 {
                     if (AutoReportRetryCounter++ < AUTO_REPORT_LOG_LIMIT)
                         App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " week's data scheduled for " +
@@ -254,7 +254,7 @@ namespace GARLALIX
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
                     break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
                 }
-                else if (resultCode == AutoReportReturnCode.FILE_SAVE_ERROR)
+                else if (resultCode == AutoReportReturnCode.Save_Error)
                 {
                     if (AutoReportRetryCounter++ < AUTO_REPORT_LOG_LIMIT)
                         App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " week's data scheduled for " +
@@ -266,7 +266,7 @@ namespace GARLALIX
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
                     break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
                 }
-                else if (resultCode == AutoReportReturnCode.FILE_EMAIL_ERROR)
+                else if (resultCode == AutoReportReturnCode.Email_Error)
                 {
                     if (AutoReportRetryCounter++ < AUTO_REPORT_LOG_LIMIT)
                         App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " week's data scheduled for " +
@@ -278,7 +278,7 @@ namespace GARLALIX
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
                     break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
                 }
-                else if (resultCode == AutoReportReturnCode.FILE_SAVE_EMAIL_ERROR)
+                else if (resultCode == AutoReportReturnCode.Save_Email_Error)
                 {
                     if (AutoReportRetryCounter++ < AUTO_REPORT_LOG_LIMIT)
                         App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " week's data scheduled for " +
@@ -288,12 +288,12 @@ namespace GARLALIX
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
                     break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
                 }
-                else if (resultCode == AutoReportReturnCode.NO_DATA)
+                else if (resultCode == AutoReportReturnCode.No_Data)
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " week's data scheduled for " +
                         GetDayTypeString(rep.Weekday) +
                         " at " + rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no data. No report generated per settings.");
-                else if (resultCode == AutoReportReturnCode.NO_ACTION_SET)
+                else if (resultCode == AutoReportReturnCode.No_Action_Set)
                 {
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " week's data scheduled for " +
                         GetDayTypeString(rep.Weekday) +
@@ -301,59 +301,59 @@ namespace GARLALIX
                         " found no action set.");
                     break;
                 }
-                else if (resultCode == AutoReportReturnCode.NO_SAVE_TEMPLATE)
+                else if (resultCode == AutoReportReturnCode.No_Save_Template)
                 {
                     App.Logger.Log(NLog.LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " week's data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no template available for auto-save.");
                     break;
                 }
-                else if (resultCode == AutoReportReturnCode.NO_EMAIL_TEMPLATE)
+                else if (resultCode == AutoReportReturnCode.No_Email_Template)
                 {
                     App.Logger.Log(NLog.LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " week's data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no template available for auto-email.");
                     break;
                 }
-                else if (resultCode == AutoReportReturnCode.NO_TEMPLATE_SELECTED)
+                else if (resultCode == AutoReportReturnCode.No_Template_Selected)
                 {
                     App.Logger.Log(NLog.LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " week's data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no selected templates.");
                     break;
                 }
-                else if (resultCode != AutoReportReturnCode.NOTHING_DONE) break;
+                else if (resultCode != AutoReportReturnCode.No_Error) break;
             SkipSaveError:
                 rep.LastReportDate = rep.LastReportDate.AddDays(7).SetTime(GetHourIn24Clock(rep.ReportHour, rep.AMReport), (int)rep.ReportMin);
-                if (resultCode != AutoReportReturnCode.NO_DATA)
+                if (resultCode != AutoReportReturnCode.No_Data)
                     App.Logger.Log(LogLevel.Trace, App.CurrentVersionNum + "  – Generated weekly report of " +
                         startDate.ToString("yyyy-MM-dd") + " data scheduled for " +
                         GetDayTypeString(rep.Weekday) + " at " +
                         string.Format("{0}:{1}{2} [LastReportDate: {3}]", rep.ReportHour,
                         rep.ReportMin.ToString("d2"), (rep.AMReport ? " AM" : " PM"), rep.LastReportDate)); // mark this takedown as completed (successful or otherwise), increment date to check next day, and loop if prior to end of day.
             }
-            if (resultCode == AutoReportReturnCode.FILE_GENERATION_ERROR)
+            if (resultCode == AutoReportReturnCode.File_Generation_Error)
             {
                 CloseAutoMessages(AUTO_REPORT_ERR_MSG_CAPTION);
                 AutoMessageBox.Show("An error occurred while attempting to generate an auto-generated report. Temp-Taker® will try again in " + AUTO_REPORT_RETRY_INTERVAL + " minutes. If the problem persists, restart your machine.",
                     AUTO_REPORT_ERR_MSG_CAPTION,
                     AutoMessageBoxButton.OK, AutoMessageBoxImage.Exclamation, AUTO_REPORT_ERR_NAME, or_type:0);
             }
-            else if (resultCode == AutoReportReturnCode.FILE_SAVE_ERROR)
+            else if (resultCode == AutoReportReturnCode.Save_Error)
             {
                 CloseAutoMessages(AUTO_REPORT_ERR_MSG_CAPTION);
                 AutoMessageBox.Show("An error occurred while attempting to save an auto-generated report. Verify you have access to the network/storage path specified in the Auto-Generated Reports section of Reports → [gear icon] tab.",
                     AUTO_REPORT_ERR_MSG_CAPTION,
                     AutoMessageBoxButton.OK, AutoMessageBoxImage.Exclamation, AUTO_REPORT_ERR_NAME, or_type:0);
             }
-            else if (resultCode == AutoReportReturnCode.FILE_EMAIL_ERROR)
+            else if (resultCode == AutoReportReturnCode.Email_Error)
             {
                 CloseAutoMessages(AUTO_REPORT_ERR_MSG_CAPTION);
                 AutoMessageBox.Show("An error occurred sending an auto-generated email report, and the message was not delivered. Verify your settings in the Email Account and Auto-Generated Report sections of Reports → [gear icon] tab.",
                     AUTO_REPORT_ERR_MSG_CAPTION,
                     AutoMessageBoxButton.OK, AutoMessageBoxImage.Exclamation, AUTO_REPORT_ERR_NAME, or_type:0);
             }
-            else if (resultCode == AutoReportReturnCode.FILE_SAVE_EMAIL_ERROR)
+            else if (resultCode == AutoReportReturnCode.Save_Email_Error)
             {
                 CloseAutoMessages(AUTO_REPORT_ERR_MSG_CAPTION);
                 AutoMessageBox.Show("An error occurred while attempting to save and email an auto-generated report. Verify your settings in the Email Account and Auto-Generated Report sections of Reports → [gear icon] tab.",
@@ -367,7 +367,7 @@ namespace GARLALIX
         {
             if (rep.IntervalSettingsDirty) return;
             List<TTEvent> source = null;
-            AutoReportReturnCode resultCode = AutoReportReturnCode.NOTHING_DONE;
+            AutoReportReturnCode resultCode = AutoReportReturnCode.No_Error;
             // Catch-up here is measured against the previous month's scheduled date instead of a
             // fixed number of days, because months vary in length.
             while (DateTime.Now >= targetReportDate && rep.LastReportDate < targetReportDate
@@ -388,7 +388,7 @@ namespace GARLALIX
                 }
                 resultCode = await GenerateAutoReport(rep, source, rep.LastReportDate.Date.FirstDayOfMonth().NextMonth(), startDate, ReportInterval.MONTHLY,
                     (AutoReportRetryCounter < AUTO_REPORT_LOG_LIMIT));
-                if (resultCode == AutoReportReturnCode.FILE_GENERATION_ERROR)
+                if (resultCode == AutoReportReturnCode.File_Generation_Error)
                 {
                     if (AutoReportRetryCounter++ < AUTO_REPORT_LOG_LIMIT)
                         App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " month's data scheduled for " +
@@ -398,7 +398,7 @@ namespace GARLALIX
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
                     break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
                 }
-                else if (resultCode == AutoReportReturnCode.FILE_SAVE_ERROR)
+                else if (resultCode == AutoReportReturnCode.Save_Error)
                 {
                     if (AutoReportRetryCounter++ < AUTO_REPORT_LOG_LIMIT)
                         App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " month's data scheduled for " +
@@ -410,7 +410,7 @@ namespace GARLALIX
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
                     break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
                 }
-                else if (resultCode == AutoReportReturnCode.FILE_EMAIL_ERROR)
+                else if (resultCode == AutoReportReturnCode.Email_Error)
                 {
                     if (AutoReportRetryCounter++ < AUTO_REPORT_LOG_LIMIT)
                         App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " month's data scheduled for " +
@@ -422,7 +422,7 @@ namespace GARLALIX
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
                     break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
                 }
-                else if (resultCode == AutoReportReturnCode.FILE_SAVE_EMAIL_ERROR)
+                else if (resultCode == AutoReportReturnCode.Save_Email_Error)
                 {
                     if (AutoReportRetryCounter++ < AUTO_REPORT_LOG_LIMIT)
                         App.Logger.Log(NLog.LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " month's data scheduled for " +
@@ -432,12 +432,12 @@ namespace GARLALIX
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
                     break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
                 }
-                else if (resultCode == AutoReportReturnCode.NO_DATA)
+                else if (resultCode == AutoReportReturnCode.No_Data)
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " month's data scheduled for " +
                         Enum.GetName(typeof(MonthWeekIndex), rep.WeekIndex) + " " + GetDayTypeString(rep.Weekday) +
                         " at " + rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no data. No report generated per settings.");
-                else if (resultCode == AutoReportReturnCode.NO_ACTION_SET)
+                else if (resultCode == AutoReportReturnCode.No_Action_Set)
                 {
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " month's data scheduled for " +
                         Enum.GetName(typeof(MonthWeekIndex), rep.WeekIndex) + " " + GetDayTypeString(rep.Weekday) +
@@ -445,34 +445,34 @@ namespace GARLALIX
                         " found no action set.");
                     break;
                 }
-                else if (resultCode == AutoReportReturnCode.NO_SAVE_TEMPLATE)
+                else if (resultCode == AutoReportReturnCode.No_Save_Template)
                 {
                     App.Logger.Log(NLog.LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " month's data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no template available for auto-save.");
                     break;
                 }
-                else if (resultCode == AutoReportReturnCode.NO_EMAIL_TEMPLATE)
+                else if (resultCode == AutoReportReturnCode.No_Email_Template)
                 {
                     App.Logger.Log(NLog.LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " month's data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no template available for auto-email.");
                     break;
                 }
-                else if (resultCode == AutoReportReturnCode.NO_TEMPLATE_SELECTED)
+                else if (resultCode == AutoReportReturnCode.No_Template_Selected)
                 {
                     App.Logger.Log(NLog.LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " month's data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                         " found no selected templates.");
                     break;
                 }
-                else if (resultCode != AutoReportReturnCode.NOTHING_DONE) break;
+                else if (resultCode != AutoReportReturnCode.No_Error) break;
             SkipSaveError:
                 rep.LastReportDate = rep.LastReportDate.NextMonth().SetTime(GetHourIn24Clock(rep.ReportHour, rep.AMReport), (int)rep.ReportMin);
                 // Finds the scheduled day in the next month. DayType 0–6 is a DayOfWeek, 8 means
                 // "weekday", and any other value is treated as a calendar day. WeekIndex is used
                 // as an offset from the first match, or as LAST.
-                if (rep.WeekIndex != (byte)MonthWeekIndex.LAST)
+                if (rep.WeekIndex != (byte)MonthWeekIndex.Last)
                 {
                     rep.LastReportDate = rep.LastReportDate.FirstDayOfMonth();
                     if (rep.DayType <= (byte)DayOfWeek.Saturday)
@@ -513,35 +513,35 @@ namespace GARLALIX
                             rep.LastReportDate = rep.LastReportDate.AddDays(-1);
                     } // calendar day is already last day of month from above
                 }
-                if (resultCode != AutoReportReturnCode.NO_DATA)
+                if (resultCode != AutoReportReturnCode.No_Data)
                     App.Logger.Log(LogLevel.Trace, App.CurrentVersionNum + "  – Generated monthly report of " +
                         startDate.ToString("yyyy-MM-dd") + " data scheduled for " +
                         Enum.GetName(typeof(MonthWeekIndex), rep.WeekIndex) + " " + string.Format("{0} at {1}:{2}{3} [LastReportDate: {4}]",
                         GetDayTypeString(rep.DayType),
                         rep.ReportHour, rep.ReportMin.ToString("d2"), (rep.AMReport ? " AM" : " PM"), rep.LastReportDate)); // mark this takedown as completed (successful or otherwise), increment date to check next day, and loop if prior to end of day.
             }
-            if (resultCode == AutoReportReturnCode.FILE_GENERATION_ERROR)
+            if (resultCode == AutoReportReturnCode.File_Generation_Error)
             {
                 CloseAutoMessages(AUTO_REPORT_ERR_MSG_CAPTION);
                 AutoMessageBox.Show("An error occurred while attempting to generate an auto-generated report. Temp-Taker® will try again in " + AUTO_REPORT_RETRY_INTERVAL + " minutes. If the problem persists, restart your machine.",
                     AUTO_REPORT_ERR_MSG_CAPTION,
                     AutoMessageBoxButton.OK, AutoMessageBoxImage.Exclamation, AUTO_REPORT_ERR_NAME, or_type:0);
             }
-            else if (resultCode == AutoReportReturnCode.FILE_SAVE_ERROR)
+            else if (resultCode == AutoReportReturnCode.Save_Error)
             {
                 CloseAutoMessages(AUTO_REPORT_ERR_MSG_CAPTION);
                 AutoMessageBox.Show("An error occurred while attempting to save an auto-generated report. Verify you have access to the network/storage path specified in the Auto-Generated Report section of Reports → [gear icon] tab.",
                     AUTO_REPORT_ERR_MSG_CAPTION,
                     AutoMessageBoxButton.OK, AutoMessageBoxImage.Exclamation, AUTO_REPORT_ERR_NAME, or_type: 0);
             }
-            else if (resultCode == AutoReportReturnCode.FILE_EMAIL_ERROR)
+            else if (resultCode == AutoReportReturnCode.Email_Error)
             {
                 CloseAutoMessages(AUTO_REPORT_ERR_MSG_CAPTION);
                 AutoMessageBox.Show("An error occurred sending an auto-generated email report, and the message was not delivered. Verify your settings in the Email Account and Auto-Generated Report sections of Reports → [gear icon] tab.",
                     AUTO_REPORT_ERR_MSG_CAPTION,
                     AutoMessageBoxButton.OK, AutoMessageBoxImage.Exclamation, AUTO_REPORT_ERR_NAME, or_type:0);
             }
-            else if (resultCode == AutoReportReturnCode.FILE_SAVE_EMAIL_ERROR)
+            else if (resultCode == AutoReportReturnCode.Save_Email_Error)
             {
                 CloseAutoMessages(AUTO_REPORT_ERR_MSG_CAPTION);
                 AutoMessageBox.Show("An error occurred while attempting to save and email an auto-generated report. Verify your settings in the Email Account and Auto-Generated Report sections of Reports → [gear icon] tab.",
@@ -658,10 +658,10 @@ namespace GARLALIX
         {
             // An empty source is still reported when IncludeEmptyReport is set.
             if (source.Count == 0 && rep.IncludeEmptyReport == false)
-                return AutoReportReturnCode.NO_DATA;
+                return AutoReportReturnCode.No_Data;
             if (rep.SaveReport == false && rep.EmailReport == false)
-                return AutoReportReturnCode.NO_ACTION_SET;
-            AutoReportReturnCode result = AutoReportReturnCode.NOTHING_DONE;
+                return AutoReportReturnCode.No_Action_Set;
+            AutoReportReturnCode result = AutoReportReturnCode.No_Error;
             var localViewGrid = BLEManager.CreateGridView(Schema.FULL_TEMP_V);
             CollectionViewSource localSource = new CollectionViewSource();
             localSource.Source = source;
@@ -683,7 +683,7 @@ namespace GARLALIX
                 templateCounter++;
                 // Reset per template, so one template's save or email error does not carry over to
                 // the next one's result.
-                result = AutoReportReturnCode.NOTHING_DONE;
+                result = AutoReportReturnCode.No_Error;
                 templateName = MiscExtensions.ReplaceInvalidFileNameChars(template.Name, "");
                 if (interval == ReportInterval.DAILY)
                     templatedFilename = $"{safeSubtitle}_{templateName}_{fileNameDate.SetSecond(DateTime.Now.Second).SetMillisecond(DateTime.Now.Millisecond).ToString("yyMMdd.hhmm_fff")}.pdf";
@@ -749,11 +749,11 @@ namespace GARLALIX
                     {
                         if (logIfFails)
                             App.Logger.Log(NLog.LogLevel.Trace, "Exception generating subway log: " + ex.ToString());
-                        result = AutoReportReturnCode.FILE_GENERATION_ERROR;
+                        result = AutoReportReturnCode.File_Generation_Error;
                     }
                     // A generation failure ends the whole call, so later templates are not
                     // attempted in this pass.
-                    if (result == AutoReportReturnCode.FILE_GENERATION_ERROR)
+                    if (result == AutoReportReturnCode.File_Generation_Error)
                         return result;
 
                     if (rep.SaveReport == true)
@@ -775,14 +775,14 @@ namespace GARLALIX
                                 // Any non-zero return code from CopyToCloud counts as a save
                                 // failure, even when no exception is thrown.
                                 if (netCode != 0)
-                                    result = AutoReportReturnCode.FILE_SAVE_ERROR;
+                                    result = AutoReportReturnCode.Save_Error;
                             }
                         }
                         catch (Exception ex)
                         {
                             if (logIfFails)
                                 App.Logger.Log(NLog.LogLevel.Trace, "An error occurred attempting to save an auto-generated report for template " + template.Name + ". " + ex.ToString());
-                            result = AutoReportReturnCode.FILE_SAVE_ERROR;
+                            result = AutoReportReturnCode.Save_Error;
                         }
                     }
                     if (rep.EmailReport == true)
@@ -795,7 +795,7 @@ namespace GARLALIX
                                 App.Logger.Log(LogLevel.Trace, "Could not email an auto-generated report for template " + template.Name + " because Email Account is not set up.");
                             // OR keeps any save error already recorded, so both failures together
                             // produce the combined code.
-                            result = result | AutoReportReturnCode.FILE_EMAIL_ERROR;
+                            result = result | AutoReportReturnCode.Email_Error;
                         }
                         else
                         {
@@ -834,18 +834,18 @@ namespace GARLALIX
                             {
                                 if (logIfFails)
                                     App.Logger.Log(NLog.LogLevel.Trace, "An error occurred attempting to email an auto-generated report for template " + template.Name + ". " + ex.ToString());
-                                result = result | AutoReportReturnCode.FILE_EMAIL_ERROR;
+                                result = result | AutoReportReturnCode.Email_Error;
                             }
                         }
                     }
                     // Only a double failure stops the remaining templates. A single save or email
                     // failure lets the loop continue.
-                    if (result == AutoReportReturnCode.FILE_SAVE_EMAIL_ERROR)
+                    if (result == AutoReportReturnCode.Save_Email_Error)
                         return result;
                 }
             }
             if (templateCounter == 0)
-                result = AutoReportReturnCode.NO_TEMPLATE_SELECTED;
+                result = AutoReportReturnCode.No_Template_Selected;
             return result;
         }
 
@@ -888,7 +888,7 @@ namespace GARLALIX
             if (localViewGrid.Items.Count < ian.MinimumActivity)
             {
                 var resultCode = await SendIANotification(ian, localViewGrid.Items.Count, (IanRetryCounter < IAN_LOG_LIMIT));
-                if (resultCode == AutoReportReturnCode.FILE_EMAIL_ERROR)
+                if (resultCode == AutoReportReturnCode.Email_Error)
                 {
                     CloseAutoMessages(IAN_ERR_MSG_CAPTION);
                     AutoMessageBox.Show("An error occurred sending an Insufficient Activity Notification, and the message was not delivered. Verify your settings in the Email Account and Insufficient Activity Notifications sections of Reports → [gear icon] tab.",
@@ -900,14 +900,14 @@ namespace GARLALIX
                     IanRetryCounter++;
                     return;
                 }
-                else if (resultCode == AutoReportReturnCode.NO_ACTION_SET)
+                else if (resultCode == AutoReportReturnCode.No_Action_Set)
                 {
                     App.Logger.Log(LogLevel.Trace, "No action set while generating an IANotification for " + ian.ToStr + ". Disabling IAN...");
                     // With neither email nor text enabled, the IAN is switched off rather than
                     // evaluated again.
                     ian.Enabled = false;
                 }
-                if (resultCode == AutoReportReturnCode.NOTHING_DONE)
+                if (resultCode == AutoReportReturnCode.No_Error)
                     App.Logger.Log(LogLevel.Trace, "Generated Insufficient Activity Notification for " + ian.ToStr + ". Events recorded: " + localViewGrid.Items.Count);
             }
             ian.SetNextTargetTime(false);
@@ -921,14 +921,14 @@ namespace GARLALIX
         private static async Task<AutoReportReturnCode> SendIANotification(IANotification ian, int eventCount, bool logIfFails = false)
         {
             if (ian.SendEmail == false && ian.SendTxtMsg == false)
-                return AutoReportReturnCode.NO_ACTION_SET;
+                return AutoReportReturnCode.No_Action_Set;
             if (string.IsNullOrWhiteSpace(Repository.Instance.GlobalSettings.EmailAccount))
             {
                 if (logIfFails)
                     App.Logger.Log(LogLevel.Trace, "Could not send an IANotification for " + ian.ToStr + " because Email Account is not set up.");
-                return AutoReportReturnCode.FILE_EMAIL_ERROR;
+                return AutoReportReturnCode.Email_Error;
             }
-            AutoReportReturnCode result = AutoReportReturnCode.NOTHING_DONE;
+            AutoReportReturnCode result = AutoReportReturnCode.No_Error;
             SmtpClient SmtpServer = new SmtpClient(Repository.Instance.GlobalSettings.EmailServer);
             SmtpServer.Port = Repository.Instance.GlobalSettings.EmailPort;
             SmtpServer.EnableSsl = Repository.Instance.GlobalSettings.UseSsl;
@@ -966,7 +966,7 @@ namespace GARLALIX
                 {
                     if (logIfFails)
                         App.Logger.Log(LogLevel.Trace, "An error occurred attempting to send IANotification email for " + ian.ToStr + "." + ex.ToString());
-                    result = AutoReportReturnCode.FILE_EMAIL_ERROR;
+                    result = AutoReportReturnCode.Email_Error;
                 }
             }
             if (ian.SendTxtMsg == true)
@@ -995,7 +995,7 @@ namespace GARLALIX
                 {
                     if (logIfFails)
                         App.Logger.Log(LogLevel.Trace, "An error occurred attempting to send an IANotfication txt msg for " + ian.ToStr + "." + ex.ToString());
-                    result = AutoReportReturnCode.FILE_EMAIL_ERROR;
+                    result = AutoReportReturnCode.Email_Error;
                 }
             }
             return result;

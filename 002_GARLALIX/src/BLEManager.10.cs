@@ -654,7 +654,7 @@ namespace GARLALIX
                 statusWindow.Status = "Downloading Users";
                 statusWindow.Percent = 0;
             });
-            List<User> users = Repository.Instance.Users.Where(u => u.IsCurrent).ToList();
+            List<User> users = Repository.Instance.Users.ToList();
             ushort userCount = (ushort)users.Count;
             byte[] dataBuffer, responseBuf;
             byte[] uint16Convert = new byte[2];

@@ -85,7 +85,7 @@ namespace GARLALIX
                 if (loadedCookingGroups == null)
                 {
                     // all non-obsolete cooking groups
-                    loadedCookingGroups = BRADEVAN.Repository.Instance.CookingGroups.Where(grp => LoadedPrograms.Any(prog => prog.ProgramMemberType == MemberType.Group && Array.Exists(prog.ProgramElements, id => id == grp.SmallID))).ToList();
+                    loadedCookingGroups = BRADEVAN.Repository.Instance.CookingGroups.Where(grp => LoadedPrograms.Any(prog => prog.ProgramMemberType == MemberType.Multi && Array.Exists(prog.ProgramElements, id => id == grp.SmallID))).ToList();
 
                     // Set only when duplicates were removed, so the dynamic-group save runs at
                     // most once per load.
@@ -96,7 +96,7 @@ namespace GARLALIX
                     for (short i = 0; i < LoadedPrograms.Count; i++)
                     {
                         // required because referencing xml cannot directly inherit programs with built-in support for varying item portions/parents (like groups can)
-                        if (LoadedPrograms[i].ProgramMemberType == MemberType.DynamicCookingGroup && EnsureValidLength(LoadedPrograms[i].ProgramElements) > 0)
+                        if (LoadedPrograms[i].ProgramMemberType == MemberType.Cooking && EnsureValidLength(LoadedPrograms[i].ProgramElements) > 0)
                         {
                             var dynamicCookingGroups = BRADEVAN.Repository.Instance.DynamicCookingGroups.Where(grp => grp.ProgramID == LoadedPrograms[i].SmallID).ToList();
                             if (dynamicCookingGroups.Count > 1)
@@ -164,7 +164,7 @@ namespace GARLALIX
                 if (loadedCoolingGroups == null)
                 {
                     // all non-obsolete cooling groups
-                    loadedCoolingGroups = BRADEVAN.Repository.Instance.CoolingGroups.Where(grp => LoadedPrograms.Any(prog => prog.ProgramMemberType == MemberType.Group && Array.Exists(prog.ProgramElements, id => id == grp.SmallID))).ToList();
+                    loadedCoolingGroups = BRADEVAN.Repository.Instance.CoolingGroups.Where(grp => LoadedPrograms.Any(prog => prog.ProgramMemberType == MemberType.Multi && Array.Exists(prog.ProgramElements, id => id == grp.SmallID))).ToList();
 
                     bool needsSaved = false;
                     short smallIDCounterC = 6000;
@@ -173,7 +173,7 @@ namespace GARLALIX
                     for (short i = 0; i < LoadedPrograms.Count; i++)
                     {
                         // required because referencing xml cannot directly inherit programs with built-in support for varying item portions/parents and food temps (like groups can)
-                        if (LoadedPrograms[i].ProgramMemberType == MemberType.DynamicCoolingGroup && EnsureValidLength(LoadedPrograms[i].ProgramElements) > 0)
+                        if (LoadedPrograms[i].ProgramMemberType == MemberType.Cooling && EnsureValidLength(LoadedPrograms[i].ProgramElements) > 0)
                         {
                             var dynamicCoolingGroups = BRADEVAN.Repository.Instance.DynamicCoolingGroups.Where(grp => grp.ProgramID == LoadedPrograms[i].SmallID).ToList();
                             if (dynamicCoolingGroups.Count > 1)

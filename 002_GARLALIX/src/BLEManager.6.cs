@@ -790,7 +790,7 @@ namespace GARLALIX
                     continue;
 
                 List<IProgram> tempProgramSelection =
-                    LoadedPrograms.Where(prog => prog.ParentGrp == grp.ID).ToList();
+                    LoadedPrograms.Where(prog => prog.GroupID == grp.SmallID).ToList();
 
                 // The unit accepts at most 15 programs per group, and exceeding that aborts the
                 // whole configuration load. Groups with no programs are left out.

@@ -92,7 +92,7 @@ namespace GARLALIX
                 // Single-member program types always carry exactly one element. Only Items and
                 // OneItem programs send their full element list.
                 byte programElementsLen = 1;
-                if (LoadedPrograms[i].ProgramMemberType == MemberType.Items || LoadedPrograms[i].ProgramMemberType == MemberType.OneItem)
+                if (LoadedPrograms[i].ProgramMemberType == MemberType.Multi || LoadedPrograms[i].ProgramMemberType == MemberType.Holding)
                     programElementsLen = (byte)EnsureValidLength(LoadedPrograms[i].ProgramElements);
 
                 if (programElementsLen > 40)
@@ -134,7 +134,7 @@ namespace GARLALIX
 
                 // For OneItem programs, 2 is added to the CheckOffItems byte, which is how the
                 // device tells them apart from plain item lists.
-                dataBuf[2] = (LoadedPrograms[i].ProgramMemberType == MemberType.OneItem) ? Convert.ToByte(Convert.ToByte(LoadedPrograms[i].CheckOffItems) + 2) : Convert.ToByte(LoadedPrograms[i].CheckOffItems);
+                dataBuf[2] = (LoadedPrograms[i].ProgramMemberType == MemberType.Holding) ? Convert.ToByte(Convert.ToByte(LoadedPrograms[i].CheckOffItems) + 2) : Convert.ToByte(LoadedPrograms[i].CheckOffItems);
                 dataBuf[3] = Convert.ToByte(LoadedPrograms[i].AutoReset);
 
                 if (LoadedPrograms[i] is CalendarProgram x)
@@ -182,7 +182,7 @@ namespace GARLALIX
 
                 switch (LoadedPrograms[i].ProgramMemberType)
                 {
-                    case MemberType.Items:
+                    case MemberType.Multi:
                         // Each Item's assigned Type.
                         for (byte j = 0; j < programElementsLen; j++)
                         {
@@ -257,7 +257,7 @@ namespace GARLALIX
 
                     // Each element becomes its own holding group under a generated ID from 10000
                     // up. It is sent under the holding-group type.
-                    case MemberType.OneItem:
+                    case MemberType.Holding:
                         // Each programElement relates to a one-item group
                         // stored under a dynamically generated ID.
 
@@ -275,7 +275,7 @@ namespace GARLALIX
                         }
                         break;
 
-                    case MemberType.TiltSet:
+                    case MemberType.TILT:
                         dataBuf[++stepper] = EE_TILT_T;
                         // ProgramElementID
                         tiltCount++;
@@ -285,7 +285,7 @@ namespace GARLALIX
                         tiltCounts.Add(dynamicTiltIdCounter++);
                         break;
 
-                    case MemberType.Checklist:
+                    case MemberType.Question:
                         dataBuf[++stepper] = 9;
                         // ProgramElementID
                         chklstCount++;

@@ -332,21 +332,21 @@ namespace GARLALIX
                     // This rewrites Stage1Temp on the loaded group object itself, not only in the
                     // packet. Direct-sear groups are single-stage, so stage 1 takes on the final
                     // values.
-                    if (group.FoodTemp == FoodTemp.DirectSearIn || group.FoodTemp == FoodTemp.DirectSearOut)
+                    if (group.FoodTemp == FoodTemp.Hot_1Stage || group.FoodTemp == FoodTemp.Room)
                         group.Stage1Temp = group.FinalTemp; //for single-stage cooking.
                     // DirectSearIn sends the final temperature as its stage-1 temperature.
-                    wordBytes = BitConverter.GetBytes(CompressTemp((group.FoodTemp == FoodTemp.DirectSearIn) ? group.FinalTemp : group.Stage1Temp));
+                    wordBytes = BitConverter.GetBytes(CompressTemp((group.FoodTemp == FoodTemp.Hot_1Stage) ? group.FinalTemp : group.Stage1Temp));
                     writeBytes[4] = wordBytes[0];
                     writeBytes[5] = wordBytes[1];
 
-                    if (group.FoodTemp == FoodTemp.DirectSearIn || group.FoodTemp == FoodTemp.DirectSearOut)
+                    if (group.FoodTemp == FoodTemp.Hot_1Stage || group.FoodTemp == FoodTemp.Room)
                     {
                         group.Stage1Mins = group.TotalMins;
                         group.Stage1Hours = group.TotalHours;
                     }
                     UInt16 time = (UInt16)(group.Stage1Mins * 60 + group.Stage1Hours * 60 * 60);
                     // DirectSearOut always sends a stage-1 time of 0.
-                    wordBytes = BitConverter.GetBytes((group.FoodTemp == FoodTemp.DirectSearOut) ? (UInt16)0 : time);
+                    wordBytes = BitConverter.GetBytes((group.FoodTemp == FoodTemp.Room) ? (UInt16)0 : time);
                     writeBytes[6] = wordBytes[0];
                     writeBytes[7] = wordBytes[1];
 
@@ -364,13 +364,13 @@ namespace GARLALIX
                     // the same as Indirect.
                     switch (group.FoodTemp)
                     {
-                        case FoodTemp.Indirect:
+                        case FoodTemp.Hot_2Stage:
                             foodTemp = 2;
                             break;
-                        case FoodTemp.DirectSearIn:
+                        case FoodTemp.Hot_1Stage:
                             foodTemp = 1;
                             break;
-                        case FoodTemp.DirectSearOut:
+                        case FoodTemp.Room:
                             foodTemp = 3;
                             break;
                         default:
@@ -455,7 +455,7 @@ namespace GARLALIX
                 statusWindow.Percent = 0;
             });
 
-            List<CoolingOption> coolOpts = Repository.Instance.CoolingOptions.Where(co => co.IsForCooling).ToList();
+            List<CoolingOption> coolOpts = Repository.Instance.CoolingOptions.ToList();
 
             ushort coolOptsCount = (ushort)coolOpts.Count;
             if (coolOptsCount != 2)

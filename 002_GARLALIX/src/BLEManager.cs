@@ -458,7 +458,7 @@ namespace GARLALIX
 				{
 					// Only Item-type programs contribute stored equipment, matched by SmallID.
 					// Guided programs add synthesized entries below.
-					loadedEquipment = BRADEVAN.Repository.Instance.Equipment.Where(equip => LoadedPrograms.Any(prog => prog.ProgramMemberType == BRADEVAN.MemberType.Item && Array.Exists(prog.ProgramElements, id => id == equip.SmallID))).ToList();
+					loadedEquipment = BRADEVAN.Repository.Instance.Equipment.Where(equip => LoadedPrograms.Any(prog => prog.ProgramMemberType == BRADEVAN.MemberType.Multi && Array.Exists(prog.ProgramElements, id => id == equip.SmallID))).ToList();
 					//Check for any necessary one-item groups
 					bool updateNeeded = false;
 					// Ids for synthesized one-item-group equipment start at 10000, above the 9000
@@ -468,7 +468,7 @@ namespace GARLALIX
 					short nextEquipNum = 10000;
 					for (short i = 0; i < LoadedPrograms.Count; i++)
 					{
-						if (LoadedPrograms[i].ProgramMemberType == BRADEVAN.MemberType.GuidedEquipment)
+						if (LoadedPrograms[i].ProgramMemberType == BRADEVAN.MemberType.Holding)
 						{
 							//Make sure the item groups and equipment needed are present, and have a corresponding equipment id
 							byte groupCount = (byte)EnsureValidLength(LoadedPrograms[i].ProgramElements);
@@ -547,7 +547,7 @@ namespace GARLALIX
 				{
 					// Stored tilt sets are matched the same way as equipment: only through
 					// Item-type programs, by SmallID.
-					loadedTiltSets = BRADEVAN.Repository.Instance.TiltSets.Where(tilt => LoadedPrograms.Any(prog => prog.ProgramMemberType == BRADEVAN.MemberType.Item && Array.Exists(prog.ProgramElements, id => id == tilt.SmallID))).ToList();
+					loadedTiltSets = BRADEVAN.Repository.Instance.TiltSets.Where(tilt => LoadedPrograms.Any(prog => prog.ProgramMemberType == BRADEVAN.MemberType.Multi && Array.Exists(prog.ProgramElements, id => id == tilt.SmallID))).ToList();
 					//Check for any necessary dynamic tilt groups
 					bool updateNeeded = false;
 					// Synthesized dynamic tilt sets take ids from 9000 upward, one per guided tilt
@@ -557,7 +557,7 @@ namespace GARLALIX
 					{
 						// Guided tilt programs with an empty element list are skipped, so they are
 						// never purged or saved here.
-						if(LoadedPrograms[i].ProgramMemberType == BRADEVAN.MemberType.GuidedTiltSet && EnsureValidLength(LoadedPrograms[i].ProgramElements) > 0)
+						if(LoadedPrograms[i].ProgramMemberType == BRADEVAN.MemberType.TILT && EnsureValidLength(LoadedPrograms[i].ProgramElements) > 0)
 						{
 							var groups = BRADEVAN.Repository.Instance.DynamicTiltGroups.Where(grp => grp.ProgramID == LoadedPrograms[i].SmallID).ToList();
 							// Only the first dynamic tilt group is kept for a program; every later
@@ -614,7 +614,7 @@ namespace GARLALIX
 			{
 				if (loadedChecklists == null)
 				{
-					loadedChecklists = BRADEVAN.Repository.Instance.Checklists.Where(cklst => LoadedPrograms.Any(prog => prog.ProgramMemberType == BRADEVAN.MemberType.Item && Array.Exists(prog.ProgramElements, id => id == cklst.SmallID))).ToList();
+					loadedChecklists = BRADEVAN.Repository.Instance.Checklists.Where(cklst => LoadedPrograms.Any(prog => prog.ProgramMemberType == BRADEVAN.MemberType.Multi && Array.Exists(prog.ProgramElements, id => id == cklst.SmallID))).ToList();
 					//Check for any necessary dynamic checklists
 					bool updateNeeded = false;
 					// Synthesized dynamic checklists take ids from 8000 upward, one per guided
@@ -622,7 +622,7 @@ namespace GARLALIX
 					short nextChecklistNum = 8000;
 					for (short i = 0; i < LoadedPrograms.Count; i++)
 					{
-						if (LoadedPrograms[i].ProgramMemberType == BRADEVAN.MemberType.GuidedChecklist && EnsureValidLength(LoadedPrograms[i].ProgramElements) > 0)
+						if (LoadedPrograms[i].ProgramMemberType == BRADEVAN.MemberType.Question && EnsureValidLength(LoadedPrograms[i].ProgramElements) > 0)
 						{
 							var groups = BRADEVAN.Repository.Instance.DynamicChecklists.Where(cklst => cklst.ProgramID == LoadedPrograms[i].SmallID).ToList();
 							// As with tilt groups, only the first dynamic checklist survives for a

@@ -281,7 +281,7 @@ namespace GARLALIX
 								pastedProgram.CheckOffItems = prog.CheckOffItems;
 								pastedProgram.AutoReset = prog.AutoReset;
 								pastedProgram.ProgramMemberType = prog.ProgramMemberType;
-								if (prog.ProgramMemberType == MemberType.OneItemPerLoad)
+								if (prog.ProgramMemberType == MemberType.Holding)
 								{
 									// Copy the OneItemGroup
 									var existingOneItemGroups = Repository.Instance.OneItemGroups.Where(grp => grp.ProgramID == prog.SmallID).ToList();
@@ -296,7 +296,7 @@ namespace GARLALIX
 									Repository.Instance.OneItemGroups.AddRange(newOneItemGroups);
 									oneItemGroupsIsDirty = true;
 								}
-								else if (prog.ProgramMemberType == MemberType.DynamicTilt)
+								else if (prog.ProgramMemberType == MemberType.TILT)
 								{
 									// Copy the DynamicTiltGroup
 									var existingDynamicTiltGroup = Repository.Instance.DynamicTiltGroups.Find(grp => grp.ProgramID == prog.SmallID);
@@ -313,7 +313,7 @@ namespace GARLALIX
 										dynamicTiltsIsDirty = true;
 									}
 								}
-								else if (prog.ProgramMemberType == MemberType.DynamicChecklist)
+								else if (prog.ProgramMemberType == MemberType.Question)
 								{
 									var existingDynamicChecklist = Repository.Instance.DynamicChecklists.Find(grp => grp.ProgramID == prog.SmallID);
 									if (existingDynamicChecklist != null)
@@ -326,7 +326,7 @@ namespace GARLALIX
 										dynamicChecklistsIsDirty = true;
 									}
 								}
-								else if (prog.ProgramMemberType == MemberType.DynamicCooking)
+								else if (prog.ProgramMemberType == MemberType.Cooking)
 								{
 									// Copy the DynamicCookingGroup
 									var groupToReplicate = Repository.Instance.DynamicCookingGroups.Find(grp => grp.ProgramID == prog.SmallID);
@@ -368,7 +368,7 @@ namespace GARLALIX
 										dynamicCookingGroupsIsDirty = true;
 									}
 								}
-								else if (prog.ProgramMemberType == MemberType.DynamicCooling)
+								else if (prog.ProgramMemberType == MemberType.Cooling)
 								{
 									// Copy the DynamicCoolingGroup
 									var existingDynamicCoolingGroup = Repository.Instance.DynamicCoolingGroups.Find(grp => grp.ProgramID == prog.SmallID);
@@ -394,7 +394,7 @@ namespace GARLALIX
 								// Cooking programs refer to their cooking items by ID, so they
 								// take the new IDs; the other types reuse the source elements as
 								// they are.
-								if (prog.ProgramMemberType == MemberType.DynamicCooking)
+								if (prog.ProgramMemberType == MemberType.Cooking)
 									pastedProgram.ProgramElements = dynCookingGrpPrevIngredients;
 								else
 									pastedProgram.ProgramElements = prog.ProgramElements;
@@ -448,7 +448,7 @@ namespace GARLALIX
 								newProgram.CheckOffItems = prog.CheckOffItems;
 								newProgram.AutoReset = prog.AutoReset;
 								newProgram.ProgramMemberType = prog.ProgramMemberType;
-								if (prog.ProgramMemberType == MemberType.OneItemPerLoad)
+								if (prog.ProgramMemberType == MemberType.Holding)
 								{
 									// Copy the OneItemGroup
 									var existingOneItemGroups = Repository.Instance.OneItemGroups.Where(grp => grp.ProgramID == prog.SmallID).ToList();
@@ -463,7 +463,7 @@ namespace GARLALIX
 										Repository.Instance.OneItemGroups.AddRange(newOneItemGroups);
 									oneItemGroupsIsDirty = true;
 								}
-								else if (prog.ProgramMemberType == MemberType.DynamicTilt)
+								else if (prog.ProgramMemberType == MemberType.TILT)
 								{
 									// Copy the DynamicTiltGroup
 									var existingDynamicTiltGroup = Repository.Instance.DynamicTiltGroups.Find(grp => grp.ProgramID == prog.SmallID);
@@ -480,7 +480,7 @@ namespace GARLALIX
 										dynamicTiltsIsDirty = true;
 									}
 								}
-								else if (prog.ProgramMemberType == MemberType.DynamicChecklist)
+								else if (prog.ProgramMemberType == MemberType.Question)
 								{
 									var existingDynamicChecklist = Repository.Instance.DynamicChecklists.Find(grp => grp.ProgramID == prog.SmallID);
 									if (existingDynamicChecklist != null)
@@ -493,7 +493,7 @@ namespace GARLALIX
 										dynamicChecklistsIsDirty = true;
 									}
 								}
-								else if (prog.ProgramMemberType == MemberType.DynamicCooking)
+								else if (prog.ProgramMemberType == MemberType.Cooking)
 								{
 									// Copy the DynamicCookingGroup
 									var groupToReplicate = Repository.Instance.DynamicCookingGroups.Find(grp => grp.ProgramID == prog.SmallID);
@@ -532,7 +532,7 @@ namespace GARLALIX
 										dynamicCookingGroupsIsDirty = true;
 									}
 								}
-								else if (prog.ProgramMemberType == MemberType.DynamicCooling)
+								else if (prog.ProgramMemberType == MemberType.Cooling)
 								{
 									// Copy the DynamicCoolingGroup
 									var existingDynamicCoolingGroup = Repository.Instance.DynamicCoolingGroups.Find(grp => grp.ProgramID == prog.SmallID);
@@ -555,7 +555,7 @@ namespace GARLALIX
 									}
 								}
 
-								if (prog.ProgramMemberType == MemberType.DynamicCooking)
+								if (prog.ProgramMemberType == MemberType.Cooking)
 									newProgram.ProgramElements = dynCookingGrpPrevIngredients;
 								else
 									newProgram.ProgramElements = prog.ProgramElements;

@@ -60,7 +60,7 @@ namespace GARLALIX
       int adj = 0;
       switch (currProp)
       {
-        case GngFontProp.Utility:
+        case GngFontProp.Ingredients:
           if (!string.IsNullOrWhiteSpace(label.Warning))
           {
             adj = GetLineAdj(label.IngLgFont ? CONST.FONT_AB : CONST.FONT_AA, label.WarningBold ? CONST.FONT_ATD22 : CONST.FONT_AB);

@@ -19,15 +19,15 @@ namespace GARLALIX
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Combo is checked first, so a combo label gets the Combo setting.
-            if ((LabelTemplateType)value == LabelTemplateType.combo) // If this is a combo label, show the combo area.
+            if ((LabelTemplateType)value == LabelTemplateType.Grab_n_Go) // If this is a combo label, show the combo area.
             {
                 return Combo;
             }
-            else if ((LabelTemplateType)value == LabelTemplateType.huge)
+            else if ((LabelTemplateType)value == LabelTemplateType.Prep_Large)
             {
                 return PrepLarge;
             }
-            else if ((LabelTemplateType)value == LabelTemplateType.standard || (LabelTemplateType)value == LabelTemplateType.huge)
+            else if ((LabelTemplateType)value == LabelTemplateType.Prep_Compact || (LabelTemplateType)value == LabelTemplateType.Prep_Large)
             {
                 return Prep;
             }

@@ -171,7 +171,7 @@ namespace GARLALIX
           CatOrSearchLabel = @"Search: " + searchFilter;
           // Only items with a label type set are listed. The match ignores case and finds the text
           // anywhere in the header, e.g. "chick" matches "Grilled Chicken".
-          ItemList = Repository.Instance.Items.Where(x => x.LabelType > LabelTemplateType.Undefined && x.LabelHeader.ToLower().Contains(searchFilter.ToLower())).Select(itm => new AvailableProduct
+          ItemList = Repository.Instance.Items.Where(x => x.LabelType > LabelTemplateType.None && x.LabelHeader.ToLower().Contains(searchFilter.ToLower())).Select(itm => new AvailableProduct
           {
             SmallID = itm.SmallID,
             Name = itm.Name,
@@ -467,7 +467,7 @@ namespace GARLALIX
       }
 
       // Each label type has its own print call and field set.
-      if (item.LabelType == LabelTemplateType.PrepCompact)
+      if (item.LabelType == LabelTemplateType.Prep_Compact)
       {
         // The null-coalescing on text fields turns a null from ToAscii into an empty string, so
         // the label gets no null text.
@@ -491,7 +491,7 @@ namespace GARLALIX
 
         LabelPrinterMgr.PrintPrepCompact(labelToPrint, quantity); 
       }
-      else if (item.LabelType == LabelTemplateType.PrepLarge)
+      else if (item.LabelType == LabelTemplateType.Prep_Large)
       {
         var labelToPrint = new PrepLargeLabel()
         {

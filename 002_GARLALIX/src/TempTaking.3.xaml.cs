@@ -94,7 +94,7 @@ namespace GARLALIX
             Repository.Instance.Checklists = null;
             foreach (Program program in Repository.Instance.Programs)
             {
-                if (program.ProgramMemberType == MemberType.Checklist)
+                if (program.ProgramMemberType == MemberType.Multi)
                 {
                     // Assigning the property to itself raises its change handling, which refreshes
                     // the displayed checklist names after the reload above.
@@ -117,7 +117,7 @@ namespace GARLALIX
             for (int i = 0; i < Repository.Instance.Programs.Count; i++)
             {
                 var program = Repository.Instance.Programs[i];
-                if (program.ProgramMemberType == MemberType.Checklist && program.ProgramElements != null)
+                if (program.ProgramMemberType == MemberType.Multi && program.ProgramElements != null)
                 {
                     // This only rewrites programs that referenced a deleted checklist, and it sets
                     // prgsSaveRequired so the program table is written only when something
@@ -138,7 +138,7 @@ namespace GARLALIX
             for (int i = 0; i < Repository.Instance.CalendarPrograms.Count; i++)
             {
                 var calPrg = Repository.Instance.CalendarPrograms[i];
-                if (calPrg.ProgramMemberType == MemberType.Checklist && calPrg.ProgramElements != null)
+                if (calPrg.ProgramMemberType == MemberType.Multi && calPrg.ProgramElements != null)
                 {
                     if (Array.Exists(calPrg.ProgramElements, chklstId => Array.Exists(idsToDelete, id => id == chklstId)))
                     {
@@ -565,12 +565,12 @@ namespace GARLALIX
                     // temperature, stage 1 must last at least one minute, and the total time must
                     // cover stage 1. Raw and Both need a total of at least one minute.
                     if (coolGrp.Name == null || coolGrp.Name.Trim() == ""
-                        || (coolGrp.FoodTemp == FoodTemp.Hot && coolGrp.Stage1Temp > coolGrp.MinStartTemp)
-                        || (coolGrp.FoodTemp == FoodTemp.Hot && coolGrp.FinalTemp > coolGrp.Stage1Temp)
-                        || (coolGrp.FoodTemp == FoodTemp.Hot && (coolGrp.Stage1Hours * 60 + coolGrp.Stage1Mins) < 1)
-                        || (coolGrp.FoodTemp == FoodTemp.Hot && (coolGrp.TotalHours * 60 + coolGrp.TotalMins) < (coolGrp.Stage1Hours * 60 + coolGrp.Stage1Mins))
-                        || (coolGrp.FoodTemp == FoodTemp.Both && coolGrp.FinalTemp > coolGrp.MinStartTemp)
-                        || (coolGrp.FoodTemp == FoodTemp.Raw || coolGrp.FoodTemp == FoodTemp.Both) && (coolGrp.TotalHours * 60 + coolGrp.TotalMins) < 1
+                        || (coolGrp.FoodTemp == FoodTemp.Hot_2Stage && coolGrp.Stage1Temp > coolGrp.MinStartTemp)
+                        || (coolGrp.FoodTemp == FoodTemp.Hot_2Stage && coolGrp.FinalTemp > coolGrp.Stage1Temp)
+                        || (coolGrp.FoodTemp == FoodTemp.Hot_2Stage && (coolGrp.Stage1Hours * 60 + coolGrp.Stage1Mins) < 1)
+                        || (coolGrp.FoodTemp == FoodTemp.Hot_2Stage && (coolGrp.TotalHours * 60 + coolGrp.TotalMins) < (coolGrp.Stage1Hours * 60 + coolGrp.Stage1Mins))
+                        || (coolGrp.FoodTemp == FoodTemp.Hot_1Stage && coolGrp.FinalTemp > coolGrp.MinStartTemp)
+                        || (coolGrp.FoodTemp == FoodTemp.Room || coolGrp.FoodTemp == FoodTemp.Hot_1Stage) && (coolGrp.TotalHours * 60 + coolGrp.TotalMins) < 1
                        )
                     {
                         noEmptyCategories = false;
@@ -609,7 +609,7 @@ namespace GARLALIX
             Repository.Instance.CoolingGroups = null;
             foreach (Program program in Repository.Instance.Programs)
             {
-                if (program.ProgramMemberType == MemberType.CoolingGroup)
+                if (program.ProgramMemberType == MemberType.Multi)
                 {
                     program.ProgramElements = program.ProgramElements; // to update the name
                 }
@@ -640,8 +640,8 @@ namespace GARLALIX
                     // start temperature strictly above the final one; Hot needs start >= stage 1
                     // >= final, a stage 1 time above zero and a total time no shorter than stage
                     // 1. Groups that fail are left out of the save instead of blocking it.
-                    if (group.FoodTemp == FoodTemp.Raw || (group.FoodTemp == FoodTemp.Both && group.MinStartTemp > group.FinalTemp)
-                        || (group.FoodTemp == FoodTemp.Hot && group.MinStartTemp >= group.Stage1Temp && group.Stage1Temp >= group.FinalTemp &&
+                    if (group.FoodTemp == FoodTemp.Room || (group.FoodTemp == FoodTemp.Hot_1Stage && group.MinStartTemp > group.FinalTemp)
+                        || (group.FoodTemp == FoodTemp.Hot_2Stage && group.MinStartTemp >= group.Stage1Temp && group.Stage1Temp >= group.FinalTemp &&
                             (group.Stage1Hours * 60 + group.Stage1Mins) > 0 && (group.TotalHours * 60 + group.TotalMins) >= (group.Stage1Hours * 60 + group.Stage1Mins)))
                     {
                         removeNew.Add(new DBReadyCoolingGroup(group));

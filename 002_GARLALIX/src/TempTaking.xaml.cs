@@ -111,7 +111,7 @@ namespace GARLALIX
             Repository.Instance.Equipment = null;
             foreach (var item in Repository.Instance.Programs)
             {
-                if (item.ProgramMemberType != MemberType.Equipment) continue;
+                if (item.ProgramMemberType != MemberType.Multi) continue;
                 // Assigning the property to itself re-runs its setter, which presumably raises
                 // change notification so element names shown in equipment programs are rebuilt
                 // against the reloaded equipment.
@@ -207,7 +207,7 @@ namespace GARLALIX
                 var prog = Repository.Instance.Programs[i];
 
                 //skip non-device programs
-                if (prog.ProgramMemberType != MemberType.Equipment) continue;
+                if (prog.ProgramMemberType != MemberType.Multi) continue;
                 if (prog.ProgramElements == null) continue;
 
                 // Nested Array.Exists is a linear scan, cheap for the small ID lists involved;
@@ -233,7 +233,7 @@ namespace GARLALIX
                 var prog = Repository.Instance.CalendarPrograms[i];
 
                 //skip non-device programs
-                if (prog.ProgramMemberType != MemberType.Equipment) continue;
+                if (prog.ProgramMemberType != MemberType.Multi) continue;
                 if (prog.ProgramElements == null) continue;
 
                 if (Array.Exists(prog.ProgramElements, equipId => Array.Exists(idsToDelete, id => id == equipId)))
@@ -532,7 +532,7 @@ namespace GARLALIX
             Repository.Instance.TiltSets = null;
             foreach (var item in Repository.Instance.Programs)
             {
-                if (item.ProgramMemberType != MemberType.Equipment) continue;
+                if (item.ProgramMemberType != MemberType.Multi) continue;
                 item.ProgramElements = item.ProgramElements;
             }
             ProgramsScheduleView.AppointmentsSource = Repository.Instance.CalendarPrograms = Repository.Instance.TTDatabase.GetCalendarPrograms();
@@ -578,7 +578,7 @@ namespace GARLALIX
                 var prog = Repository.Instance.Programs[i];
 
                 //skip non-device programs
-                if (prog.ProgramMemberType != MemberType.Equipment) continue;
+                if (prog.ProgramMemberType != MemberType.Multi) continue;
                 if (prog.ProgramElements == null) continue;
 
                 if (Array.Exists(prog.ProgramElements, tiltId => Array.Exists(idsToDelete, id => id == tiltId)))
@@ -602,7 +602,7 @@ namespace GARLALIX
                 var prog = Repository.Instance.CalendarPrograms[i];
 
                 //skip non-device programs
-                if (prog.ProgramMemberType != MemberType.Equipment) continue;
+                if (prog.ProgramMemberType != MemberType.Multi) continue;
                 if (prog.ProgramElements == null) continue;
 
                 if (Array.Exists(prog.ProgramElements, tiltId => Array.Exists(idsToDelete, id => id == tiltId)))

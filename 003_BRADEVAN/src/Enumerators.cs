@@ -30,7 +30,8 @@ namespace BRADEVAN
         Email_Error = 8,
         No_Email_Template = 10,
         Save_Email_Error = 12,
-        No_Templates_Found = 15
+        No_Templates_Found = 15,
+        No_Template_Selected = 16
     }
 
     /// <summary>
@@ -111,7 +112,8 @@ namespace BRADEVAN
         Cooking = 2,
         Cooling = 3,
         TILT = 4,
-        Question = 5
+        Question = 5,
+        CCP1 = 6
     }
 
     public enum MonthWeekIndex : byte

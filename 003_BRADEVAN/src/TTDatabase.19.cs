@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Systems.Common.Models;
 using System.Data;
 using System.Data.SqlServerCe;
 using System.IO;

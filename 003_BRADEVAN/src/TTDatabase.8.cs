@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
-using BRADEVAN.Devices;
-using BRADEVAN.ElementSets;
 using System.Data;
 using System.Data.SqlServerCe;
 using System.Windows;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
-using BRADEVAN.Analyze;
 using NLog;
-using BRADEVAN.Interfaces;
 
 
 namespace BRADEVAN

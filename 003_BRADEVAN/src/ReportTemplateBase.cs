@@ -1,0 +1,9 @@
+using System;
+
+namespace BRADEVAN
+{
+    [Serializable]
+    public abstract class ReportTemplateBase
+    {
+    }
+}

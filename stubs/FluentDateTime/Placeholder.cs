@@ -1,1 +1,0 @@
-namespace FluentDateTime { public static class X {} }

@@ -1,1 +1,0 @@
-namespace System.Data.SqlServerCe { public class SqlCeConnection {} }

@@ -1,0 +1,106 @@
+// Stands in for ErikEJ.SqlCe (SqlCeBulkCopy, the bulk insert library for SQL Server Compact), writing through the SQLite-backed connection.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data.SqlServerCe;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Data.Sqlite;
+
+namespace ErikEJ.SqlCe
+{
+    public class SqlCeRowsCopiedEventArgs : EventArgs
+    {
+        public SqlCeRowsCopiedEventArgs(long rowsCopied)
+        {
+            RowsCopied = rowsCopied;
+        }
+
+        public long RowsCopied { get; }
+    }
+
+    public class SqlCeBulkCopy : IDisposable
+    {
+        SqlCeConnection connection;
+
+        public SqlCeBulkCopy(SqlCeConnection connection)
+        {
+            this.connection = connection;
+        }
+
+        public string DestinationTableName { get; set; }
+
+        public int NotifyAfter { get; set; }
+
+        public event EventHandler<SqlCeRowsCopiedEventArgs> RowsCopied;
+
+        public void WriteToServer(IEnumerable collection)
+        {
+            var columns = connection.Columns(DestinationTableName);
+            string identity = columns.Where(c => c.Type.IndexOf("IDENTITY", StringComparison.OrdinalIgnoreCase) >= 0).Select(c => c.Name).FirstOrDefault();
+            string table = DestinationTableName.Trim().Trim('[', ']', '"');
+            var plans = new Dictionary<Type, (PropertyInfo[] Properties, SqliteCommand Insert)>();
+            try
+            {
+                connection.Atomic(() =>
+                {
+                    long seed = identity == null ? 0 : Convert.ToInt64(connection.Scalar(
+                        "SELECT max(coalesce((SELECT Seed FROM " + SqlCeStore.IdentityTable + " WHERE TableName = @p0), 1), coalesce((SELECT max(" + SqlCeStore.Quote(identity) + ") FROM " + SqlCeStore.Quote(table) + ") + 1, 1))", table));
+                    long copied = 0;
+                    foreach (object item in collection)
+                    {
+                        (PropertyInfo[] Properties, SqliteCommand Insert) plan;
+                        if (!plans.TryGetValue(item.GetType(), out plan))
+                            plans[item.GetType()] = plan = Plan(item.GetType(), columns.Select(c => c.Name).Where(c => c != identity), identity);
+                        for (int i = 0; i < plan.Properties.Length; i++)
+                            plan.Insert.Parameters[i].Value = SqlCeStore.ToStorage(plan.Properties[i].GetValue(item));
+                        if (identity != null)
+                            plan.Insert.Parameters[plan.Properties.Length].Value = seed++;
+                        plan.Insert.ExecuteNonQuery();
+                        copied++;
+                        if (NotifyAfter > 0 && copied % NotifyAfter == 0)
+                            RowsCopied?.Invoke(this, new SqlCeRowsCopiedEventArgs(copied));
+                    }
+                    if (identity != null)
+                        connection.Exec("INSERT OR REPLACE INTO " + SqlCeStore.IdentityTable + " (TableName, Seed) VALUES (@p0, @p1)", table, seed);
+                    return copied;
+                });
+            }
+            finally
+            {
+                foreach (var plan in plans.Values)
+                    plan.Insert.Dispose();
+            }
+        }
+
+        (PropertyInfo[], SqliteCommand) Plan(Type type, IEnumerable<string> columns, string identity)
+        {
+            PropertyInfo[] all = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.CanRead && p.GetIndexParameters().Length == 0).ToArray();
+            var properties = new List<PropertyInfo>();
+            var names = new List<string>();
+            foreach (string column in columns)
+            {
+                PropertyInfo property = all.FirstOrDefault(p => p.Name.Equals(column, StringComparison.OrdinalIgnoreCase));
+                if (property == null)
+                    continue;
+                properties.Add(property);
+                names.Add(SqlCeStore.Quote(column));
+            }
+            if (identity != null)
+                names.Add(SqlCeStore.Quote(identity));
+            string target = "INSERT INTO " + SqlCeStore.Quote(DestinationTableName);
+            SqliteCommand insert = connection.Command(names.Count == 0 ? target + " DEFAULT VALUES"
+                : target + " (" + string.Join(", ", names) + ") VALUES (" + string.Join(", ", names.Select((n, i) => "@p" + i)) + ")");
+            for (int i = 0; i < names.Count; i++)
+                insert.Parameters.Add(new SqliteParameter("@p" + i, DBNull.Value));
+            return (properties.ToArray(), insert);
+        }
+
+        public void Dispose()
+        {
+            RowsCopied = null;
+            connection = null;
+        }
+    }
+}

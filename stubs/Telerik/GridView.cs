@@ -1,0 +1,1315 @@
+// Stands in for Telerik UI for WPF (RadGridView, its columns, rows, cells and export).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using Telerik.Windows.Controls.GridView;
+using Telerik.Windows.Data;
+using Expression = System.Linq.Expressions.Expression;
+using LambdaExpression = System.Linq.Expressions.LambdaExpression;
+
+namespace Telerik.Windows.Controls
+{
+    public enum ExportFormat
+    {
+        Excel,
+        ExcelML,
+        Html,
+        Csv,
+        Text
+    }
+
+    public enum ExportElement
+    {
+        HeaderCell,
+        Cell
+    }
+
+    public enum ColorPreset
+    {
+        Office,
+        Standard,
+        Grayscale
+    }
+
+    public class GridViewExportOptions
+    {
+        public GridViewExportOptions()
+        {
+            Encoding = Encoding.UTF8;
+            ShowColumnHeaders = true;
+        }
+
+        public ExportFormat Format { get; set; }
+
+        public Encoding Encoding { get; set; }
+
+        public bool ShowColumnHeaders { get; set; }
+    }
+
+    public static class RadGridViewCommands
+    {
+        private static readonly RoutedUICommand delete = new RoutedUICommand("Delete", "Delete", typeof(RadGridViewCommands), new InputGestureCollection { new KeyGesture(Key.Delete) });
+
+        public static ICommand Delete
+        {
+            get { return delete; }
+        }
+    }
+
+    public class GridViewBeginningEditRoutedEventArgs : RadRoutedEventArgs
+    {
+        public GridViewBeginningEditRoutedEventArgs(GridViewRow row)
+        {
+            Row = row;
+        }
+
+        public GridViewRow Row { get; private set; }
+
+        public bool? Cancel { get; set; }
+    }
+
+    public class GridViewRowEditEndedEventArgs : RadRoutedEventArgs
+    {
+        public GridViewRowEditEndedEventArgs(object editedItem, GridViewEditAction editAction, bool inserted)
+        {
+            EditedItem = editedItem;
+            EditAction = editAction;
+            EditOperationType = inserted ? GridViewEditOperationType.Insert : GridViewEditOperationType.Edit;
+        }
+
+        public object EditedItem { get; private set; }
+
+        public GridViewEditAction EditAction { get; private set; }
+
+        public GridViewEditOperationType EditOperationType { get; private set; }
+    }
+
+    public class GridViewCellEditEndedEventArgs : RadRoutedEventArgs
+    {
+        public GridViewCellEditEndedEventArgs(GridViewCell cell, GridViewEditAction editAction, object oldData, object newData)
+        {
+            Cell = cell;
+            EditAction = editAction;
+            OldData = oldData;
+            NewData = newData;
+        }
+
+        public GridViewCell Cell { get; private set; }
+
+        public GridViewEditAction EditAction { get; private set; }
+
+        public object OldData { get; private set; }
+
+        public object NewData { get; private set; }
+    }
+
+    public class GridViewSortingEventArgs : RadRoutedEventArgs
+    {
+        public GridViewSortingEventArgs(GridViewColumn column)
+        {
+            Column = column;
+        }
+
+        public GridViewColumn Column { get; private set; }
+
+        public bool Cancel { get; set; }
+    }
+
+    public class GridViewDeletingEventArgs : RadRoutedEventArgs
+    {
+        public GridViewDeletingEventArgs(IEnumerable<object> items)
+        {
+            Items = items;
+        }
+
+        public IEnumerable<object> Items { get; private set; }
+
+        public bool Cancel { get; set; }
+    }
+
+    public class GridViewDeletedEventArgs : RadRoutedEventArgs
+    {
+        public GridViewDeletedEventArgs(IEnumerable<object> items)
+        {
+            Items = items;
+        }
+
+        public IEnumerable<object> Items { get; private set; }
+    }
+
+    public class GridViewCellClipboardEventArgs : RadRoutedEventArgs
+    {
+        public GridViewCellClipboardEventArgs(GridViewCellInfo cell, object value)
+        {
+            Cell = cell;
+            Value = value;
+        }
+
+        public GridViewCellInfo Cell { get; private set; }
+
+        public object Value { get; set; }
+
+        public bool Cancel { get; set; }
+    }
+
+    public class GridViewElementExportingEventArgs : RadRoutedEventArgs
+    {
+        public GridViewElementExportingEventArgs(ExportElement element, object context, object value, ExportFormat format)
+        {
+            Element = element;
+            Context = context;
+            Value = value;
+            Format = format;
+        }
+
+        public ExportElement Element { get; private set; }
+
+        public object Context { get; private set; }
+
+        public object Value { get; set; }
+
+        public ExportFormat Format { get; private set; }
+
+        public bool Cancel { get; set; }
+    }
+
+    public class GridViewColumnEventArgs : RadRoutedEventArgs
+    {
+        public GridViewColumnEventArgs(GridViewColumn column)
+        {
+            Column = column;
+        }
+
+        public GridViewColumn Column { get; private set; }
+
+        public bool Cancel { get; set; }
+    }
+
+    public class ColumnWidthChangedEventArgs : GridViewColumnEventArgs
+    {
+        public ColumnWidthChangedEventArgs(GridViewColumn column, GridViewLength originalWidth, GridViewLength newWidth) : base(column)
+        {
+            OriginalWidth = originalWidth;
+            NewWidth = newWidth;
+        }
+
+        public GridViewLength OriginalWidth { get; private set; }
+
+        public GridViewLength NewWidth { get; private set; }
+    }
+
+    public class GridViewFilteringEventArgs : GridViewColumnEventArgs
+    {
+        public GridViewFilteringEventArgs(GridViewColumn column) : base(column)
+        {
+        }
+    }
+
+    public class GridViewDistinctValuesLoadingEventArgs : GridViewColumnEventArgs
+    {
+        public GridViewDistinctValuesLoadingEventArgs(GridViewColumn column, IEnumerable itemsSource) : base(column)
+        {
+            ItemsSource = itemsSource;
+        }
+
+        public IEnumerable ItemsSource { get; set; }
+    }
+
+    public class GridViewFilterOperatorsLoadingEventArgs : GridViewColumnEventArgs
+    {
+        public GridViewFilterOperatorsLoadingEventArgs(GridViewColumn column, IEnumerable<FilterOperator> operators) : base(column)
+        {
+            AvailableOperators = new ObservableCollection<FilterOperator>(operators);
+        }
+
+        public ObservableCollection<FilterOperator> AvailableOperators { get; private set; }
+    }
+
+    public class GridViewColumn : FrameworkContentElement
+    {
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(GridViewColumn));
+        public static readonly DependencyProperty UniqueNameProperty = DependencyProperty.Register("UniqueName", typeof(string), typeof(GridViewColumn));
+        public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.Register("IsVisible", typeof(bool), typeof(GridViewColumn), new PropertyMetadata(true));
+        public static readonly DependencyProperty IsFilterableProperty = DependencyProperty.Register("IsFilterable", typeof(bool), typeof(GridViewColumn), new PropertyMetadata(true));
+        public static readonly DependencyProperty IsReorderableProperty = DependencyProperty.Register("IsReorderable", typeof(bool), typeof(GridViewColumn), new PropertyMetadata(true));
+        public static readonly DependencyProperty HeaderCellStyleProperty = DependencyProperty.Register("HeaderCellStyle", typeof(Style), typeof(GridViewColumn));
+        public static readonly DependencyProperty CellTemplateProperty = DependencyProperty.Register("CellTemplate", typeof(DataTemplate), typeof(GridViewColumn));
+        public static readonly DependencyProperty DisplayIndexProperty = DependencyProperty.Register("DisplayIndex", typeof(int), typeof(GridViewColumn), new PropertyMetadata(-1, (d, e) => ((GridViewColumn)d).OnColumnChanged(null)));
+        public static readonly DependencyProperty WidthProperty = DependencyProperty.Register("Width", typeof(GridViewLength), typeof(GridViewColumn), new PropertyMetadata(GridViewLength.Auto, (d, e) => ((GridViewColumn)d).OnColumnChanged(e)));
+
+        private ColumnFilterDescriptor filterDescriptor;
+
+        public object Header
+        {
+            get { return GetValue(HeaderProperty); }
+            set { SetValue(HeaderProperty, value); }
+        }
+
+        public string UniqueName
+        {
+            get { return (string)GetValue(UniqueNameProperty); }
+            set { SetValue(UniqueNameProperty, value); }
+        }
+
+        public bool IsVisible
+        {
+            get { return (bool)GetValue(IsVisibleProperty); }
+            set { SetValue(IsVisibleProperty, value); }
+        }
+
+        public bool IsFilterable
+        {
+            get { return (bool)GetValue(IsFilterableProperty); }
+            set { SetValue(IsFilterableProperty, value); }
+        }
+
+        public bool IsReorderable
+        {
+            get { return (bool)GetValue(IsReorderableProperty); }
+            set { SetValue(IsReorderableProperty, value); }
+        }
+
+        public Style HeaderCellStyle
+        {
+            get { return (Style)GetValue(HeaderCellStyleProperty); }
+            set { SetValue(HeaderCellStyleProperty, value); }
+        }
+
+        public DataTemplate CellTemplate
+        {
+            get { return (DataTemplate)GetValue(CellTemplateProperty); }
+            set { SetValue(CellTemplateProperty, value); }
+        }
+
+        public int DisplayIndex
+        {
+            get
+            {
+                int index = (int)GetValue(DisplayIndexProperty);
+                return index < 0 && DataControl != null ? DataControl.Columns.IndexOf(this) : index;
+            }
+            set { SetValue(DisplayIndexProperty, value); }
+        }
+
+        public GridViewLength Width
+        {
+            get { return (GridViewLength)GetValue(WidthProperty); }
+            set { SetValue(WidthProperty, value); }
+        }
+
+        public GridViewDataControl DataControl { get; internal set; }
+
+        public IColumnFilterDescriptor ColumnFilterDescriptor
+        {
+            get { return filterDescriptor ?? (filterDescriptor = new ColumnFilterDescriptor(this)); }
+        }
+
+        public void ClearFilters()
+        {
+            if (filterDescriptor != null)
+            {
+                filterDescriptor.Clear();
+            }
+        }
+
+        public virtual object GetValueForItem(object item)
+        {
+            return item;
+        }
+
+        internal virtual void SetValueForItem(object item, object value)
+        {
+        }
+
+        public virtual FrameworkElement CreateCellElement(GridViewCell cell, object dataItem)
+        {
+            return new ContentPresenter { Content = dataItem, ContentTemplate = CellTemplate };
+        }
+
+        public virtual FrameworkElement CreateCellEditElement(GridViewCell cell, object dataItem)
+        {
+            return CreateCellElement(cell, dataItem);
+        }
+
+        public virtual void CopyPropertiesFrom(GridViewColumn source)
+        {
+            foreach (DependencyProperty property in new[] { HeaderProperty, UniqueNameProperty, IsVisibleProperty, IsFilterableProperty, IsReorderableProperty, HeaderCellStyleProperty, CellTemplateProperty, DisplayIndexProperty, WidthProperty })
+            {
+                object local = source.ReadLocalValue(property);
+                if (local == DependencyProperty.UnsetValue)
+                {
+                    ClearValue(property);
+                }
+                else
+                {
+                    SetValue(property, local);
+                }
+            }
+        }
+
+        internal void FilterChanged()
+        {
+            if (DataControl != null)
+            {
+                DataControl.OnColumnFilterChanged(filterDescriptor);
+            }
+        }
+
+        private void OnColumnChanged(DependencyPropertyChangedEventArgs? widthChange)
+        {
+            if (DataControl != null)
+            {
+                DataControl.OnColumnChanged(this, widthChange);
+            }
+        }
+    }
+
+    public class GridViewBoundColumnBase : GridViewColumn
+    {
+        private static readonly DependencyProperty ProbeProperty = DependencyProperty.RegisterAttached("Probe", typeof(object), typeof(GridViewBoundColumnBase));
+
+        private Binding dataMemberBinding;
+
+        public Binding DataMemberBinding
+        {
+            get { return dataMemberBinding; }
+            set
+            {
+                dataMemberBinding = value;
+                if (UniqueName == null && value != null && value.Path != null)
+                {
+                    UniqueName = value.Path.Path;
+                }
+            }
+        }
+
+        public DependencyProperty BindingTarget { get; set; }
+
+        public override object GetValueForItem(object item)
+        {
+            return Probe(item, false, null);
+        }
+
+        internal override void SetValueForItem(object item, object value)
+        {
+            Probe(item, true, value);
+        }
+
+        public override FrameworkElement CreateCellElement(GridViewCell cell, object dataItem)
+        {
+            if (CellTemplate != null)
+            {
+                return base.CreateCellElement(cell, dataItem);
+            }
+            TextBlock text = new TextBlock { DataContext = dataItem };
+            BindingTarget = TextBlock.TextProperty;
+            if (dataMemberBinding != null)
+            {
+                text.SetBinding(TextBlock.TextProperty, dataMemberBinding);
+            }
+            return text;
+        }
+
+        public override FrameworkElement CreateCellEditElement(GridViewCell cell, object dataItem)
+        {
+            TextBox box = new TextBox { DataContext = dataItem };
+            BindingTarget = TextBox.TextProperty;
+            if (dataMemberBinding != null)
+            {
+                box.SetBinding(TextBox.TextProperty, new Binding { Path = dataMemberBinding.Path, Converter = dataMemberBinding.Converter, ConverterParameter = dataMemberBinding.ConverterParameter, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.Explicit });
+            }
+            return box;
+        }
+
+        public override void CopyPropertiesFrom(GridViewColumn source)
+        {
+            base.CopyPropertiesFrom(source);
+            GridViewBoundColumnBase bound = source as GridViewBoundColumnBase;
+            if (bound != null)
+            {
+                DataMemberBinding = bound.DataMemberBinding;
+                BindingTarget = bound.BindingTarget;
+            }
+        }
+
+        private object Probe(object item, bool write, object value)
+        {
+            if (dataMemberBinding == null || item == null)
+            {
+                return null;
+            }
+            DependencyObject probe = new DependencyObject();
+            Binding binding = new Binding
+            {
+                Path = dataMemberBinding.Path,
+                Source = item,
+                Converter = dataMemberBinding.Converter,
+                ConverterParameter = dataMemberBinding.ConverterParameter,
+                ConverterCulture = dataMemberBinding.ConverterCulture,
+                Mode = write ? BindingMode.TwoWay : BindingMode.OneWay,
+                UpdateSourceTrigger = UpdateSourceTrigger.Explicit
+            };
+            BindingExpression expression = (BindingExpression)BindingOperations.SetBinding(probe, ProbeProperty, binding);
+            if (write)
+            {
+                probe.SetValue(ProbeProperty, value);
+                expression.UpdateSource();
+            }
+            return probe.GetValue(ProbeProperty);
+        }
+    }
+
+    public class GridViewDataColumn : GridViewBoundColumnBase
+    {
+    }
+
+    public class GridViewExpressionColumn : GridViewColumn
+    {
+        private Expression expression;
+        private Delegate compiled;
+
+        public Expression Expression
+        {
+            get { return expression; }
+            set
+            {
+                expression = value;
+                LambdaExpression lambda = value as LambdaExpression;
+                compiled = lambda == null ? null : lambda.Compile();
+            }
+        }
+
+        public override object GetValueForItem(object item)
+        {
+            if (compiled == null || item == null || !compiled.Method.GetParameters().Last().ParameterType.IsInstanceOfType(item))
+            {
+                return null;
+            }
+            return compiled.DynamicInvoke(item);
+        }
+
+        public override FrameworkElement CreateCellElement(GridViewCell cell, object dataItem)
+        {
+            return CellTemplate != null ? base.CreateCellElement(cell, dataItem) : new TextBlock { Text = Convert.ToString(GetValueForItem(dataItem), CultureInfo.CurrentCulture) };
+        }
+
+        public override void CopyPropertiesFrom(GridViewColumn source)
+        {
+            base.CopyPropertiesFrom(source);
+            GridViewExpressionColumn other = source as GridViewExpressionColumn;
+            if (other != null)
+            {
+                Expression = other.Expression;
+            }
+        }
+    }
+
+    public class RadRowItem : ContentControl
+    {
+        public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(RadRowItem), new PropertyMetadata(false, (d, e) => ((RadRowItem)d).OnIsSelectedChanged((bool)e.NewValue)));
+
+        public bool IsSelected
+        {
+            get { return (bool)GetValue(IsSelectedProperty); }
+            set { SetValue(IsSelectedProperty, value); }
+        }
+
+        internal virtual void OnIsSelectedChanged(bool selected)
+        {
+        }
+    }
+
+    public class RadGridView : GridViewDataControl
+    {
+    }
+}
+
+namespace Telerik.Windows.Controls.GridView
+{
+    public enum GridLinesVisibility
+    {
+        None,
+        Horizontal,
+        Vertical,
+        Both
+    }
+
+    public enum GridViewEditAction
+    {
+        Commit,
+        Cancel
+    }
+
+    public enum GridViewEditOperationType
+    {
+        Edit,
+        Insert
+    }
+
+    public interface IDistinctValuesFilterDescriptor
+    {
+        IEnumerable<object> DistinctValues { get; }
+
+        void AddDistinctValue(object value);
+
+        void RemoveDistinctValue(object value);
+    }
+
+    public interface IFieldFilterDescriptor
+    {
+        OperatorValueFilterDescriptorBase Filter1 { get; }
+
+        OperatorValueFilterDescriptorBase Filter2 { get; }
+
+        FilterCompositionLogicalOperator LogicalOperator { get; set; }
+    }
+
+    public interface IColumnFilterDescriptor
+    {
+        GridViewColumn Column { get; }
+
+        IDistinctValuesFilterDescriptor DistinctFilter { get; }
+
+        IFieldFilterDescriptor FieldFilter { get; }
+
+        bool IsActive { get; }
+    }
+
+    internal class ColumnFilterDescriptor : IColumnFilterDescriptor, IDistinctValuesFilterDescriptor, IFieldFilterDescriptor, IItemFilter
+    {
+        private readonly List<object> distinctValues = new List<object>();
+        private FilterCompositionLogicalOperator logicalOperator;
+
+        internal ColumnFilterDescriptor(GridViewColumn column)
+        {
+            Column = column;
+            Filter1 = new OperatorValueFilterDescriptorBase();
+            Filter2 = new OperatorValueFilterDescriptorBase();
+            Filter1.PropertyChanged += (s, e) => column.FilterChanged();
+            Filter2.PropertyChanged += (s, e) => column.FilterChanged();
+        }
+
+        public GridViewColumn Column { get; private set; }
+
+        public IDistinctValuesFilterDescriptor DistinctFilter
+        {
+            get { return this; }
+        }
+
+        public IFieldFilterDescriptor FieldFilter
+        {
+            get { return this; }
+        }
+
+        public IEnumerable<object> DistinctValues
+        {
+            get { return distinctValues; }
+        }
+
+        public OperatorValueFilterDescriptorBase Filter1 { get; private set; }
+
+        public OperatorValueFilterDescriptorBase Filter2 { get; private set; }
+
+        public FilterCompositionLogicalOperator LogicalOperator
+        {
+            get { return logicalOperator; }
+            set { logicalOperator = value; Column.FilterChanged(); }
+        }
+
+        public bool IsActive
+        {
+            get { return distinctValues.Count > 0 || Filter1.IsActive || Filter2.IsActive; }
+        }
+
+        public void AddDistinctValue(object value)
+        {
+            if (!distinctValues.Contains(value))
+            {
+                distinctValues.Add(value);
+                Column.FilterChanged();
+            }
+        }
+
+        public void RemoveDistinctValue(object value)
+        {
+            if (distinctValues.Remove(value))
+            {
+                Column.FilterChanged();
+            }
+        }
+
+        public bool Accepts(object item)
+        {
+            object value = Column.GetValueForItem(item);
+            if (distinctValues.Count > 0 && !distinctValues.Contains(value))
+            {
+                return false;
+            }
+            bool first = !Filter1.IsActive || Filter1.Matches(value);
+            if (!Filter2.IsActive)
+            {
+                return first;
+            }
+            bool second = Filter2.Matches(value);
+            return !Filter1.IsActive ? second : logicalOperator == FilterCompositionLogicalOperator.And ? first && second : first || second;
+        }
+
+        internal void Clear()
+        {
+            distinctValues.Clear();
+            logicalOperator = FilterCompositionLogicalOperator.And;
+            Filter1.Clear();
+            Filter2.Clear();
+        }
+    }
+
+    public class ColumnSortDescriptor : ISortDescriptor, IItemKey
+    {
+        public GridViewColumn Column { get; set; }
+
+        public ListSortDirection SortDirection { get; set; }
+
+        ListSortDirection IItemKey.Direction
+        {
+            get { return SortDirection; }
+        }
+
+        object IItemKey.KeyFor(object item)
+        {
+            return Column == null ? null : Column.GetValueForItem(item);
+        }
+    }
+
+    public class ColumnGroupDescriptor : IItemKey
+    {
+        public GridViewColumn Column { get; set; }
+
+        public ListSortDirection? SortDirection { get; set; }
+
+        ListSortDirection IItemKey.Direction
+        {
+            get { return SortDirection ?? ListSortDirection.Ascending; }
+        }
+
+        object IItemKey.KeyFor(object item)
+        {
+            return Column == null ? null : Column.GetValueForItem(item);
+        }
+    }
+
+    public class GridViewColumnCollection : ObservableCollection<GridViewColumn>
+    {
+        private readonly GridViewDataControl owner;
+
+        internal GridViewColumnCollection(GridViewDataControl owner)
+        {
+            this.owner = owner;
+        }
+
+        public GridViewColumn this[string uniqueName]
+        {
+            get { return this.FirstOrDefault(c => c.UniqueName == uniqueName); }
+        }
+
+        protected override void InsertItem(int index, GridViewColumn item)
+        {
+            item.DataControl = owner;
+            base.InsertItem(index, item);
+        }
+
+        protected override void SetItem(int index, GridViewColumn item)
+        {
+            this[index].DataControl = null;
+            item.DataControl = owner;
+            base.SetItem(index, item);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            this[index].DataControl = null;
+            base.RemoveItem(index);
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (GridViewColumn column in this)
+            {
+                column.DataControl = null;
+            }
+            base.ClearItems();
+        }
+    }
+
+    public class GridViewCellInfo
+    {
+        public GridViewCellInfo(object item, GridViewColumn column)
+        {
+            Item = item;
+            Column = column;
+        }
+
+        public object Item { get; private set; }
+
+        public GridViewColumn Column { get; private set; }
+    }
+
+    public class GridViewCellBase : ContentControl
+    {
+        public GridViewColumn Column { get; internal set; }
+    }
+
+    public class GridViewCell : GridViewCellBase
+    {
+        public GridViewRow ParentRow { get; internal set; }
+
+        public bool CommitEdit()
+        {
+            DependencyObject editor = Content as DependencyObject;
+            GridViewBoundColumnBase column = Column as GridViewBoundColumnBase;
+            BindingExpression expression = editor == null || column == null || column.BindingTarget == null ? null : BindingOperations.GetBindingExpression(editor, column.BindingTarget);
+            if (expression == null)
+            {
+                return true;
+            }
+            object item = ParentRow == null ? DataContext : ParentRow.Item;
+            object oldData = column.GetValueForItem(item);
+            expression.UpdateSource();
+            if (expression.HasError)
+            {
+                return false;
+            }
+            GridViewDataControl grid = this.ParentOfType<GridViewDataControl>() ?? (ParentRow == null ? null : ParentRow.GridViewDataControl);
+            if (grid != null)
+            {
+                grid.OnCellEditEnded(new GridViewCellEditEndedEventArgs(this, GridViewEditAction.Commit, oldData, column.GetValueForItem(item)));
+            }
+            return true;
+        }
+    }
+
+    public class GridViewRowItem : RadRowItem
+    {
+        public object Item
+        {
+            get { return DataContext; }
+        }
+    }
+
+    public class GridViewRow : GridViewRowItem
+    {
+        public GridViewDataControl GridViewDataControl { get; internal set; }
+
+        public bool IsValid
+        {
+            get
+            {
+                INotifyDataErrorInfo notifying = Item as INotifyDataErrorInfo;
+                IDataErrorInfo info = Item as IDataErrorInfo;
+                return !(notifying != null && notifying.HasErrors) && (info == null || string.IsNullOrEmpty(info.Error));
+            }
+        }
+
+        public bool CommitEdit()
+        {
+            return GridViewDataControl == null || GridViewDataControl.CommitRowEdit(this);
+        }
+
+        internal override void OnIsSelectedChanged(bool selected)
+        {
+            if (GridViewDataControl != null)
+            {
+                GridViewDataControl.OnRowSelectionChanged(this, selected);
+            }
+        }
+    }
+
+    public class GridViewVirtualizingPanel : VirtualizingStackPanel
+    {
+    }
+
+    public class GridViewItemContainerGenerator
+    {
+        private readonly Func<object, DependencyObject> lookup;
+
+        internal GridViewItemContainerGenerator(Func<object, DependencyObject> lookup)
+        {
+            this.lookup = lookup;
+        }
+
+        public DependencyObject ContainerFromItem(object item)
+        {
+            return lookup(item);
+        }
+    }
+
+    public class DataControl : Control
+    {
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(object), typeof(DataControl), new PropertyMetadata(null, (d, e) => ((DataControl)d).OnItemsSourceChanged()));
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(DataControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DataControl)d).OnSelectedItemChanged(e.NewValue)));
+
+        private readonly DataItemCollection items;
+
+        public DataControl()
+        {
+            SortDescriptors = new SortDescriptorCollection();
+            GroupDescriptors = new GroupDescriptorCollection();
+            FilterDescriptors = new CompositeFilterDescriptorCollection();
+            items = new DataItemCollection(SortDescriptors, GroupDescriptors, FilterDescriptors);
+        }
+
+        public object ItemsSource
+        {
+            get { return GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
+
+        public DataItemCollection Items
+        {
+            get { return items; }
+        }
+
+        public object SelectedItem
+        {
+            get { return GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
+        }
+
+        public object CurrentItem
+        {
+            get { return items.CurrentItem; }
+        }
+
+        public SortDescriptorCollection SortDescriptors { get; private set; }
+
+        public GroupDescriptorCollection GroupDescriptors { get; private set; }
+
+        public CompositeFilterDescriptorCollection FilterDescriptors { get; private set; }
+
+        public bool IsGrouping
+        {
+            get { return GroupDescriptors.Count > 0; }
+        }
+
+        protected virtual void OnItemsSourceChanged()
+        {
+            items.Source = ItemsSource as IEnumerable;
+        }
+
+        protected virtual void OnSelectedItemChanged(object item)
+        {
+            if (item != null)
+            {
+                items.CurrentItem = item;
+            }
+        }
+    }
+
+    public class BaseItemsControl : DataControl
+    {
+        private readonly Dictionary<object, GridViewRow> rows = new Dictionary<object, GridViewRow>();
+
+        public bool HasItems
+        {
+            get { return Items.Count > 0; }
+        }
+
+        public GridViewItemContainerGenerator ItemContainerGenerator
+        {
+            get { return new GridViewItemContainerGenerator(item => item != null && rows.ContainsKey(item) ? rows[item] : null); }
+        }
+
+        internal GridViewRow RowFor(object item, bool create)
+        {
+            GridViewRow row;
+            if (item == null || !Items.Contains(item))
+            {
+                return null;
+            }
+            if (!rows.TryGetValue(item, out row) && create)
+            {
+                row = new GridViewRow { DataContext = item, GridViewDataControl = this as GridViewDataControl };
+                rows[item] = row;
+            }
+            return row;
+        }
+
+        internal IEnumerable<GridViewRow> Rows
+        {
+            get { return rows.Values; }
+        }
+
+        protected override void OnItemsSourceChanged()
+        {
+            rows.Clear();
+            base.OnItemsSourceChanged();
+        }
+    }
+
+    public class GridViewGroupRow : BaseItemsControl
+    {
+    }
+
+    public class GridViewDataControl : BaseItemsControl
+    {
+        public static readonly DependencyProperty AutoGenerateColumnsProperty = DependencyProperty.Register("AutoGenerateColumns", typeof(bool), typeof(GridViewDataControl), new PropertyMetadata(true));
+        public static readonly DependencyProperty CanUserInsertRowsProperty = DependencyProperty.Register("CanUserInsertRows", typeof(bool), typeof(GridViewDataControl), new PropertyMetadata(true));
+        public static readonly DependencyProperty ShowGroupPanelProperty = DependencyProperty.Register("ShowGroupPanel", typeof(bool), typeof(GridViewDataControl), new PropertyMetadata(true));
+        public static readonly DependencyProperty IsBusyProperty = DependencyProperty.Register("IsBusy", typeof(bool), typeof(GridViewDataControl));
+        public static readonly DependencyProperty RowHeightProperty = DependencyProperty.Register("RowHeight", typeof(double), typeof(GridViewDataControl), new PropertyMetadata(double.NaN));
+        public static readonly DependencyProperty GridLinesVisibilityProperty = DependencyProperty.Register("GridLinesVisibility", typeof(GridLinesVisibility), typeof(GridViewDataControl), new PropertyMetadata(GridLinesVisibility.Both));
+        public static readonly DependencyProperty CurrentColumnProperty = DependencyProperty.Register("CurrentColumn", typeof(GridViewColumn), typeof(GridViewDataControl));
+
+        public GridViewDataControl()
+        {
+            Columns = new GridViewColumnCollection(this);
+            Columns.CollectionChanged += (s, e) => Items.Refresh();
+            CommandBindings.Add(new CommandBinding(RadGridViewCommands.Delete, (s, e) => DeleteSelected(), (s, e) => e.CanExecute = SelectedItem != null || Rows.Any(r => r.IsSelected)));
+            CommandBindings.Add(new CommandBinding(ApplicationCommands.Paste, (s, e) => Paste(Clipboard.GetText()), (s, e) => e.CanExecute = Clipboard.ContainsText()));
+            InputBindings.Add(new KeyBinding(RadGridViewCommands.Delete, Key.Delete, ModifierKeys.None));
+        }
+
+        public event EventHandler<GridViewBeginningEditRoutedEventArgs> BeginningEdit;
+        public event EventHandler<GridViewCellEditEndedEventArgs> CellEditEnded;
+        public event EventHandler<GridViewRowEditEndedEventArgs> RowEditEnded;
+        public event EventHandler<GridViewColumnEventArgs> ColumnDisplayIndexChanged;
+        public event EventHandler<GridViewColumnEventArgs> ColumnReordering;
+        public event EventHandler<ColumnWidthChangedEventArgs> ColumnWidthChanged;
+        public event EventHandler<EventArgs> DataLoaded;
+        public event EventHandler<GridViewDeletingEventArgs> Deleting;
+        public event EventHandler<GridViewDeletedEventArgs> Deleted;
+        public event EventHandler<GridViewDistinctValuesLoadingEventArgs> DistinctValuesLoading;
+        public event EventHandler<GridViewElementExportingEventArgs> ElementExporting;
+        public event EventHandler<GridViewFilteringEventArgs> Filtering;
+        public event EventHandler<GridViewFilterOperatorsLoadingEventArgs> FilterOperatorsLoading;
+        public event EventHandler<RadRoutedEventArgs> Pasted;
+        public event EventHandler<GridViewCellClipboardEventArgs> PastingCellClipboardContent;
+        public event EventHandler<GridViewSortingEventArgs> Sorting;
+
+        public GridViewColumnCollection Columns { get; private set; }
+
+        public GridViewRow RowInEditMode { get; private set; }
+
+        public bool AutoGenerateColumns
+        {
+            get { return (bool)GetValue(AutoGenerateColumnsProperty); }
+            set { SetValue(AutoGenerateColumnsProperty, value); }
+        }
+
+        public bool CanUserInsertRows
+        {
+            get { return (bool)GetValue(CanUserInsertRowsProperty); }
+            set { SetValue(CanUserInsertRowsProperty, value); }
+        }
+
+        public bool ShowGroupPanel
+        {
+            get { return (bool)GetValue(ShowGroupPanelProperty); }
+            set { SetValue(ShowGroupPanelProperty, value); }
+        }
+
+        public bool IsBusy
+        {
+            get { return (bool)GetValue(IsBusyProperty); }
+            set { SetValue(IsBusyProperty, value); }
+        }
+
+        public double RowHeight
+        {
+            get { return (double)GetValue(RowHeightProperty); }
+            set { SetValue(RowHeightProperty, value); }
+        }
+
+        public GridLinesVisibility GridLinesVisibility
+        {
+            get { return (GridLinesVisibility)GetValue(GridLinesVisibilityProperty); }
+            set { SetValue(GridLinesVisibilityProperty, value); }
+        }
+
+        public GridViewColumn CurrentColumn
+        {
+            get { return (GridViewColumn)GetValue(CurrentColumnProperty); }
+            set { SetValue(CurrentColumnProperty, value); }
+        }
+
+        public GridViewRow GetRowForItem(object item)
+        {
+            return RowFor(item, true);
+        }
+
+        public void ScrollIntoViewAsync(object item, Action<FrameworkElement> scrollFinishedCallback)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                GridViewRow row = GetRowForItem(item);
+                if (row != null)
+                {
+                    row.BringIntoView();
+                }
+                if (scrollFinishedCallback != null)
+                {
+                    scrollFinishedCallback(row);
+                }
+            }));
+        }
+
+        public bool BeginInsert()
+        {
+            if (!CanUserInsertRows || !(ItemsSource is IList) || !CommitEdit())
+            {
+                return false;
+            }
+            object item = Items.AddNew();
+            SelectedItem = item;
+            if (!BeginEdit())
+            {
+                Items.CancelNew();
+                return false;
+            }
+            return true;
+        }
+
+        public bool BeginEdit()
+        {
+            object item = Items.CurrentAddItem ?? SelectedItem ?? CurrentItem;
+            GridViewRow row = GetRowForItem(item);
+            if (row == null)
+            {
+                return false;
+            }
+            if (row == RowInEditMode)
+            {
+                return true;
+            }
+            if (!CommitEdit())
+            {
+                return false;
+            }
+            GridViewBeginningEditRoutedEventArgs args = new GridViewBeginningEditRoutedEventArgs(row);
+            BeginningEdit?.Invoke(this, args);
+            if (args.Cancel == true)
+            {
+                return false;
+            }
+            Items.EditItem(item);
+            RowInEditMode = row;
+            return true;
+        }
+
+        public bool CommitEdit()
+        {
+            return RowInEditMode == null || CommitRowEdit(RowInEditMode);
+        }
+
+        public bool CommitRowEdit(GridViewRow row)
+        {
+            if (row == null || row != RowInEditMode)
+            {
+                return false;
+            }
+            object item = row.Item;
+            bool inserted = Items.CurrentAddItem == item;
+            if (inserted)
+            {
+                Items.CommitNew();
+            }
+            else
+            {
+                Items.CommitEdit();
+            }
+            RowInEditMode = null;
+            RowEditEnded?.Invoke(this, new GridViewRowEditEndedEventArgs(item, GridViewEditAction.Commit, inserted));
+            return true;
+        }
+
+        public bool CancelEdit()
+        {
+            GridViewRow row = RowInEditMode;
+            if (row == null)
+            {
+                return false;
+            }
+            bool inserted = Items.CurrentAddItem == row.Item;
+            if (inserted)
+            {
+                Items.CancelNew();
+            }
+            else
+            {
+                Items.CancelEdit();
+            }
+            RowInEditMode = null;
+            RowEditEnded?.Invoke(this, new GridViewRowEditEndedEventArgs(row.Item, GridViewEditAction.Cancel, inserted));
+            return true;
+        }
+
+        public void Export(Stream stream, GridViewExportOptions options)
+        {
+            List<GridViewColumn> columns = Columns.Where(c => c.IsVisible).OrderBy(c => c.DisplayIndex).ToList();
+            List<List<string>> table = new List<List<string>>();
+            if (options.ShowColumnHeaders)
+            {
+                table.Add(columns.Select(c => ExportValue(ExportElement.HeaderCell, c, c.Header, options.Format)).ToList());
+            }
+            foreach (object item in Items)
+            {
+                table.Add(columns.Select(c => ExportValue(ExportElement.Cell, c, c.GetValueForItem(item), options.Format)).ToList());
+            }
+            using (StreamWriter writer = new StreamWriter(stream, options.Encoding ?? Encoding.UTF8, 1024, true))
+            {
+                switch (options.Format)
+                {
+                    case ExportFormat.Csv:
+                        table.ForEach(r => writer.WriteLine(string.Join(",", r.Select(v => v.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0 ? "\"" + v.Replace("\"", "\"\"") + "\"" : v))));
+                        break;
+                    case ExportFormat.Text:
+                        table.ForEach(r => writer.WriteLine(string.Join("\t", r)));
+                        break;
+                    case ExportFormat.ExcelML:
+                        writer.WriteLine("<?xml version=\"1.0\"?><Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\"><Worksheet ss:Name=\"Sheet1\"><Table>");
+                        table.ForEach(r => writer.WriteLine("<Row>" + string.Concat(r.Select(v => "<Cell><Data ss:Type=\"String\">" + WebUtility.HtmlEncode(v) + "</Data></Cell>")) + "</Row>"));
+                        writer.WriteLine("</Table></Worksheet></Workbook>");
+                        break;
+                    default:
+                        writer.WriteLine("<table>");
+                        table.ForEach(r => writer.WriteLine("<tr>" + string.Concat(r.Select(v => "<td>" + WebUtility.HtmlEncode(v) + "</td>")) + "</tr>"));
+                        writer.WriteLine("</table>");
+                        break;
+                }
+            }
+        }
+
+        internal void OnColumnChanged(GridViewColumn column, DependencyPropertyChangedEventArgs? widthChange)
+        {
+            if (widthChange.HasValue)
+            {
+                ColumnWidthChanged?.Invoke(this, new ColumnWidthChangedEventArgs(column, (GridViewLength)widthChange.Value.OldValue, (GridViewLength)widthChange.Value.NewValue));
+            }
+            else
+            {
+                ColumnDisplayIndexChanged?.Invoke(this, new GridViewColumnEventArgs(column));
+            }
+        }
+
+        internal void OnCellEditEnded(GridViewCellEditEndedEventArgs args)
+        {
+            CellEditEnded?.Invoke(this, args);
+        }
+
+        internal void OnColumnFilterChanged(IColumnFilterDescriptor descriptor)
+        {
+            GridViewFilteringEventArgs args = new GridViewFilteringEventArgs(descriptor.Column);
+            Filtering?.Invoke(this, args);
+            if (descriptor.IsActive && !FilterDescriptors.Contains(descriptor))
+            {
+                FilterDescriptors.Add(descriptor);
+            }
+            else if (!descriptor.IsActive && FilterDescriptors.Contains(descriptor))
+            {
+                FilterDescriptors.Remove(descriptor);
+            }
+            else
+            {
+                FilterDescriptors.Touch();
+            }
+        }
+
+        internal void OnRowSelectionChanged(GridViewRow row, bool selected)
+        {
+            if (selected)
+            {
+                SelectedItem = row.Item;
+            }
+            else if (SelectedItem == row.Item)
+            {
+                SelectedItem = Rows.Where(r => r.IsSelected).Select(r => r.Item).FirstOrDefault();
+            }
+        }
+
+        protected override void OnItemsSourceChanged()
+        {
+            RowInEditMode = null;
+            base.OnItemsSourceChanged();
+            DataLoaded?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected override void OnSelectedItemChanged(object item)
+        {
+            base.OnSelectedItemChanged(item);
+            foreach (GridViewRow row in Rows.Where(r => r.IsSelected && r.Item != item).ToList())
+            {
+                row.IsSelected = false;
+            }
+            GridViewRow selectedRow = item == null ? null : RowFor(item, false);
+            if (selectedRow != null)
+            {
+                selectedRow.IsSelected = true;
+            }
+        }
+
+        private string ExportValue(ExportElement element, GridViewColumn column, object value, ExportFormat format)
+        {
+            GridViewElementExportingEventArgs args = new GridViewElementExportingEventArgs(element, column, value, format);
+            ElementExporting?.Invoke(this, args);
+            return args.Cancel || args.Value == null ? string.Empty : Convert.ToString(args.Value, CultureInfo.CurrentCulture);
+        }
+
+        private void DeleteSelected()
+        {
+            List<object> doomed = Rows.Where(r => r.IsSelected).Select(r => r.Item).ToList();
+            if (doomed.Count == 0 && SelectedItem != null)
+            {
+                doomed.Add(SelectedItem);
+            }
+            GridViewDeletingEventArgs args = new GridViewDeletingEventArgs(doomed);
+            Deleting?.Invoke(this, args);
+            if (args.Cancel || doomed.Count == 0)
+            {
+                return;
+            }
+            CancelEdit();
+            doomed.ForEach(Items.Remove);
+            SelectedItem = null;
+            Deleted?.Invoke(this, new GridViewDeletedEventArgs(doomed));
+        }
+
+        private void Paste(string text)
+        {
+            List<GridViewColumn> columns = Columns.Where(c => c.IsVisible).OrderBy(c => c.DisplayIndex).ToList();
+            int firstColumn = Math.Max(0, columns.IndexOf(CurrentColumn));
+            int rowIndex = CurrentItem == null ? Items.Count : Math.Max(0, Items.IndexOf(CurrentItem));
+            foreach (string line in text.TrimEnd('\r', '\n').Split(new[] { "\r\n", "\n" }, StringSplitOptions.None))
+            {
+                object item = rowIndex < Items.Count ? Items[rowIndex] : CanUserInsertRows && ItemsSource is IList ? Items.AddNew() : null;
+                if (item == null)
+                {
+                    break;
+                }
+                string[] values = line.Split('\t');
+                for (int i = 0; i < values.Length && firstColumn + i < columns.Count; i++)
+                {
+                    GridViewCellClipboardEventArgs args = new GridViewCellClipboardEventArgs(new GridViewCellInfo(item, columns[firstColumn + i]), values[i]);
+                    PastingCellClipboardContent?.Invoke(this, args);
+                    if (!args.Cancel)
+                    {
+                        columns[firstColumn + i].SetValueForItem(item, args.Value);
+                    }
+                }
+                Items.CommitNew();
+                rowIndex = Items.IndexOf(item) + 1;
+            }
+            Pasted?.Invoke(this, new RadRoutedEventArgs());
+        }
+    }
+}

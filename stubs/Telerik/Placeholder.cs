@@ -1,1 +1,0 @@
-namespace Telerik.Windows.Controls { public class X {} }
