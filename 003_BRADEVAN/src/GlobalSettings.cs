@@ -478,5 +478,10 @@ namespace BRADEVAN
         }
 
         public byte Weekdays { get; set; }
+
+        public static explicit operator byte(WeekdaySelection selection)
+        {
+            return selection.Weekdays;
+        }
     }
 }

@@ -130,8 +130,7 @@ namespace BRADEVAN
                         }
                     }
                 }
-                // While the database cannot be read, a blank configuration still answers the
-                // version number the error logging asks for.
+                // A blank configuration answers the error logging while the database cannot be read.
                 return configuration ?? new Configuration();
             }
             set => Set(ref configuration, value);
@@ -293,8 +292,8 @@ namespace BRADEVAN
         /// <summary>
         /// Everything a multi-element program can hold, each kind in its own ID band.
         /// </summary>
-        public IEnumerable<IProgramElement> ProgramElements =>
-            Equipment.Cast<IProgramElement>().Concat(TiltSets).Concat(Checklists).Concat(CookingGroups).Concat(CoolingGroups);
+        public List<IProgramElement> ProgramElements =>
+            Equipment.Concat<IProgramElement>(TiltSets).Concat(Checklists).Concat(CookingGroups).Concat(CoolingGroups).ToList();
 
         public Program ProgramBeingEdited { get; set; }
 
@@ -452,7 +451,7 @@ namespace BRADEVAN
         {
             get
             {
-                if (Environment.OSVersion.Version.Major < 10)
+                if (!OperatingSystem.IsWindowsVersionAtLeast(10, 0, 15063))
                     return OLD_WINDOWS_VERSION;
                 if (NoBluetoothRadio)
                     return NO_BT_RADIO;

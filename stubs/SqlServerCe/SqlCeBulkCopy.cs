@@ -36,33 +36,26 @@ namespace ErikEJ.SqlCe
 
         public void WriteToServer(IEnumerable collection)
         {
-            var columns = connection.Columns(DestinationTableName);
-            string identity = columns.Where(c => c.Type.IndexOf("IDENTITY", StringComparison.OrdinalIgnoreCase) >= 0).Select(c => c.Name).FirstOrDefault();
-            string table = DestinationTableName.Trim().Trim('[', ']', '"');
+            var columns = connection.Columns(DestinationTableName)
+                .Where(c => c.Type.IndexOf("IDENTITY", StringComparison.OrdinalIgnoreCase) < 0).Select(c => (c.Name, c.Default)).ToList();
             var plans = new Dictionary<Type, (PropertyInfo[] Properties, SqliteCommand Insert)>();
             try
             {
                 connection.Atomic(() =>
                 {
-                    long seed = identity == null ? 0 : Convert.ToInt64(connection.Scalar(
-                        "SELECT max(coalesce((SELECT Seed FROM " + SqlCeStore.IdentityTable + " WHERE TableName = @p0), 1), coalesce((SELECT max(" + SqlCeStore.Quote(identity) + ") FROM " + SqlCeStore.Quote(table) + ") + 1, 1))", table));
                     long copied = 0;
                     foreach (object item in collection)
                     {
                         (PropertyInfo[] Properties, SqliteCommand Insert) plan;
                         if (!plans.TryGetValue(item.GetType(), out plan))
-                            plans[item.GetType()] = plan = Plan(item.GetType(), columns.Select(c => c.Name).Where(c => c != identity), identity);
+                            plans[item.GetType()] = plan = Plan(item.GetType(), columns);
                         for (int i = 0; i < plan.Properties.Length; i++)
                             plan.Insert.Parameters[i].Value = SqlCeStore.ToStorage(plan.Properties[i].GetValue(item));
-                        if (identity != null)
-                            plan.Insert.Parameters[plan.Properties.Length].Value = seed++;
                         plan.Insert.ExecuteNonQuery();
                         copied++;
                         if (NotifyAfter > 0 && copied % NotifyAfter == 0)
                             RowsCopied?.Invoke(this, new SqlCeRowsCopiedEventArgs(copied));
                     }
-                    if (identity != null)
-                        connection.Exec("INSERT OR REPLACE INTO " + SqlCeStore.IdentityTable + " (TableName, Seed) VALUES (@p0, @p1)", table, seed);
                     return copied;
                 });
             }
@@ -73,25 +66,26 @@ namespace ErikEJ.SqlCe
             }
         }
 
-        (PropertyInfo[], SqliteCommand) Plan(Type type, IEnumerable<string> columns, string identity)
+        (PropertyInfo[], SqliteCommand) Plan(Type type, IEnumerable<(string Name, string Default)> columns)
         {
             PropertyInfo[] all = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.CanRead && p.GetIndexParameters().Length == 0).ToArray();
             var properties = new List<PropertyInfo>();
             var names = new List<string>();
-            foreach (string column in columns)
+            var values = new List<string>();
+            foreach (var column in columns)
             {
-                PropertyInfo property = all.FirstOrDefault(p => p.Name.Equals(column, StringComparison.OrdinalIgnoreCase));
+                PropertyInfo property = all.FirstOrDefault(p => p.Name.Equals(column.Name, StringComparison.OrdinalIgnoreCase));
                 if (property == null)
                     continue;
+                string parameter = "@p" + properties.Count;
                 properties.Add(property);
-                names.Add(SqlCeStore.Quote(column));
+                names.Add(SqlCeStore.Quote(column.Name));
+                values.Add(column.Default == null ? parameter : "coalesce(" + parameter + ", " + column.Default + ")");
             }
-            if (identity != null)
-                names.Add(SqlCeStore.Quote(identity));
             string target = "INSERT INTO " + SqlCeStore.Quote(DestinationTableName);
             SqliteCommand insert = connection.Command(names.Count == 0 ? target + " DEFAULT VALUES"
-                : target + " (" + string.Join(", ", names) + ") VALUES (" + string.Join(", ", names.Select((n, i) => "@p" + i)) + ")");
+                : target + " (" + string.Join(", ", names) + ") VALUES (" + string.Join(", ", values) + ")");
             for (int i = 0; i < names.Count; i++)
                 insert.Parameters.Add(new SqliteParameter("@p" + i, DBNull.Value));
             return (properties.ToArray(), insert);

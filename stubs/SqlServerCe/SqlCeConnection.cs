@@ -31,6 +31,8 @@ namespace System.Data.SqlServerCe
             try
             {
                 Scalar("SELECT count(*) FROM sqlite_master");
+                Scalar("PRAGMA journal_mode = WAL");
+                Exec("PRAGMA synchronous = NORMAL");
                 Exec(SqlCeStore.IdentityDdl);
             }
             catch (SqliteException ex) when ((ex.SqliteErrorCode & 0xFF) == 26 || (ex.SqliteErrorCode & 0xFF) == 11)
@@ -229,7 +231,7 @@ namespace System.Data.SqlServerCe
                 {
                     using (SqliteCommand cmd = source.CreateCommand())
                     {
-                        cmd.CommandText = "SELECT type, name, sql FROM sqlite_master WHERE sql IS NOT NULL AND name NOT LIKE 'sqlite_%' ORDER BY type DESC";
+                        cmd.CommandText = "SELECT type, name, sql FROM sqlite_master WHERE sql IS NOT NULL AND name NOT LIKE 'sqlite_%' ORDER BY type <> 'table'";
                         using (SqliteDataReader r = cmd.ExecuteReader())
                             while (r.Read())
                                 schema.Add((r.GetString(0), r.GetString(1), r.GetString(2)));

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data.SqlTypes;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -47,8 +48,11 @@ namespace System.Data.SqlServerCe
                 case Guid g: return g.ToString();
                 case float f: return (double)f;
                 case char c: return c.ToString();
-                default: return value;
+                case IConvertible _: case byte[] _: return value;
             }
+            MethodInfo cast = value.GetType().GetMethods(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(m =>
+                (m.Name == "op_Explicit" || m.Name == "op_Implicit") && m.ReturnType.IsPrimitive && m.GetParameters()[0].ParameterType == value.GetType());
+            return cast == null ? value : ToStorage(cast.Invoke(null, new[] { value }));
         }
 
         internal static object ToClr(object raw, string declared)
@@ -181,7 +185,6 @@ namespace System.Data.SqlServerCe
         {
             var columns = new List<string>();
             var after = new List<string>();
-            bool identity = false;
             foreach (string def in SplitTopLevel(body))
             {
                 Match key = Regex.Match(def, @"^\s*(?:CONSTRAINT\s+(\S+)\s+)?(?:PRIMARY\s+KEY|UNIQUE)\s*(?:NONCLUSTERED|CLUSTERED)?\s*\((.*)\)\s*$", I);
@@ -192,7 +195,8 @@ namespace System.Data.SqlServerCe
                 }
                 ColumnSpec column = Column(def, false);
                 columns.Add(column.Sql);
-                identity |= column.Identity;
+                if (column.Identity)
+                    after.Add(IdentityTrigger(table, column.Name));
                 if (column.PrimaryKey)
                     after.Add(UniqueIndex("PK_" + Name(table), table, Quote(column.Name)));
             }
@@ -201,10 +205,19 @@ namespace System.Data.SqlServerCe
                 conn.Exec("CREATE TABLE " + Quote(table) + " (" + string.Join(", ", columns) + ")");
                 foreach (string ddl in after)
                     conn.Exec(ddl);
-                if (identity)
-                    conn.Exec("INSERT OR REPLACE INTO " + IdentityTable + " (TableName, Seed) VALUES (@p0, 1)", Name(table));
                 return 0;
             });
+        }
+
+        static string IdentityTrigger(string table, string column)
+        {
+            string t = Quote(table), c = Quote(column), key = "'" + Name(table).Replace("'", "''") + "'";
+            string seed = " WHERE TableName = " + key + ";";
+            return "CREATE TRIGGER " + Quote("__identity_" + Name(table)) + " AFTER INSERT ON " + t + " WHEN NEW." + c + " IS NULL BEGIN"
+                + " INSERT OR IGNORE INTO " + IdentityTable + " (TableName, Seed) VALUES (" + key + ", 1);"
+                + " UPDATE " + IdentityTable + " SET Seed = max(Seed, coalesce((SELECT max(" + c + ") FROM " + t + "), 0) + 1)" + seed
+                + " UPDATE " + t + " SET " + c + " = (SELECT Seed FROM " + IdentityTable + seed.TrimEnd(';') + ") WHERE rowid = NEW.rowid;"
+                + " UPDATE " + IdentityTable + " SET Seed = Seed + 1" + seed + " END";
         }
 
         static int AlterColumn(SqlCeConnection conn, string table, string definition)
@@ -221,7 +234,7 @@ namespace System.Data.SqlServerCe
             string temp = Quote("__rebuild_" + Name(table));
             return conn.Atomic(() =>
             {
-                var indexes = new SqlCeDataReader(conn.Command("SELECT sql FROM sqlite_master WHERE type = 'index' AND tbl_name = @p0 COLLATE NOCASE AND sql IS NOT NULL", Name(table)), false).Rows;
+                var indexes = new SqlCeDataReader(conn.Command("SELECT sql FROM sqlite_master WHERE type IN ('index', 'trigger') AND tbl_name = @p0 COLLATE NOCASE AND sql IS NOT NULL", Name(table)), false).Rows;
                 conn.Exec("CREATE TABLE " + temp + " (" + string.Join(", ", defs) + ")");
                 conn.Exec("INSERT INTO " + temp + " (rowid, " + names + ") SELECT rowid, " + names + " FROM " + Quote(table));
                 conn.Exec("DROP TABLE " + Quote(table));
@@ -252,7 +265,7 @@ namespace System.Data.SqlServerCe
                 Identity = Regex.IsMatch(rest, @"\bIDENTITY\b", I),
                 PrimaryKey = Regex.IsMatch(rest, @"\bPRIMARY\s+KEY\b", I)
             };
-            rest = Regex.Replace(rest, @"\bIDENTITY\b\s*(\(\s*\d+\s*,\s*\d+\s*\))?|\bPRIMARY\s+KEY\b", "", I);
+            rest = Regex.Replace(rest, @"\bIDENTITY\b\s*(\(\s*\d+\s*,\s*\d+\s*\))?|\bPRIMARY\s+KEY\b" + (spec.Identity ? @"|\bNOT\s+NULL\b" : ""), "", I);
             rest = Regex.Replace(rest, @"\bDEFAULT\s*(\((?:[^()]|\([^()]*\))*\)|'(?:[^']|'')*'|[^\s,]+)", d => "DEFAULT " + Default(d.Groups[1].Value, type, adding), I);
             spec.Sql = Quote(spec.Name) + " " + type + (spec.Identity ? " IDENTITY" : "") + rest;
             return spec;
