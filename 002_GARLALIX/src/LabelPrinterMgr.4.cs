@@ -6,10 +6,8 @@ using Telerik.Windows.Data;
 using System.Windows.Controls;
 using BRADEVAN;
 using BRIREREX;
-using System.ServiceModel;
 using Newtonsoft.Json;
 using NLog;
-using ImageMagick;
 
 namespace GARLALIX
 {

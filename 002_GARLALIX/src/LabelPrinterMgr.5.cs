@@ -4,8 +4,6 @@ using System.IO.Ports;
 using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Controls;
-using TT.I18N;
-using PrintEngines;
 
 namespace GARLALIX
 {

@@ -2,15 +2,11 @@ using System;
 using System.Text;
 using TTConsts;
 using System.Windows.Controls;
-using Telerik.Windows.Media.Imaging;
 using System.Printing;
 using System.Windows.Xps.Packaging;
 using System.Windows;
-using TTRecords;
-using TTGlobal.Controllers;
 using System.Windows.Controls.Primitives;
-using TTUtility;
-using TTEnums;
+using BRADEVAN;
 
 namespace GARLALIX
 {

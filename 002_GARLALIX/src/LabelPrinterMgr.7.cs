@@ -2,9 +2,7 @@ using System;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using TelerikHelper;
 using BRADEVAN;
-using TTUtils;
 
 namespace GARLALIX
 {

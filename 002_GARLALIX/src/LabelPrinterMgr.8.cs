@@ -5,7 +5,6 @@ namespace GARLALIX
     using System.Windows;
     using Telerik.Windows.Controls;
     using BRADEVAN;
-    using GARLALIX.Common;
     internal partial class LabelPrinterMgr
     {
         /// <summary>

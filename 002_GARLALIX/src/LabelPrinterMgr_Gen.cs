@@ -597,9 +597,9 @@ namespace GARLALIX
 					sum += AdWidth.Width[c];
 				}
 			}
-			else if (font.code == CONST.FONT_ATB.code)
+			else if (font.code == CONST.FONT_ATB40B.code)
 			{
-				if (font.size == CONST.FONT_ATB40.size)
+				if (font.size == CONST.FONT_ATB40B.size)
 				{
 					foreach (char c in str)
 					{
@@ -618,7 +618,7 @@ namespace GARLALIX
 					sum -= str.Length - 1;      // print looks 1 dot space little larger than the added up dot data
 				}
 			}
-			else if (font.code == CONST.FONT_ATD.code)
+			else if (font.code == CONST.FONT_ATD22.code)
 			{
 				if (font.size == CONST.FONT_ATD2529.size)
 				{
@@ -661,7 +661,7 @@ namespace GARLALIX
 					sum -= str.Length - 1;      // print looks 1 dot space little larger than the added up dot data
 				}
 			}
-			else if (font.code == CONST.FONT_ATC.code)
+			else if (font.code == CONST.FONT_ATC22.code)
 			{
 				if (font.size == CONST.FONT_ATC22.size)
 				{
@@ -689,7 +689,7 @@ namespace GARLALIX
 					sum -= str.Length - 1;      // print looks 1 dot space little larger than the added up dot data
 				}
 			}
-			else if (font.code == CONST.FONT_ATA.code)                      // this really isn't proportional like ATC & ATD are AFAICT
+			else if (font.code == CONST.FONT_ATA18.code)                      // this really isn't proportional like ATC & ATD are AFAICT
 			{
 				foreach (char c in str)
 				{
@@ -742,9 +742,9 @@ namespace GARLALIX
 		{
 			// Only the pairs listed below have an adjustment. Any other pair returns 0.
 			int lineAdj = 0;
-			if (fromFont.code == CONST.FONT_ATD.code && fromFont.size == "22,22")
+			if (fromFont.code == CONST.FONT_ATD22.code && fromFont.size == "22,22")
 			{
-				if (toFont.code == CONST.FONT_ATD.code && toFont.size == "22,22")
+				if (toFont.code == CONST.FONT_ATD22.code && toFont.size == "22,22")
 				{
 					lineAdj = 1;
 				}

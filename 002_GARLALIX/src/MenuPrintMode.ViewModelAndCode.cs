@@ -11,7 +11,6 @@ using System.Windows.Input;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.AutoSuggestBox;
 using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Controls.TreeListView;
 using BRADEVAN;
 
 namespace GARLALIX

@@ -18,6 +18,18 @@ namespace GARLALIX
             // Swipe start is flagged so the touch-up that ends a swipe is not taken as a tap on an
             // item.
             TouchManager.AddSwipeStartedEventHandler(ItemListBox, OnItemSwipeStarted, false);
+
+            // The search box reports its text changes and closed suggestion lists to the view
+            // model's commands; the quantity box and the view model keep each other's value.
+            SearchBox.TextChanged += (s, e) => viewModel.TextChangedCommand.Execute(e);
+            SearchBox.DropDownClosed += (s, e) => viewModel.QuerySubmittedCommand.Execute(null);
+            nudPrnQuantity.Value = viewModel.PrintQuantity ?? 1;
+            nudPrnQuantity.ValueChanged += (s, e) => viewModel.PrintQuantity = (int)e.NewValue;
+            viewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "PrintQuantity")
+                    nudPrnQuantity.Value = viewModel.PrintQuantity ?? 1;
+            };
         }
 
         private void OnItemSwipeStarted(object sender, Telerik.Windows.Input.Touch.TouchEventArgs args)

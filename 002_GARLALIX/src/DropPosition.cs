@@ -1,0 +1,8 @@
+namespace GARLALIX
+{
+    public enum DropPosition
+    {
+        Before,
+        After
+    }
+}

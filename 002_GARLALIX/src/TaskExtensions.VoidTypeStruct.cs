@@ -1,0 +1,9 @@
+namespace GARLALIX
+{
+    public static partial class TaskExtensions
+    {
+        private struct VoidTypeStruct
+        {
+        }
+    }
+}
