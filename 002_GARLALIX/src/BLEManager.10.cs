@@ -10,7 +10,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
-using Windows.Storage.Streams;
+using Buffer = System.Buffer;
 
 namespace GARLALIX
 {
@@ -647,7 +647,7 @@ namespace GARLALIX
         /// Sends only users marked IsCurrent, between a CMD_LOAD_USERS handshake and CMD_END_USERS.
         /// Each of those commands and every user record must be ACKed.
         /// </summary>
-        public async Task<bool> LoadUsers(GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer)
+        public async Task<bool> LoadUsers(GattCharacteristic writeCharacteristic = null, ConcurrentQueue<byte> readBuffer = null)
         {
             parentWindow.Dispatcher.Invoke(() =>
             {

@@ -15,10 +15,6 @@ using Telerik.Windows.Controls.GridView;
 namespace GARLALIX {
     public partial class BLEManager
     {
-        private static Window parentWindow;
-
-        public List<IProgram> CalendarPrograms { get; set; }
-
         public bool PurgeOldData() {
             bool status = true;
             DateTime purgeBegin = Repository.Instance.Configuration.OldestRecordDate;

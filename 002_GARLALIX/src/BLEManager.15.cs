@@ -21,7 +21,7 @@ namespace GARLALIX
         /// over every paired unit to download dirty data, or a Bluetooth re-check when the radio is
         /// off.
         /// </summary>
-        private async Task CommPing()
+        internal async Task CommPing()
         {
             await KeepRadioAlive(); // In case restarted prev. iteration
             // Backup runs only when no edits are unsaved, no import is running and every receive

@@ -104,7 +104,7 @@ namespace GARLALIX
             {
                 // Only one connection per serial number is kept; an old entry is removed and
                 // disposed before the new one is added.
-                connectedDevice = MainWindow.ConnectedDevices.FirstOrDefault(s => s.TTSerialNum == device.SerNum);
+                connectedDevice = MainWindow.ConnectedDevices.FirstOrDefault(s => s.TTSerialNum == device.TTSerialNum);
                 if (connectedDevice != null)
                 {
                     MainWindow.ConnectedDevices.Remove(connectedDevice);

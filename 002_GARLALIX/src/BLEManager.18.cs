@@ -8,6 +8,7 @@ using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using Windows.Devices.Enumeration;
 using Windows.Security.Cryptography;
 using Windows.Storage.Streams;
+using Buffer = System.Buffer;
 using BRADEVAN;
 using BRADEVAN.BluetoothLE;
 
@@ -209,7 +210,7 @@ namespace GARLALIX
         #endregion V7WriteFoodPacket
 
         #region UtilityAndMisc
-        private async Task<bool> SendBareBytes(byte[] data, GattCharacteristic writeCharacteristic)
+        private async Task<bool> SendBareBytes(byte[] data, GattCharacteristic writeCharacteristic = null)
         {
             IBuffer buffer = CryptographicBuffer.CreateFromByteArray(data);
             try

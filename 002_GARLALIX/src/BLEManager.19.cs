@@ -34,7 +34,7 @@ namespace GARLALIX
             bool packetAck = true;
             if (device != null)
             {
-                currentConnectedDevice = MainWindow.ConnectedDevices.FirstOrDefault(d => d.Device.BluetoothDeviceId == device.Id);
+                currentConnectedDevice = MainWindow.ConnectedDevices.FirstOrDefault(d => d.Device.BluetoothDeviceId.Id == device.Id);
 
                 if (currentConnectedDevice != null)
                 {

@@ -13,7 +13,6 @@ using System.Windows.Interactivity;
 using System.Net.Http;
 using Telerik.Windows.Controls.GridView;
 using BRADEVAN.BluetoothLE;
-using static VELTADORComponents.NativeMethods;
 using System.Threading;
 using NLog;
 
@@ -118,7 +117,7 @@ namespace GARLALIX
 		/// it. The payload is 7 bytes: year-2000, month, day, day of week (Sunday = 0), hour,
 		/// minute, second.
 		/// </summary>
-		public async Task<bool> SetDateTime(GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer, uint timeout = READ_TIMEOUT_LONG)
+		public async Task<bool> SetDateTime(GattCharacteristic writeCharacteristic = null, ConcurrentQueue<byte> readBuffer = null, uint timeout = READ_TIMEOUT_LONG)
 		{
 			byte[] cmdCodeSequence = new byte[1] { CMD_SET_DATE_TIME };
 
@@ -218,7 +217,7 @@ namespace GARLALIX
 		/// version (4 bytes), last calibration date (3), name length (1), name (that many bytes),
 		/// probe type (1). A final ACK ends the exchange.
 		/// </summary>
-		public async Task<bool> GetUnitProperties(GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer, uint timeout = READ_TIMEOUT_LONG)
+		public async Task<bool> GetUnitProperties(GattCharacteristic writeCharacteristic = null, ConcurrentQueue<byte> readBuffer = null, uint timeout = READ_TIMEOUT_LONG)
 		{
 			bool status = false;
 
@@ -380,7 +379,7 @@ namespace GARLALIX
 		/// returns true only when the firmware is current and the unit is paired to this PC. After
 		/// an update attempt it returns false so the connection is set up again.
 		/// </summary>
-		public async Task<bool> IsFirmwareOk(GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer)
+		public async Task<bool> IsFirmwareOk(GattCharacteristic writeCharacteristic = null, ConcurrentQueue<byte> readBuffer = null)
 		{
 			errorDetail = "";
 			bool status;
@@ -809,7 +808,7 @@ namespace GARLALIX
 		/// write-only station with data pending, or a failure prevents an update. The three flags
 		/// tell IsFirmwareOk which case happened.
 		/// </summary>
-		public async Task<bool> IsDLPossible(GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer)
+		public async Task<bool> IsDLPossible(GattCharacteristic writeCharacteristic = null, ConcurrentQueue<byte> readBuffer = null)
 		{
 			errorDetail = "";
 
@@ -910,7 +909,7 @@ namespace GARLALIX
 		/// stale bytes are thrown away. Each single byte read waits 300 ms in the first phase and
 		/// 150 ms in the second.
 		/// </summary>
-		public async Task<bool> IsCommSynced(byte commType, GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer)
+		public async Task<bool> IsCommSynced(byte commType, GattCharacteristic writeCharacteristic = null, ConcurrentQueue<byte> readBuffer = null)
 		{
 			bool status = false;
 			byte[] cmdCodeSequence = new byte[1] { commType };

@@ -77,7 +77,7 @@ namespace GARLALIX
       return totalBytesToProcess;
     }
 
-    public async Task EndCommSessOk(GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer)
+    public async Task EndCommSessOk(GattCharacteristic writeCharacteristic = null, ConcurrentQueue<byte> readBuffer = null)
     {
       byte[] cmdCodeSequence = { CMD_END_COMM_SESS_OK };
 		  if (!await WritePacket(cmdCodeSequence, writeCharacteristic)) 
@@ -108,7 +108,7 @@ namespace GARLALIX
     /// Any positive count makes it return false and leaves a readable summary in msgSummary. Send
     /// and read failures also return false, with an empty summary.
     /// </summary>
-    public async Task<bool> IsSessStatusOk(GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer)
+    public async Task<bool> IsSessStatusOk(GattCharacteristic writeCharacteristic = null, ConcurrentQueue<byte> readBuffer = null)
     {
       bool status = false;
       byte[] cmdCodeSequence = { CMD_GET_SESS_STATUS };
@@ -175,7 +175,7 @@ namespace GARLALIX
       return status;
     }
 
-    public async Task NotifyWhenSessOk(GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer)
+    public async Task NotifyWhenSessOk(GattCharacteristic writeCharacteristic = null, ConcurrentQueue<byte> readBuffer = null)
     {
       byte[] cmdCodeSequence = { CMD_NOTIFY_SESS_OK };
 		  if (!await WritePacket(cmdCodeSequence, writeCharacteristic)) 
@@ -194,7 +194,7 @@ namespace GARLALIX
     /// zero-length call. It stops at the first failed chunk and returns false, so earlier chunks
     /// may already have been sent.
     /// </summary>
-    public async Task<bool> WritePacket(byte[] txPacket, GattCharacteristic writeCharacteristic)
+    public async Task<bool> WritePacket(byte[] txPacket, GattCharacteristic writeCharacteristic = null)
     {
       byte[] nextPacket = new byte[txPacket.Length];
       int bytesRemaining = txPacket.Length;

@@ -534,7 +534,7 @@ namespace GARLALIX
                     // Duplicate-key failures are recognised by the exception text. The batch is
                     // then exported to a timestamped CSV under Archived_Data so the received data
                     // is kept.
-                    if (e.ToString().StartsWith("A duplicate value"))
+                    if (e.Message.StartsWith("A duplicate value"))
                     {
                         duplicateDataException = true;
                         // The grid and export run on the UI thread, because RadGridView is a WPF
@@ -634,7 +634,7 @@ namespace GARLALIX
         #endregion
         #region Write Config Routines
 
-        public async Task<bool> LoadConfig(GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer)
+        public async Task<bool> LoadConfig(GattCharacteristic writeCharacteristic = null, ConcurrentQueue<byte> readBuffer = null)
         {
             bool retVal = false;
             byte[] buff;

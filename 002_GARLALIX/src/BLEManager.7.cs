@@ -346,7 +346,7 @@ namespace GARLALIX
                     return false;
                 }
 
-                this.parentWindow.Dispatcher.Invoke(() =>
+                parentWindow.Dispatcher.Invoke(() =>
                 {
                     // Progress is integer percent. For example, the 3rd of 4 programs gives 300/4
                     // = 75.
@@ -366,7 +366,7 @@ namespace GARLALIX
 
             // Special Programs (use dataBuff)
 
-            this.parentWindow.Dispatcher.Invoke(() =>
+            parentWindow.Dispatcher.Invoke(() =>
             {
                 this.statusWindow.Percent = 0;
             });
@@ -433,7 +433,7 @@ namespace GARLALIX
                     return false;
                 }
 
-                this.parentWindow.Dispatcher.Invoke(() =>
+                parentWindow.Dispatcher.Invoke(() =>
                 {
                     this.statusWindow.Percent = ((((ushort)i) * 100) / ProgSpecialCnt);
                 });
@@ -460,7 +460,7 @@ namespace GARLALIX
             if (programCount <= 0)
                 return true;
 
-            this.parentWindow.Dispatcher.Invoke(() =>
+            parentWindow.Dispatcher.Invoke(() =>
             {
                 this.statusWindow.Status = "Downloading Holding Groups";
                 this.statusWindow.Percent = 0;
@@ -607,7 +607,7 @@ namespace GARLALIX
                             return false;
                         }
 
-                        this.parentWindow.Dispatcher.Invoke(() =>
+                        parentWindow.Dispatcher.Invoke(() =>
                         {
                             this.statusWindow.Percent = ((++statusCounter) * 100) / equipmentCount;
                         });
@@ -623,7 +623,7 @@ namespace GARLALIX
                 }
             }
 
-            this.parentWindow.Dispatcher.Invoke(() =>
+            parentWindow.Dispatcher.Invoke(() =>
             {
                 this.statusWindow.Percent = 100;
             });
@@ -658,7 +658,7 @@ namespace GARLALIX
                 return false;
             }
 
-            this.parentWindow.Dispatcher.Invoke(() =>
+            parentWindow.Dispatcher.Invoke(() =>
             {
                 this.statusWindow.Status = "Downloading TILT Groups";
                 this.statusWindow.Percent = 0;
@@ -773,7 +773,7 @@ namespace GARLALIX
                             return false;
                         }
 
-                        this.parentWindow.Dispatcher.Invoke(() =>
+                        parentWindow.Dispatcher.Invoke(() =>
                         {
                             this.statusWindow.Percent = ((++statusCounter) * 100) / tiltCount;
                         });
@@ -789,7 +789,7 @@ namespace GARLALIX
                 }
             }
 
-            this.parentWindow.Dispatcher.Invoke(() =>
+            parentWindow.Dispatcher.Invoke(() =>
             {
                 this.statusWindow.Percent = 100;
             });

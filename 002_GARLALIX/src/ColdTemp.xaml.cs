@@ -174,7 +174,7 @@ namespace GARLALIX
 				// The clipboard is cleared only when a selection exists, so a null selection keeps
 				// the earlier contents.
 				calProgramClipboard.Clear();
-				calProgramClipboard.AddRange(selectedItems);
+				calProgramClipboard.AddRange(selectedItems.OfType<CalendarProgram>());
 			}
 		}
 		private void MnuItmCopyDay_Click(object sender, RadRoutedEventArgs e)

@@ -1,27 +1,29 @@
 using System.Collections.Generic;
+using System.IO;
+using BRADEVAN;
 
 namespace GARLALIX
 {
     /// <summary>
-    /// Lookup of byte arrays by version string such as "7.0.16".
+    /// Lookup of firmware images by version string such as "7.0.16"; each image is read from the
+    /// Firmware folder of the data folder.
     /// </summary>
     class HexStore
     {
-        public static Dictionary<string, byte[]> Keys = new Dictionary<string, byte[]>()
+        public static Dictionary<string, string> Keys = new Dictionary<string, string>()
         {
-            { "7.0.16", null }
+            { "7.0.16", "TT_7.0.16.bin" }
         };
 
-        public byte[] arr7_0_16;
-
         /// <summary>
-        /// Returns null both for an unknown id and for an id mapped to null.
+        /// Returns null both for an unknown id and for an image that is not installed.
         /// </summary>
         public byte[] GetArray(string id)
         {
-            if (Keys.ContainsKey(id))
-                return Keys[id];
-            return null;
+            if (!Keys.ContainsKey(id))
+                return null;
+            string path = Path.Combine(Repository.DataFolder, "Firmware", Keys[id]);
+            return File.Exists(path) ? File.ReadAllBytes(path) : null;
         }
     }
 }

@@ -22,8 +22,7 @@ namespace GARLALIX
 
         public void Reset()
         {
-            // Each Reset adds another PreProcessInput handler, and none is ever removed, so
-            // handlers pile up across resets.
+            InputManager.Current.PreProcessInput -= OnActivity;
             InputManager.Current.PreProcessInput += OnActivity;
             _activityTimer.Stop();
             // Read on every Reset, so a changed log-off setting takes effect at the next reset.
@@ -34,9 +33,6 @@ namespace GARLALIX
         private void OnInactivity(object sender, EventArgs e)
         {
             _activityTimer.Stop();
-            // Unhooking Tick here means a later Reset restarts the timer, but it will not raise
-            // IsIdle again.
-            _activityTimer.Tick -= OnInactivity;
             IsIdle?.Invoke(this, new EventArgs());
         }
 
@@ -64,6 +60,7 @@ namespace GARLALIX
 
         public void Dispose()
         {
+            InputManager.Current.PreProcessInput -= OnActivity;
             _activityTimer.Stop();
             _activityTimer.Tick -= OnInactivity;
             _activityTimer = null;

@@ -115,6 +115,19 @@ namespace GARLALIX
             {
                 return;
             }
+            var imageUrl = ChooseImage();
+            if (imageUrl != null)
+            {
+                item.ImageUrl = imageUrl;
+                FormIsDirty = true;
+            }
+        }
+        /// <summary>
+        /// Lets the user pick an image and returns its file name in the image folder, or null when
+        /// no image was taken.
+        /// </summary>
+        internal static string ChooseImage()
+        {
             App.EnsureValidImageDir();
             var imgFilePath = App.ImageDirPath;
             var dlg = new Microsoft.Win32.OpenFileDialog()
@@ -159,7 +172,7 @@ namespace GARLALIX
                         if (destinationPath.Length > 255)
                         {
                             MyMessageBox.Show("The filename for the image you selected is too long. Try shortening its name and try again.", "Invalid File");
-                            return;
+                            return null;
                         }
                         // The false argument makes the copy throw rather than replace a file. That
                         // cannot happen here, because the loop above has already picked a name
@@ -170,8 +183,7 @@ namespace GARLALIX
                     // path separator after the folder path. This works because destinationPath is
                     // always in imgFilePath at this point, either copied there or already found
                     // there.
-                    item.ImageUrl = destinationPath.Remove(0, imgFilePath.Length + 1);
-                    FormIsDirty = true;
+                    return destinationPath.Remove(0, imgFilePath.Length + 1);
                 }
                 else
                 {
@@ -179,45 +191,7 @@ namespace GARLALIX
                     {
                         try
                         {
-                            var image = new MagickImage(inputFilePath);
-                            // The image is resized only when both sides are over 300. An image
-                            // with one side at or under 300 goes straight to the center crop.
-                            if (origWidth > MAX_IMG_WIDTH && origHeight > MAX_IMG_HEIGHT)
-                            {
-                                int newWidth, newHeight;
-                                // The ratio is kept as a decimal so that rounding happens once, on
-                                // the final pixel count.
-                                var imgRatio = (decimal)origWidth / origHeight;
-                                // The shorter side is scaled to exactly 300 so that the center
-                                // crop below can take a full 300x300. For example, 1200x800 has
-                                // ratio 1.5, so height becomes 300 and width becomes 450.
-                                if (origWidth > origHeight) //landscape
-                                {
-                                    newHeight = MAX_IMG_HEIGHT;
-                                    newWidth = (int)Math.Round(newHeight * imgRatio);
-                                }
-                                else //portrait
-                                {
-                                    newWidth = MAX_IMG_WIDTH;
-                                    newHeight = (int)Math.Round(newWidth / imgRatio);
-                                }
-                                var size = new MagickGeometry(newWidth, newHeight);
-                                image.Resize(size);
-                            }
-                            //Get center of image & the middle of the label
-                            MagickGeometry cropBounds = new MagickGeometry(MAX_IMG_WIDTH, MAX_IMG_HEIGHT);
-                            image.Crop(cropBounds, Gravity.Center);
-                            // RePage clears the canvas offset that the crop leaves behind, so the
-                            // written file starts at 0,0.
-                            image.RePage();
-
-                            // The output is always written as JPEG with a "_Crop" suffix, whatever
-                            // the source format. An existing file with the same name is written
-                            // over, and the original file is left untouched.
-                            var filename = System.IO.Path.GetFileNameWithoutExtension(inFileInfo.Name) + "_Crop.jpg";
-                            image.Write(System.IO.Path.Combine(imgFilePath, filename));
-                            item.ImageUrl = filename;
-                            FormIsDirty = true;
+                            return CropImage(inputFilePath, imgFilePath, origWidth, origHeight);
                         }
                         catch (Exception ex)
                         {
@@ -227,12 +201,58 @@ namespace GARLALIX
                     }
                 }
             }
+            return null;
+        }
+        /// <summary>
+        /// Crops the image to 300x300 around its center, scaling it first when both sides are
+        /// larger, and writes it to the image folder as JPEG; returns the new file name.
+        /// </summary>
+        internal static string CropImage(string inputFilePath, string imgFilePath, int origWidth, int origHeight)
+        {
+            var image = new MagickImage(inputFilePath);
+            // The image is resized only when both sides are over 300. An image
+            // with one side at or under 300 goes straight to the center crop.
+            if (origWidth > MAX_IMG_WIDTH && origHeight > MAX_IMG_HEIGHT)
+            {
+                int newWidth, newHeight;
+                // The ratio is kept as a decimal so that rounding happens once, on
+                // the final pixel count.
+                var imgRatio = (decimal)origWidth / origHeight;
+                // The shorter side is scaled to exactly 300 so that the center
+                // crop below can take a full 300x300. For example, 1200x800 has
+                // ratio 1.5, so height becomes 300 and width becomes 450.
+                if (origWidth > origHeight) //landscape
+                {
+                    newHeight = MAX_IMG_HEIGHT;
+                    newWidth = (int)Math.Round(newHeight * imgRatio);
+                }
+                else //portrait
+                {
+                    newWidth = MAX_IMG_WIDTH;
+                    newHeight = (int)Math.Round(newWidth / imgRatio);
+                }
+                var size = new MagickGeometry((uint)newWidth, (uint)newHeight);
+                image.Resize(size);
+            }
+            //Get center of image & the middle of the label
+            MagickGeometry cropBounds = new MagickGeometry(MAX_IMG_WIDTH, MAX_IMG_HEIGHT);
+            image.Crop(cropBounds, Gravity.Center);
+            // ResetPage clears the canvas offset that the crop leaves behind, so the
+            // written file starts at 0,0.
+            image.ResetPage();
+
+            // The output is always written as JPEG with a "_Crop" suffix, whatever
+            // the source format. An existing file with the same name is written
+            // over, and the original file is left untouched.
+            var filename = System.IO.Path.GetFileNameWithoutExtension(inputFilePath) + "_Crop.jpg";
+            image.Write(System.IO.Path.Combine(imgFilePath, filename));
+            return filename;
         }
         /// <summary>
         /// Returns the pixel size through the out parameters even when the check fails, because the
         /// resize path needs origWidth and origHeight.
         /// </summary>
-        private bool IsImageAcceptableSize(string fileName, out int imgWidth, out int imgHeight)
+        private static bool IsImageAcceptableSize(string fileName, out int imgWidth, out int imgHeight)
         {
             using (var file = System.IO.File.OpenRead(fileName))
             {
@@ -588,7 +608,7 @@ namespace GARLALIX
             }
             //write to log file
             var itemName = Repository.Instance.Items.FirstOrDefault(itm => itm.SmallID == idToDelete).Name;
-            App.Logger.Log(LogLevel.Trace, "The following item was deleted from the Prep-Pal® app by " + Repository.Instance.LoggedInUser.Name + ": " + itemName);
+            App.Logger.Log(LogLevel.Trace, "The following item was deleted from the Prep-Pal® app by " + Repository.Instance.LoggedInUser?.Name + ": " + itemName);
             return true;
         }
         public void RemoveFromCategories(object param)

@@ -12,10 +12,6 @@ using System.Windows.Media;
 
 using Telerik.Windows;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Input;
-
-using TTUtils;
-using TT.Extensions;
 
 using BRADEVAN;
 

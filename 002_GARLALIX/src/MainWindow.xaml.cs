@@ -56,6 +56,9 @@ namespace GARLALIX
                 NavigateToCurrentPage();
             }
             ShowLoggedInUser();
+            StartReportTimer();
+            StartImportTimer();
+            StartBluetooth();
         }
 
         private void Window_ContentRendered(object sender, EventArgs e)
@@ -84,7 +87,7 @@ namespace GARLALIX
 
         private void NavigateToCurrentPage()
         {
-            PageFrame.Navigate(new Uri(Repository.Instance.CurrentPage.Replace('\\', '/'), UriKind.Relative));
+            PageFrame.Navigate(new Uri("TT;component/" + Repository.Instance.CurrentPage.Replace('\\', '/'), UriKind.Relative));
         }
 
         private void ShowLoggedInUser()
@@ -107,6 +110,7 @@ namespace GARLALIX
             if (idleMonitor != null)
             {
                 idleMonitor.IsIdle -= IdleMonitor_IsIdle;
+                idleMonitor.Dispose();
                 idleMonitor = null;
             }
         }
@@ -116,6 +120,16 @@ namespace GARLALIX
             Login2 login = new Login2 { Owner = this };
             login.ShowDialog();
             Repository.Instance.IsLoggingInOut = false;
+        }
+
+        private void btnPage_Click(object sender, RoutedEventArgs e)
+        {
+            Repository.Instance.CurrentPage = (string)((FrameworkElement)sender).Tag;
+        }
+
+        private void btnHq_Click(object sender, RoutedEventArgs e)
+        {
+            new HqWnd { Owner = this }.ShowDialog();
         }
 
         private void btnLogOut_Click(object sender, RoutedEventArgs e)

@@ -120,6 +120,7 @@ namespace GARLALIX
         {
             bool retval = false;
             var filePath = Path.Combine(App.EnsureValidTempDir().FullName, "settings.zip");
+            File.Delete(filePath);
             if (SerializeToFile(filePath, true))
             {
                 retval = await HQManagerHelper.SendNewSettings(grp.StoreGroupID, grp.AccountID, filePath, Path.GetFileName(grp.SettingsFile));
@@ -377,7 +378,7 @@ namespace GARLALIX
                             if (entry.FullName.EndsWith(".pt7", StringComparison.OrdinalIgnoreCase))
                             {
                                 var tempFilePath = Path.Combine(App.TempDirPath, entry.Name);
-                                entry.ExtractToFile(tempFilePath);
+                                entry.ExtractToFile(tempFilePath, true);
                                 var tempFile = new FileInfo(tempFilePath);
 
                                 using (Stream fStream = tempFile.OpenRead())
@@ -687,7 +688,7 @@ namespace GARLALIX
                         }
                     }
 
-                    reportTemplates.Insert(0, new DBReadyReportTemplate(new ReportTemplate(adminSettings, supervisorView: true)));
+                    reportTemplates.Insert(0, new DBReadyReportTemplate(new ReportTemplate(adminSettings, isAdminSettings: true)));
                     template = reportTemplates[0];
                     template.Name = "Supervisor View";
                     template.BaseTypeID = 1;
@@ -710,7 +711,7 @@ namespace GARLALIX
                         template.AutoEmail = true;
                     }
 
-                    reportTemplates.Insert(0, new DBReadyReportTemplate(new ReportTemplate(userSettings, supervisorView: false)));
+                    reportTemplates.Insert(0, new DBReadyReportTemplate(new ReportTemplate(userSettings, isAdminSettings: false)));
                     template = reportTemplates[0];
                     template.Name = "Report View";
                     if (Repository.Instance.Configuration.IsSubway)

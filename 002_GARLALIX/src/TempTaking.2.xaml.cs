@@ -580,7 +580,7 @@ namespace GARLALIX
             foreach (FoodItem item in e.Items)
             {
                 // Choosing Cancel for any Prep-Pal item cancels the whole delete.
-                if (Repository.Instance.GlobalSettings.PrepPalEnabled && item.LabelType > PrepPalLabelType.NoPrepPal
+                if (Repository.Instance.GlobalSettings.PrepPalEnabled && item.LabelType > LabelTemplateType.None
                     && MyMessageBox.Show("Deleting this item will also remove it from the Prep-Pal® app. Are you sure you wish to proceed?", "Important", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation) == MessageBoxResult.Cancel)
                 {
                     e.Cancel = true;

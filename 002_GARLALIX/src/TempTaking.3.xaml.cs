@@ -1,5 +1,4 @@
 using FluentDateTime;
-using KitchenPrinterService;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Windows;
@@ -13,8 +12,6 @@ using Telerik.Windows.Data;
 using System.ComponentModel;
 using System.Windows.Ink;
 using BRADEVAN;
-using GARLALIX.Templates.Managers;
-using GARLALIX.Windows;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Button;
 
 namespace GARLALIX

@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Interactivity;
+using BRADEVAN;
 using Telerik.Windows.Controls;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
@@ -112,18 +114,25 @@ namespace GARLALIX
             // through its handler's sender or the toolbar children.
             RadComboBox multiSelectComboBox = new RadComboBox();
             multiSelectComboBox.KeyDown += MultiSelectRadComboBox_KeyDown;
+            multiSelectComboBox.ToolTip = "Program types in use";
+            foreach (string[] setting in new[] { new[] { "Holding", "EnableHoldingGroups" }, new[] { "Cooking", "EnableCookingGroups" }, new[] { "Cooling", "EnableCoolingGroups" }, new[] { "TILT", "EnableTiltGroups" }, new[] { "Checklists", "EnableChecklists" } })
+            {
+                CheckBox typeCheckBox = BindSetting(new CheckBox(), setting[0], setting[1]);
+                typeCheckBox.SourceUpdated += GlobalSetting_SourceUpdated;
+                multiSelectComboBox.Items.Add(typeCheckBox);
+            }
 
-            cbxActivateOverdue = new CheckBox();
+            cbxActivateOverdue = BindSetting(new CheckBox(), "Overdue Alarm", "EnableOverdueTtAlarm");
             // SourceUpdated fires only for bindings that set NotifyOnSourceUpdated, so this
             // handler runs only if the checkbox's binding enables that flag.
             cbxActivateOverdue.SourceUpdated += GlobalSetting_SourceUpdated;
 
-            btnAdvancedOpts = new Button();
+            btnAdvancedOpts = new Button { Content = "Advanced", Margin = new Thickness(0, 0, 4, 0) };
             btnAdvancedOpts.Click += btnAdvancedOpts_Click;
 
-            Programs_RowLimitLabel = new TextBlock();
+            Programs_RowLimitLabel = RowLimitLabel(new TextBlock());
 
-            btnUndo_Programs = new Button();
+            btnUndo_Programs = new Button { Content = "Undo" };
             btnUndo_Programs.Click += btnProgramsUndo_Click;
 
             ProgramsGridView = new RadGridView();
@@ -144,6 +153,16 @@ namespace GARLALIX
             // Each grid gets its own context menu instance, because a RadContextMenu is attached
             // to one element here.
             RadContextMenu.SetContextMenu(ProgramsGridView, ProgramsRowContextMenu);
+            SetUpGrid(ProgramsGridView, "Programs", "Programs",
+                DataColumn("ProgramName", "Program", "Name"),
+                DataColumn("ProgramMemberType", "Type", "ProgramMemberType"),
+                DataColumn("GroupName", "Group", "GroupName"),
+                DataColumn("Load", "Load", "Load"),
+                DialogColumn("ProgramElementsStr", "Elements", "ProgramElementsStr", ProgramElementsTextBox_PreviewMouseLeftButtonDown, ProgramElementsTextBox_PreviewKeyDown),
+                Advanced(DataColumn("CheckOffItems", "Check Off Items", "CheckOffItems")),
+                Advanced(DataColumn("AutoReset", "Auto Reset", "AutoReset")),
+                Advanced(DataColumn("ReminderAlarmsStr", "Reminders", "ReminderAlarmsStr", true)));
+            ProgramsGridView.RowStyleSelector = new ProgramRowStyleSelector();
 
             ProgramsReorderBehavior = new RowReorderBehavior();
             // The reorder behavior is attached through Interaction.GetBehaviors, so it is tied to
@@ -151,26 +170,27 @@ namespace GARLALIX
             // attaches to one element.
             Interaction.GetBehaviors(ProgramsGridView).Add(ProgramsReorderBehavior);
 
-            CreateTab(ProgramsGridView,
+            CreateTab("Programs", ProgramsGridView,
                 multiSelectComboBox,
                 cbxActivateOverdue,
                 btnAdvancedOpts,
-                CreateButton(btnProgramsNew_Click),
-                CreateButton(btnDelete_Click),
+                CreateButton("New", btnProgramsNew_Click),
+                CreateButton("Delete", btnDelete_Click),
                 Programs_RowLimitLabel,
-                CreateButton(btnProgramGroups_Click),
-                CreateButton(btnProgramsSave_Click),
+                CreateButton("Groups", btnProgramGroups_Click),
+                CreateButton("Save", btnProgramsSave_Click),
                 btnUndo_Programs);
         }
 
         private void BuildCalendarTab()
         {
-            cboLoadScope = new RadComboBox();
+            cboLoadScope = new RadComboBox { ItemsSource = new byte[] { 1, 2, 3, 4, 5, 6, 7 }, ItemStringFormat = "Load {0} day(s)" };
+            cboLoadScope.SetBinding(RadComboBox.SelectedItemProperty, new Binding("GlobalSettings.CalProgramLoadScope") { Source = Repository.Instance, Mode = BindingMode.TwoWay, NotifyOnSourceUpdated = true });
             // Like the checkboxes, this handler depends on the combo box binding raising
             // SourceUpdated.
             cboLoadScope.SourceUpdated += cboLoadScope_SourceUpdated;
 
-            btnUndo_CalendarPrograms = new Button();
+            btnUndo_CalendarPrograms = new Button { Content = "Undo" };
             btnUndo_CalendarPrograms.Click += btnCalendarProgramsUndo_Click;
 
             ProgramsScheduleView = new RadScheduleView();
@@ -189,7 +209,7 @@ namespace GARLALIX
             // separate from the grid menu handlers.
             RadContextMenu.SetContextMenu(ProgramsScheduleView, ProgramsScheduleViewContextMenu);
 
-            MnuItmLoad = new RadMenuItem();
+            MnuItmLoad = new RadMenuItem { Header = "Load" };
             // IsCheckable must be set, because without it clicking the item does not toggle it and
             // the Checked and Unchecked handlers never fire.
             MnuItmLoad.IsCheckable = true;
@@ -199,38 +219,38 @@ namespace GARLALIX
             // paste.
             ProgramsScheduleViewContextMenu.Items.Add(MnuItmLoad);
 
-            MnuItmCopy = new RadMenuItem();
+            MnuItmCopy = new RadMenuItem { Header = "Copy" };
             MnuItmCopy.Click += MnuItmCopy_Click;
             ProgramsScheduleViewContextMenu.Items.Add(MnuItmCopy);
 
-            MnuItmCopyDay = new RadMenuItem();
+            MnuItmCopyDay = new RadMenuItem { Header = "Copy Day" };
             MnuItmCopyDay.Click += MnuItmCopyDay_Click;
             ProgramsScheduleViewContextMenu.Items.Add(MnuItmCopyDay);
 
-            MnuItmCopyWeek = new RadMenuItem();
+            MnuItmCopyWeek = new RadMenuItem { Header = "Copy Week" };
             MnuItmCopyWeek.Click += MnuItmCopyWeek_Click;
             ProgramsScheduleViewContextMenu.Items.Add(MnuItmCopyWeek);
 
-            MnuItmPaste = new RadMenuItem();
+            MnuItmPaste = new RadMenuItem { Header = "Paste" };
             MnuItmPaste.Click += MnuItmPaste_Click;
             ProgramsScheduleViewContextMenu.Items.Add(MnuItmPaste);
 
             // This is the only tab whose RadTabItem is kept in a field. The other Build methods
             // ignore the return value of CreateTab.
-            CalendarTab = CreateTab(ProgramsScheduleView,
+            CalendarTab = CreateTab("Calendar", ProgramsScheduleView,
                 cboLoadScope,
-                CreateButton(btnCalendarProgramsSave_Click),
+                CreateButton("Save", btnCalendarProgramsSave_Click),
                 btnUndo_CalendarPrograms);
         }
 
         private void BuildItemsTab()
         {
-            Items_RowLimitLabel = new TextBlock();
+            Items_RowLimitLabel = RowLimitLabel(new TextBlock());
 
-            chkTempMethod = new CheckBox();
+            chkTempMethod = BindSetting(new CheckBox(), "Temp Method Options", "EnableTempMethodOpts");
             chkTempMethod.SourceUpdated += chxTempMethod_SourceUpdated;
 
-            btnUndo_Items = new Button();
+            btnUndo_Items = new Button { Content = "Undo" };
             btnUndo_Items.Click += btnItemsUndo_Click;
 
             ItemsGridView = new RadGridView();
@@ -255,30 +275,34 @@ namespace GARLALIX
             // GridViewContextMenu_Opening.
             ItemsRowContextMenu.Opening += ItemsGridViewContextMenu_Opening;
             RadContextMenu.SetContextMenu(ItemsGridView, ItemsRowContextMenu);
+            SetUpGrid(ItemsGridView, "Items", "Items",
+                DataColumn("ItemName", "Item", "Name"),
+                DataColumn("AssignedZonesStr", "Zones", "AssignedZonesStr", true),
+                DataColumn("InputType", "Input", "InputType"));
 
             ItemsReorderBehavior = new RowReorderBehavior();
             Interaction.GetBehaviors(ItemsGridView).Add(ItemsReorderBehavior);
 
-            CreateTab(ItemsGridView,
-                CreateButton(btnItemsNew_Click),
-                CreateButton(btnDelete_Click),
+            CreateTab("Items", ItemsGridView,
+                CreateButton("New", btnItemsNew_Click),
+                CreateButton("Delete", btnDelete_Click),
                 Items_RowLimitLabel,
                 chkTempMethod,
-                CreateButton(btnItemsSave_Click),
+                CreateButton("Save", btnItemsSave_Click),
                 btnUndo_Items);
         }
 
         private void BuildEquipmentTab()
         {
-            Equipment_RowLimitLabel = new TextBlock();
+            Equipment_RowLimitLabel = RowLimitLabel(new TextBlock());
 
             // This checkbox is local and shares the GlobalSetting_SourceUpdated handler with
             // cbxActivateOverdue. That handler must tell the two apart through the event's sender
             // or binding, not through a field.
-            CheckBox equipmentSettingCheckBox = new CheckBox();
+            CheckBox equipmentSettingCheckBox = BindSetting(new CheckBox(), "Reminders", "EnableTempGroupReminders");
             equipmentSettingCheckBox.SourceUpdated += GlobalSetting_SourceUpdated;
 
-            btnUndo_Equipment = new Button();
+            btnUndo_Equipment = new Button { Content = "Undo" };
             btnUndo_Equipment.Click += btnEquipmentUndo_Click;
 
             EquipmentGridView = new RadGridView();
@@ -295,24 +319,28 @@ namespace GARLALIX
             EquipmentRowContextMenu = new RadContextMenu();
             EquipmentRowContextMenu.Opening += GridViewContextMenu_Opening;
             RadContextMenu.SetContextMenu(EquipmentGridView, EquipmentRowContextMenu);
+            SetUpGrid(EquipmentGridView, "Equipment", "Equipment",
+                DataColumn("HoldingGroupName", "Equipment", "Name"),
+                DataColumn("Zone", "Zone", "TempZoneID"),
+                DialogColumn("ItemsStr", "Items", "ItemsStr", EquipmentTextBox_PreviewMouseLeftButtonDown, EquipmentTextBox_PreviewKeyDown));
 
             EquipmentReorderBehavior = new RowReorderBehavior();
             Interaction.GetBehaviors(EquipmentGridView).Add(EquipmentReorderBehavior);
 
-            CreateTab(EquipmentGridView,
-                CreateButton(btnEquipmentNew_Click),
-                CreateButton(btnDelete_Click),
+            CreateTab("Equipment", EquipmentGridView,
+                CreateButton("New", btnEquipmentNew_Click),
+                CreateButton("Delete", btnDelete_Click),
                 Equipment_RowLimitLabel,
                 equipmentSettingCheckBox,
-                CreateButton(btnEquipmentSave_Click),
+                CreateButton("Save", btnEquipmentSave_Click),
                 btnUndo_Equipment);
         }
 
         private void BuildCookingTab()
         {
-            Cooking_RowLimitLabel = new TextBlock();
+            Cooking_RowLimitLabel = RowLimitLabel(new TextBlock());
 
-            btnUndo_Cooking = new Button();
+            btnUndo_Cooking = new Button { Content = "Undo" };
             btnUndo_Cooking.Click += btnCookingUndo_Click;
 
             CookingGridView = new RadGridView();
@@ -328,23 +356,26 @@ namespace GARLALIX
             // The Cooking menu is attached without an Opening handler, unlike the Programs,
             // Equipment, Cooling and Checklist Items menus.
             RadContextMenu.SetContextMenu(CookingGridView, CookingRowContextMenu);
+            SetUpGrid(CookingGridView, "Cooking", "CookingGroups",
+                DataColumn("CookingGroupName", "Cooking Group", "Name"),
+                DialogColumn("ItemsStr", "Items", "ItemsStr", CookingTextBox_PreviewMouseLeftButtonDown, CookingTextBox_PreviewKeyDown));
 
             CookingReorderBehavior = new RowReorderBehavior();
             Interaction.GetBehaviors(CookingGridView).Add(CookingReorderBehavior);
 
-            CreateTab(CookingGridView,
-                CreateButton(btnCookingNew_Click),
-                CreateButton(btnDelete_Click),
+            CreateTab("Cooking", CookingGridView,
+                CreateButton("New", btnCookingNew_Click),
+                CreateButton("Delete", btnDelete_Click),
                 Cooking_RowLimitLabel,
-                CreateButton(btnCookingSave_Click),
+                CreateButton("Save", btnCookingSave_Click),
                 btnUndo_Cooking);
         }
 
         private void BuildCoolingGroupsTab()
         {
-            CoolingGroups_RowLimitLabel = new TextBlock();
+            CoolingGroups_RowLimitLabel = RowLimitLabel(new TextBlock());
 
-            btnUndo_CoolGroups = new Button();
+            btnUndo_CoolGroups = new Button { Content = "Undo" };
             btnUndo_CoolGroups.Click += btnCoolGroupsUndo_Click;
 
             CoolGridView = new RadGridView();
@@ -362,23 +393,33 @@ namespace GARLALIX
             CoolRowContextMenu = new RadContextMenu();
             CoolRowContextMenu.Opening += GridViewContextMenu_Opening;
             RadContextMenu.SetContextMenu(CoolGridView, CoolRowContextMenu);
+            SetUpGrid(CoolGridView, "CoolingGroups", "CoolingGroups",
+                DataColumn("CoolingGroupName", "Cooling Group", "Name"),
+                DataColumn("FoodTemp", "Food", "FoodTemp"),
+                DataColumn("MinStartTemp", "Start Temp", "MinStartTemp"),
+                DataColumn("Stage1Temp", "Stage 1 Temp", "Stage1Temp"),
+                DataColumn("FinalTemp", "Final Temp", "FinalTemp"),
+                DataColumn("Stage1Hours", "Stage 1 Hours", "Stage1Hours"),
+                DataColumn("Stage1Mins", "Stage 1 Mins", "Stage1Mins"),
+                DataColumn("TotalHours", "Total Hours", "TotalHours"),
+                DataColumn("TotalMins", "Total Mins", "TotalMins"));
 
             CoolReorderBehavior = new RowReorderBehavior();
             Interaction.GetBehaviors(CoolGridView).Add(CoolReorderBehavior);
 
-            CreateTab(CoolGridView,
-                CreateButton(btnCoolGroupsNew_Click),
-                CreateButton(btnDelete_Click),
+            CreateTab("Cooling Groups", CoolGridView,
+                CreateButton("New", btnCoolGroupsNew_Click),
+                CreateButton("Delete", btnDelete_Click),
                 CoolingGroups_RowLimitLabel,
-                CreateButton(btnCoolGroupsSave_Click),
+                CreateButton("Save", btnCoolGroupsSave_Click),
                 btnUndo_CoolGroups);
         }
 
         private void BuildTiltSetsTab()
         {
-            TiltSets_RowLimitLabel = new TextBlock();
+            TiltSets_RowLimitLabel = RowLimitLabel(new TextBlock());
 
-            btnUndo_TiltSets = new Button();
+            btnUndo_TiltSets = new Button { Content = "Undo" };
             btnUndo_TiltSets.Click += btnTiltSetsUndo_Click;
 
             TiltGridView = new RadGridView();
@@ -395,23 +436,30 @@ namespace GARLALIX
             TiltRowContextMenu = new RadContextMenu();
             // The Tilt menu has no Opening handler either.
             RadContextMenu.SetContextMenu(TiltGridView, TiltRowContextMenu);
+            SetUpGrid(TiltGridView, "TiltSets", "TiltSets",
+                DataColumn("TiltGroupName", "TILT Set", "Name"),
+                DataColumn("MinInitialTemp", "Min Start Temp", "MinInitialTemp"),
+                DataColumn("MaxInitialTemp", "Max Start Temp", "MaxInitialTemp"),
+                DataColumn("Hours", "Hours", "Hours"),
+                DataColumn("Mins", "Mins", "Mins"),
+                DialogColumn("ItemsStr", "Items", "ItemsStr", TiltTextBox_PreviewMouseLeftButtonDown, TiltTextBox_PreviewKeyDown));
 
             TiltReorderBehavior = new RowReorderBehavior();
             Interaction.GetBehaviors(TiltGridView).Add(TiltReorderBehavior);
 
-            CreateTab(TiltGridView,
-                CreateButton(btnTiltSetsNew_Click),
-                CreateButton(btnDelete_Click),
+            CreateTab("TILT Sets", TiltGridView,
+                CreateButton("New", btnTiltSetsNew_Click),
+                CreateButton("Delete", btnDelete_Click),
                 TiltSets_RowLimitLabel,
-                CreateButton(btnTiltSetsSave_Click),
+                CreateButton("Save", btnTiltSetsSave_Click),
                 btnUndo_TiltSets);
         }
 
         private void BuildChecklistItemsTab()
         {
-            ChecklistItems_RowLimitLabel = new TextBlock();
+            ChecklistItems_RowLimitLabel = RowLimitLabel(new TextBlock());
 
-            btnUndo_ChecklistItems = new Button();
+            btnUndo_ChecklistItems = new Button { Content = "Undo" };
             btnUndo_ChecklistItems.Click += btnChecklistItemsUndo_Click;
 
             ChecklistItemsGridView = new RadGridView();
@@ -429,25 +477,30 @@ namespace GARLALIX
             ChecklistItemsRowContextMenu = new RadContextMenu();
             ChecklistItemsRowContextMenu.Opening += GridViewContextMenu_Opening;
             RadContextMenu.SetContextMenu(ChecklistItemsGridView, ChecklistItemsRowContextMenu);
+            SetUpGrid(ChecklistItemsGridView, "ChecklistItems", "ChecklistItems",
+                DataColumn("QuestionName", "Name", "Name"),
+                DataColumn("Question", "Question", "Question"),
+                DataColumn("AnswerType", "Answer Type", "AnswerType"),
+                DataColumn("Comment", "Comment", "Comment"));
 
             ChecklistItemsReorderBehavior = new RowReorderBehavior();
             Interaction.GetBehaviors(ChecklistItemsGridView).Add(ChecklistItemsReorderBehavior);
 
-            CreateTab(ChecklistItemsGridView,
-                CreateButton(btnExportQues_Click),
-                CreateButton(btnImportQues_Click),
-                CreateButton(btnChecklistItemsNew_Click),
-                CreateButton(btnDelete_Click),
+            CreateTab("Checklist Items", ChecklistItemsGridView,
+                CreateButton("Export", btnExportQues_Click),
+                CreateButton("Import", btnImportQues_Click),
+                CreateButton("New", btnChecklistItemsNew_Click),
+                CreateButton("Delete", btnDelete_Click),
                 ChecklistItems_RowLimitLabel,
-                CreateButton(btnChecklistItemsSave_Click),
+                CreateButton("Save", btnChecklistItemsSave_Click),
                 btnUndo_ChecklistItems);
         }
 
         private void BuildChecklistsTab()
         {
-            Checklists_RowLimitLabel = new TextBlock();
+            Checklists_RowLimitLabel = RowLimitLabel(new TextBlock());
 
-            btnUndo_Checklists = new Button();
+            btnUndo_Checklists = new Button { Content = "Undo" };
             btnUndo_Checklists.Click += btnChecklistsUndo_Click;
 
             ChecklistsGridView = new RadGridView();
@@ -463,26 +516,27 @@ namespace GARLALIX
             ChecklistRowContextMenu = new RadContextMenu();
             // The Checklists menu has no Opening handler either.
             RadContextMenu.SetContextMenu(ChecklistsGridView, ChecklistRowContextMenu);
+            SetUpGrid(ChecklistsGridView, "Checklists", "Checklists",
+                DataColumn("ChecklistName", "Checklist", "Name"),
+                DialogColumn("ItemsStr", "Questions", "ItemsStr", ChecklistTextBox_PreviewMouseLeftButtonDown, ChecklistTextBox_PreviewKeyDown));
 
             ChecklistReorderBehavior = new RowReorderBehavior();
             Interaction.GetBehaviors(ChecklistsGridView).Add(ChecklistReorderBehavior);
 
-            CreateTab(ChecklistsGridView,
-                CreateButton(btnChecklistsNew_Click),
-                CreateButton(btnDelete_Click),
+            CreateTab("Checklists", ChecklistsGridView,
+                CreateButton("New", btnChecklistsNew_Click),
+                CreateButton("Delete", btnDelete_Click),
                 Checklists_RowLimitLabel,
-                CreateButton(btnChecklistsSave_Click),
+                CreateButton("Save", btnChecklistsSave_Click),
                 btnUndo_Checklists);
         }
 
         /// <summary>
         /// Creates a toolbar button with its click handler
         /// </summary>
-        private static Button CreateButton(RoutedEventHandler click)
+        private static Button CreateButton(string content, RoutedEventHandler click)
         {
-            // The button is created without content. Its label and style must be set elsewhere,
-            // and the click handler is attached before it is returned.
-            Button button = new Button();
+            Button button = new Button { Content = content, Margin = new Thickness(0, 0, 4, 0) };
             button.Click += click;
             return button;
         }
@@ -490,7 +544,7 @@ namespace GARLALIX
         /// <summary>
         /// Adds a tab holding a toolbar above the given content
         /// </summary>
-        private RadTabItem CreateTab(FrameworkElement content, params UIElement[] toolbarItems)
+        private RadTabItem CreateTab(string header, FrameworkElement content, params UIElement[] toolbarItems)
         {
             // Only the returned tab is kept. The toolbar and panel are reachable only through the
             // tab's content tree.
@@ -512,7 +566,7 @@ namespace GARLALIX
             // below the toolbar.
             panel.Children.Add(content);
 
-            RadTabItem tab = new RadTabItem();
+            RadTabItem tab = new RadTabItem { Header = header };
             tab.Content = panel;
             // Tabs appear in the order the Build methods are called in InitializeComponent.
             // Reordering those calls reorders the tabs, and so changes which tab each index in the

@@ -246,7 +246,7 @@ namespace GARLALIX
                     prog.ProgramElements = newElements;
 
                     //set Load False for program if it no longer has elements, if the program is not currently running
-                    if (prog.ProgramElements.Length == 0 && prog != Repository.Instance.ProgramBeingEdited)
+                    if (prog.ProgramElements.Length == 0 && (object)prog != Repository.Instance.ProgramBeingEdited)
                     {
                         prog.Load = false;
                     }
@@ -615,7 +615,7 @@ namespace GARLALIX
                     prog.ProgramElements = newElements;
 
                     //set Load False for program if it no longer has elements, if the program is not currently running
-                    if (prog.ProgramElements.Length == 0 && prog != Repository.Instance.ProgramBeingEdited)
+                    if (prog.ProgramElements.Length == 0 && (object)prog != Repository.Instance.ProgramBeingEdited)
                     {
                         prog.Load = false;
                     }

@@ -9,6 +9,7 @@ using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
 using BRADEVAN;
+using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 
 namespace GARLALIX
 {

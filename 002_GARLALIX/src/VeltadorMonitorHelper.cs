@@ -67,7 +67,7 @@ namespace GARLALIX
         {
             ActiveShift = null;
 
-            List<VeltadorMonitorShift> inactiveShifts = new List<VeltadorMonitorShift>(Repository.Instance.VeltadorMonitorShifts.Count - 1);
+            List<VeltadorMonitorShift> inactiveShifts = new List<VeltadorMonitorShift>(Repository.Instance.VeltadorMonitorShifts.Count);
 
             for (var i = 0; i < Repository.Instance.VeltadorMonitorShifts.Count; i++)
             {

@@ -164,7 +164,8 @@ namespace BRADEVAN
             CoolReminderBrightness = coolReminderBrightness;
             CoolingPurgeHours = coolingPurgeHours;
             NotifyOnPurgingCooling = notifyOnPurgingCooling;
-            CoolReheatOptTemp = coolReheatOptTemp;
+            // Stored in Celsius; shown in the user's units.
+            CoolReheatOptTemp = Repository.Instance.AdminSettings.TempUnits == 'F' ? coolReheatOptTemp * 1.8f + 32f : coolReheatOptTemp;
             EnableAutoEmail = enableAutoEmail;
             EmailProvider = emailProvider;
             EmailServer = emailServer;

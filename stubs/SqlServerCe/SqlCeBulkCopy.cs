@@ -51,7 +51,7 @@ namespace ErikEJ.SqlCe
                             plans[item.GetType()] = plan = Plan(item.GetType(), columns);
                         for (int i = 0; i < plan.Properties.Length; i++)
                             plan.Insert.Parameters[i].Value = SqlCeStore.ToStorage(plan.Properties[i].GetValue(item));
-                        plan.Insert.ExecuteNonQuery();
+                        connection.NonQuery(plan.Insert);
                         copied++;
                         if (NotifyAfter > 0 && copied % NotifyAfter == 0)
                             RowsCopied?.Invoke(this, new SqlCeRowsCopiedEventArgs(copied));

@@ -95,7 +95,21 @@ namespace System.Data.SqlServerCe
         {
             using (SqliteCommand cmd = Command(sql, args))
             {
+                return NonQuery(cmd);
+            }
+        }
+
+        internal int NonQuery(SqliteCommand cmd)
+        {
+            try
+            {
                 return cmd.ExecuteNonQuery();
+            }
+            catch (SqliteException ex) when (ex.SqliteErrorCode == 19 && ex.Message.Contains("UNIQUE constraint failed: "))
+            {
+                string table = ex.Message.Substring(ex.Message.IndexOf("failed: ") + 8).Split('.')[0];
+                object index = Scalar("SELECT name FROM sqlite_master WHERE type = 'index' AND tbl_name = @p0 COLLATE NOCASE AND sql LIKE 'CREATE UNIQUE%' ORDER BY name NOT LIKE 'PK%' LIMIT 1", table);
+                throw new SqlCeException("A duplicate value cannot be inserted into a unique index. [ Table name = " + table + ",Constraint name = " + index + " ]", 25016, ex);
             }
         }
 

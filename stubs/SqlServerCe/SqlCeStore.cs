@@ -135,7 +135,7 @@ namespace System.Data.SqlServerCe
                 return conn.Exec("CREATE " + m.Groups[1].Value + "INDEX " + Quote(m.Groups[2].Value) + " ON " + Quote(m.Groups[3].Value) + " (" + m.Groups[4].Value + ")");
             using (var cmd = conn.Command(Translate(sql), parameters))
             {
-                return cmd.ExecuteNonQuery();
+                return conn.NonQuery(cmd);
             }
         }
 

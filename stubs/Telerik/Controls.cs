@@ -3,10 +3,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using Telerik.Windows.Controls.AutoSuggestBox;
@@ -75,11 +77,95 @@ namespace Telerik.Windows.Controls.Data.DataForm
         {
             DataForm.DeleteItem();
         }
+
+        protected virtual void AddNew()
+        {
+            IList list = DataForm.ItemsSource as IList;
+            Type itemType = list == null ? null : list.GetType().GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IList<>))
+                .Select(i => i.GetGenericArguments()[0]).FirstOrDefault();
+            if (itemType == null || list.IsReadOnly || list.IsFixedSize)
+            {
+                return;
+            }
+            DataForm.CommitEdit();
+            int index = DataForm.CurrentIndex + 1;
+            list.Insert(index, Activator.CreateInstance(itemType));
+            DataForm.CurrentIndex = index;
+            DataForm.BeginEdit();
+        }
+
+        protected virtual void MoveCurrentToNext()
+        {
+            if (DataForm.CurrentIndex < DataForm.Count - 1)
+            {
+                DataForm.CurrentIndex++;
+            }
+        }
+
+        protected virtual void MoveCurrentToPrevious()
+        {
+            if (DataForm.CurrentIndex > 0)
+            {
+                DataForm.CurrentIndex--;
+            }
+        }
+
+        internal void Execute(ICommand command)
+        {
+            if (command == RadDataFormCommands.CommitEdit)
+            {
+                CommitEdit();
+            }
+            else if (command == RadDataFormCommands.CancelEdit)
+            {
+                CancelEdit();
+            }
+            else if (command == RadDataFormCommands.Delete)
+            {
+                Delete();
+            }
+            else if (command == RadDataFormCommands.AddNew)
+            {
+                AddNew();
+            }
+            else if (command == RadDataFormCommands.MoveCurrentToNext)
+            {
+                MoveCurrentToNext();
+            }
+            else if (command == RadDataFormCommands.MoveCurrentToPrevious)
+            {
+                MoveCurrentToPrevious();
+            }
+        }
     }
 }
 
 namespace Telerik.Windows.Controls
 {
+    public static class RadDataFormCommands
+    {
+        public static readonly RoutedUICommand CommitEdit = new RoutedUICommand("Save", "CommitEdit", typeof(RadDataFormCommands));
+        public static readonly RoutedUICommand CancelEdit = new RoutedUICommand("Cancel", "CancelEdit", typeof(RadDataFormCommands));
+        public static readonly RoutedUICommand Delete = new RoutedUICommand("Delete", "Delete", typeof(RadDataFormCommands));
+        public static readonly RoutedUICommand AddNew = new RoutedUICommand("Add", "AddNew", typeof(RadDataFormCommands));
+        public static readonly RoutedUICommand MoveCurrentToNext = new RoutedUICommand("Next", "MoveCurrentToNext", typeof(RadDataFormCommands));
+        public static readonly RoutedUICommand MoveCurrentToPrevious = new RoutedUICommand("Previous", "MoveCurrentToPrevious", typeof(RadDataFormCommands));
+    }
+
+    public class ColorToBrushConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value is Color ? new SolidColorBrush((Color)value) : null;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            SolidColorBrush brush = value as SolidColorBrush;
+            return brush == null ? DependencyProperty.UnsetValue : brush.Color;
+        }
+    }
+
     public class RadComboBox : ComboBox
     {
     }
@@ -115,11 +201,34 @@ namespace Telerik.Windows.Controls
     public class RadDropDownButton : RadButton
     {
         public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register("IsOpen", typeof(bool), typeof(RadDropDownButton), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public static readonly DependencyProperty DropDownContentProperty = DependencyProperty.Register("DropDownContent", typeof(object), typeof(RadDropDownButton), new PropertyMetadata(null, (d, e) => ((RadDropDownButton)d).popup.Child = e.NewValue as UIElement ?? new ContentPresenter { Content = e.NewValue }));
+
+        private readonly Popup popup;
+
+        public RadDropDownButton()
+        {
+            popup = new Popup { PlacementTarget = this, Placement = PlacementMode.Bottom, StaysOpen = false };
+            popup.SetBinding(Popup.IsOpenProperty, new Binding("IsOpen") { Source = this, Mode = BindingMode.TwoWay });
+            popup.Opened += (s, e) => IsHitTestVisible = false;
+            popup.Closed += (s, e) => IsHitTestVisible = true;
+            AddLogicalChild(popup);
+        }
 
         public bool IsOpen
         {
             get { return (bool)GetValue(IsOpenProperty); }
             set { SetValue(IsOpenProperty, value); }
+        }
+
+        public object DropDownContent
+        {
+            get { return GetValue(DropDownContentProperty); }
+            set { SetValue(DropDownContentProperty, value); }
+        }
+
+        protected override IEnumerator LogicalChildren
+        {
+            get { return new object[] { Content, popup }.Where(c => c != null).GetEnumerator(); }
         }
 
         protected override void OnClick()
@@ -153,21 +262,41 @@ namespace Telerik.Windows.Controls
 
     public class RadContextMenu : ContextMenu
     {
+        public static readonly new DependencyProperty ContextMenuProperty = DependencyProperty.RegisterAttached("ContextMenu", typeof(RadContextMenu), typeof(RadContextMenu), new PropertyMetadata(null, OnContextMenuChanged));
+
         private DependencyObject clickedSource;
 
         public new event EventHandler<RadRoutedEventArgs> Opened;
         public event EventHandler<RadRoutedEventArgs> Opening;
 
+        public static RadContextMenu GetContextMenu(UIElement element)
+        {
+            return (RadContextMenu)element.GetValue(ContextMenuProperty);
+        }
+
         public static void SetContextMenu(UIElement element, RadContextMenu menu)
         {
-            ContextMenuService.SetContextMenu(element, menu);
-            element.AddHandler(ContextMenuService.ContextMenuOpeningEvent, new ContextMenuEventHandler((s, e) =>
+            element.SetValue(ContextMenuProperty, menu);
+        }
+
+        private static void OnContextMenuChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            UIElement element = (UIElement)d;
+            ContextMenuService.SetContextMenu(element, (ContextMenu)e.NewValue);
+            element.RemoveHandler(ContextMenuService.ContextMenuOpeningEvent, new ContextMenuEventHandler(OnElementContextMenuOpening));
+            if (e.NewValue != null)
             {
-                menu.clickedSource = e.OriginalSource as DependencyObject;
-                RadRoutedEventArgs args = new RadRoutedEventArgs(ContextMenuService.ContextMenuOpeningEvent, menu);
-                menu.Opening?.Invoke(menu, args);
-                e.Handled = args.Handled;
-            }));
+                element.AddHandler(ContextMenuService.ContextMenuOpeningEvent, new ContextMenuEventHandler(OnElementContextMenuOpening));
+            }
+        }
+
+        private static void OnElementContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            RadContextMenu menu = GetContextMenu((UIElement)sender);
+            menu.clickedSource = e.OriginalSource as DependencyObject;
+            RadRoutedEventArgs args = new RadRoutedEventArgs(ContextMenuService.ContextMenuOpeningEvent, menu);
+            menu.Opening?.Invoke(menu, args);
+            e.Handled = args.Handled;
         }
 
         public T GetClickedElement<T>() where T : DependencyObject
@@ -312,6 +441,15 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty ReadOnlyTemplateProperty = DependencyProperty.Register("ReadOnlyTemplate", typeof(DataTemplate), typeof(RadDataForm), new PropertyMetadata(null, (d, e) => ((RadDataForm)d).OnCurrentIndexChanged()));
 
         private object editedItem;
+        private DataFormCommandProvider commandProvider;
+
+        public RadDataForm()
+        {
+            foreach (RoutedUICommand command in new[] { RadDataFormCommands.CommitEdit, RadDataFormCommands.CancelEdit, RadDataFormCommands.Delete, RadDataFormCommands.AddNew, RadDataFormCommands.MoveCurrentToNext, RadDataFormCommands.MoveCurrentToPrevious })
+            {
+                CommandBindings.Add(new CommandBinding(command, (s, e) => (CommandProvider ?? new DataFormCommandProvider(this)).Execute(e.Command)));
+            }
+        }
 
         public event EventHandler<EventArgs> CurrentItemChanged;
 
@@ -356,9 +494,20 @@ namespace Telerik.Windows.Controls
             set { SetValue(ReadOnlyTemplateProperty, value); }
         }
 
-        public DataFormCommandProvider CommandProvider { get; set; }
+        public DataFormCommandProvider CommandProvider
+        {
+            get { return commandProvider; }
+            set
+            {
+                commandProvider = value;
+                if (value != null)
+                {
+                    value.DataForm = this;
+                }
+            }
+        }
 
-        private int Count
+        internal int Count
         {
             get { return ItemsSource == null ? 0 : ItemsSource.Cast<object>().Count(); }
         }

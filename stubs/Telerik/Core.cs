@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
@@ -114,8 +115,9 @@ namespace Telerik.Windows.Controls
             {
                 return null;
             }
-            DependencyObject parent = element is Visual || element is Visual3D ? VisualTreeHelper.GetParent(element) : null;
-            return parent ?? LogicalTreeHelper.GetParent(element);
+            DependencyObject logical = LogicalTreeHelper.GetParent(element);
+            DependencyObject parent = logical is Popup || !(element is Visual || element is Visual3D) ? null : VisualTreeHelper.GetParent(element);
+            return parent ?? logical;
         }
     }
 

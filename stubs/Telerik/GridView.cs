@@ -941,6 +941,7 @@ namespace Telerik.Windows.Controls.GridView
             {
                 row = new GridViewRow { DataContext = item, GridViewDataControl = this as GridViewDataControl };
                 rows[item] = row;
+                PrepareRow(row);
             }
             return row;
         }
@@ -948,6 +949,10 @@ namespace Telerik.Windows.Controls.GridView
         internal IEnumerable<GridViewRow> Rows
         {
             get { return rows.Values; }
+        }
+
+        internal virtual void PrepareRow(GridViewRow row)
+        {
         }
 
         protected override void OnItemsSourceChanged()
@@ -970,11 +975,13 @@ namespace Telerik.Windows.Controls.GridView
         public static readonly DependencyProperty RowHeightProperty = DependencyProperty.Register("RowHeight", typeof(double), typeof(GridViewDataControl), new PropertyMetadata(double.NaN));
         public static readonly DependencyProperty GridLinesVisibilityProperty = DependencyProperty.Register("GridLinesVisibility", typeof(GridLinesVisibility), typeof(GridViewDataControl), new PropertyMetadata(GridLinesVisibility.Both));
         public static readonly DependencyProperty CurrentColumnProperty = DependencyProperty.Register("CurrentColumn", typeof(GridViewColumn), typeof(GridViewDataControl));
+        public static readonly DependencyProperty RowStyleSelectorProperty = DependencyProperty.Register("RowStyleSelector", typeof(StyleSelector), typeof(GridViewDataControl), new PropertyMetadata(null, (d, e) => ((GridViewDataControl)d).Rows.ToList().ForEach(((GridViewDataControl)d).PrepareRow)));
 
         public GridViewDataControl()
         {
             Columns = new GridViewColumnCollection(this);
             Columns.CollectionChanged += (s, e) => Items.Refresh();
+            Items.CollectionChanged += (s, e) => Rows.ToList().ForEach(PrepareRow);
             CommandBindings.Add(new CommandBinding(RadGridViewCommands.Delete, (s, e) => DeleteSelected(), (s, e) => e.CanExecute = SelectedItem != null || Rows.Any(r => r.IsSelected)));
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Paste, (s, e) => Paste(Clipboard.GetText()), (s, e) => e.CanExecute = Clipboard.ContainsText()));
             InputBindings.Add(new KeyBinding(RadGridViewCommands.Delete, Key.Delete, ModifierKeys.None));
@@ -1041,6 +1048,17 @@ namespace Telerik.Windows.Controls.GridView
         {
             get { return (GridViewColumn)GetValue(CurrentColumnProperty); }
             set { SetValue(CurrentColumnProperty, value); }
+        }
+
+        public StyleSelector RowStyleSelector
+        {
+            get { return (StyleSelector)GetValue(RowStyleSelectorProperty); }
+            set { SetValue(RowStyleSelectorProperty, value); }
+        }
+
+        internal override void PrepareRow(GridViewRow row)
+        {
+            row.Style = RowStyleSelector == null ? null : RowStyleSelector.SelectStyle(row.Item, row);
         }
 
         public GridViewRow GetRowForItem(object item)

@@ -22,6 +22,7 @@ namespace BRADEVAN.BluetoothLE
         public BleDeviceInfoDisplay(DeviceInformation deviceInfoIn, string unitSerNum, string bluetoothName, bool paired = false)
         {
             DeviceInformation = deviceInfoIn;
+            DeviceInfo = new DeviceInfoView(this);
             SerNum = unitSerNum;
             // The indexer throws KeyNotFoundException if the device was enumerated without this
             // property. A null value becomes false through the nullable cast.
@@ -43,14 +44,16 @@ namespace BRADEVAN.BluetoothLE
             { 
                 // A null or empty device name falls back to the BluetoothName given at
                 // construction.
-                if (!String.IsNullOrEmpty(DeviceInformation.Name))
+                if (!String.IsNullOrEmpty(DeviceInfo.Name))
                 {
-                    return DeviceInformation.Name;
+                    return DeviceInfo.Name;
                 }
                 return BluetoothName;
             } 
         }
+        public DeviceInfoView DeviceInfo { get; private set; }
         public string SerNum { get; set; }
+        public int TTSerialNum => int.TryParse(SerNum?.Replace("TT", ""), out int serialNum) ? serialNum : 0;
         public string SignalStrength { get; set; }
         private string BluetoothName { get; set; }
         public string Status
@@ -153,6 +156,8 @@ namespace BRADEVAN.BluetoothLE
             OnPropertyChanged(nameof(SignalStrength));
         }
 
+        public void Refresh(bool isConnected) => Refresh(isConnected, SignalStrength);
+
         public void Refresh(bool isConnected, string signalStrength)
         {
             IsConnected = isConnected;
@@ -183,5 +188,34 @@ namespace BRADEVAN.BluetoothLE
             else return false;
         }
         #endregion
+
+        /// <summary>The device as the connection code renames and flags it; Pairing is the same view.</summary>
+        public class DeviceInfoView
+        {
+            private readonly BleDeviceInfoDisplay owner;
+            private string name;
+
+            internal DeviceInfoView(BleDeviceInfoDisplay owner)
+            {
+                this.owner = owner;
+            }
+
+            public DeviceInfoView Pairing => this;
+            public string Name
+            {
+                get => name ?? owner.DeviceInformation.Name;
+                set { name = value; owner.OnPropertyChanged(nameof(owner.Name)); }
+            }
+            public bool IsConnected
+            {
+                get => owner.IsConnected;
+                set { owner.IsConnected = value; owner.OnPropertyChanged(nameof(owner.IsConnected)); owner.OnPropertyChanged(nameof(owner.Status)); }
+            }
+            public DeviceConnectionStatus ConnectionStatus
+            {
+                get => owner.IsConfirmedLink ? DeviceConnectionStatus.Connected : DeviceConnectionStatus.Disconnected;
+                set => owner.ConfirmConnection(value == DeviceConnectionStatus.Connected);
+            }
+        }
     }
 }

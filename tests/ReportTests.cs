@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BRADEVAN;
+using GARLALIX;
+using Xunit;
+
+namespace TT.Tests
+{
+    public class ReportTests
+    {
+        static TTDatabase Db => TestDb.Db;
+
+        static TTEvent Event(DateTime at, int n, byte outcome = 70) =>
+            new TTEvent(long.Parse(at.ToString("yyMMdd")) * 10000000000000 + at.Hour * 100000000000L + n, "TT4001", "Probe B", "Bea", at, "Soup", "Lunch", "Soup prog", "Kettle", "Hot",
+                60, 90, 75, outcome, null, null, null, null, null, 0, 0);
+
+        // LoadData ends in RefreshView, whose collection view is WPF's: where WPF is absent that
+        // last call fails after the events are loaded.
+        static List<long> Load(Scope scope, DateTime start, DateTime end)
+        {
+            ReportTemplate template = new ReportTemplate { DateRangeStart = start, DateRangeEnd = end };
+            try { template.LoadData(scope); } catch (FileNotFoundException) { }
+            return template.TTEvents.Select(e => e.EventNum).OrderBy(n => n).ToList();
+        }
+
+        [Fact]
+        public void ReportDataOfADayAWeekAMonthAndARange()
+        {
+            var events = new List<TTEvent>
+            {
+                Event(new DateTime(2031, 2, 28, 9, 0, 0), 1), Event(new DateTime(2031, 3, 5, 10, 0, 0), 2), Event(new DateTime(2031, 3, 5, 15, 0, 0), 3),
+                Event(new DateTime(2031, 3, 9, 9, 0, 0), 4), Event(new DateTime(2031, 3, 10, 8, 0, 0), 5), Event(new DateTime(2031, 3, 31, 23, 0, 0), 6),
+                Event(new DateTime(2031, 4, 1, 0, 30, 0), 7)
+            };
+            Db.InsertEvents(events);
+            List<long> Nums(params int[] idx) => idx.Select(i => events[i].EventNum).ToList();
+            Repository.Instance.AdminSettings.FiscalWeekStart = 1;
+
+            Assert.Equal(Nums(1, 2), Load(Scope.CurrentDay, new DateTime(2031, 3, 5), new DateTime(2031, 3, 5)));
+            Assert.Equal(Nums(1, 2, 3), Load(Scope.WholeWeek, new DateTime(2031, 3, 7), new DateTime(2031, 3, 7)));
+            Assert.Equal(Nums(1, 2, 3, 4, 5), Load(Scope.WholeMonth, new DateTime(2031, 3, 17), new DateTime(2031, 3, 17)));
+            Assert.Equal(Nums(3, 4), Load(Scope.DateRange, new DateTime(2031, 3, 9), new DateTime(2031, 3, 10)));
+            Assert.Empty(Load(Scope.CurrentDay, new DateTime(2031, 3, 6), new DateTime(2031, 3, 6)));
+            Repository.Instance.AdminSettings = null;
+        }
+
+        [Fact]
+        public void VerifyingEventsStoresWhoVerifiedThemAndClearingRemovesIt()
+        {
+            DateTime day = new DateTime(2031, 5, 2);
+            var events = new List<TTEvent> { Event(day.AddHours(9), 1), Event(day.AddHours(11), 2) };
+            Db.InsertEvents(events);
+            foreach (TTEvent ev in Db.GetEvents(day, day.AddDays(1)))
+            {
+                ev.VerifiedBy = "Sam Super";
+                Db.SaveEvent(ev);
+            }
+            Assert.All(Db.GetEvents(day, day.AddDays(1)), e => Assert.Equal("Sam Super", e.VerifiedBy));
+
+            TTEvent first = Db.GetEvents(day, day.AddDays(1)).Single(e => e.EventNum == events[0].EventNum);
+            first.VerifiedBy = "";
+            Db.SaveEvent(first);
+            var read = Db.GetEvents(day, day.AddDays(1)).OrderBy(e => e.EventNum).ToList();
+            Assert.True(string.IsNullOrEmpty(read[0].VerifiedBy));
+            Assert.Equal("Sam Super", read[1].VerifiedBy);
+        }
+
+        static PeriodicReport Report(ReportInterval interval, DateTime last, DateTime next) =>
+            new PeriodicReport { Enabled = true, TargetTemplates = new short[] { 1 }, ReportInterval = interval, LastReportDate = last, NextTargetDate = next };
+
+        [Fact]
+        public void AutoReportComesDueAtItsIntervalAndNotBefore()
+        {
+            DateTime six = new DateTime(2031, 6, 10, 6, 0, 0);
+            PeriodicReport daily = Report(ReportInterval.Daily, six.AddDays(-1), six);
+            Assert.Empty(AutoReportHelper.GetDueReports(new[] { daily }, six.AddMinutes(-1)));
+            Assert.Equal(new[] { daily }, AutoReportHelper.GetDueReports(new[] { daily }, six));
+
+            daily.LastReportDate = six;
+            Assert.Empty(AutoReportHelper.GetDueReports(new[] { daily }, six.AddHours(1)));
+
+            PeriodicReport weekly = Report(ReportInterval.Weekly, six.AddDays(-7), six);
+            Assert.Empty(AutoReportHelper.GetDueReports(new[] { weekly }, six.AddDays(-3)));
+            Assert.Single(AutoReportHelper.GetDueReports(new[] { weekly }, six.AddSeconds(1)));
+
+            PeriodicReport off = Report(ReportInterval.Daily, six.AddDays(-1), six);
+            off.Enabled = false;
+            PeriodicReport edited = Report(ReportInterval.Daily, six.AddDays(-1), six);
+            edited.IntervalSettingsDirty = true;
+            Assert.Empty(AutoReportHelper.GetDueReports(new[] { off, edited }, six.AddHours(1)));
+        }
+
+        [Fact]
+        public void AutoReportMissedWhileClosedIsFound()
+        {
+            DateTime now = new DateTime(2031, 6, 20, 14, 0, 0);
+            PeriodicReport missed = Report(ReportInterval.Daily, now.AddDays(-5), now.AddDays(-4));
+            PeriodicReport upcoming = Report(ReportInterval.Monthly, now.AddDays(-20), now.AddDays(10));
+            Assert.Equal(new[] { missed }, AutoReportHelper.GetDueReports(new[] { missed, upcoming }, now));
+        }
+
+        [Fact]
+        public void FailedSaveOrEmailReturnsItsCode()
+        {
+            string folder = Path.Combine(TestDb.Folder, "reports");
+            Directory.CreateDirectory(folder);
+            string pdf = Path.Combine(folder, "report.pdf");
+            File.WriteAllText(pdf, "%PDF-1.4");
+            string account = Repository.Instance.GlobalSettings.EmailAccount;
+            Repository.Instance.GlobalSettings.EmailAccount = "";
+            AutoReportReturnCode Deliver(bool save, string path, bool email) =>
+                AutoReportHelper.DeliverReport(new PeriodicReport { SaveReport = save, LocalSavePath = path, EmailReport = email, EmailToAddress = "a@b.example" },
+                    pdf, "Store_Daily.pdf", "Daily", false).Result;
+
+            Assert.Equal(AutoReportReturnCode.No_Error, Deliver(true, folder, false));
+            Assert.True(File.Exists(folder + @"\" + "Store_Daily.pdf"));
+            string missing = Path.Combine(folder, "missing", "deeper");
+            Assert.Equal(AutoReportReturnCode.Save_Error, Deliver(true, missing, false));
+            Assert.Equal(AutoReportReturnCode.Email_Error, Deliver(false, null, true));
+            Assert.Equal(AutoReportReturnCode.Save_Email_Error, Deliver(true, missing, true));
+            Repository.Instance.GlobalSettings.EmailAccount = account;
+        }
+
+        [Fact]
+        public void InsufficientActivityFiresBelowTheMinimumAndNotOtherwise()
+        {
+            DateTime day = new DateTime(2031, 7, 15);
+            Db.InsertEvents(new List<TTEvent>
+            {
+                Event(day.AddHours(7).AddMinutes(59), 1), Event(day.AddHours(9), 2), Event(day.AddHours(10), 3, 206),
+                Event(day.AddHours(10).AddMinutes(30), 4, 60), Event(day.AddHours(12).AddSeconds(30), 5), Event(day.AddHours(12).AddMinutes(1), 6)
+            });
+            var ian = new IANotification(true, new byte[] { 2 }, 8, 0, true, 12, 0, false, 1, 3, true, "a@b.example", false, null, day);
+
+            // Counted: 9:00, 10:00 and 12:00:30; not the 10:30 event of an uncounted kind nor those outside the window.
+            int count = AutoReportHelper.GetIanEvents(ian, day).Count;
+            Assert.Equal(3, count);
+            ian.MinimumActivity = 4;
+            Assert.True(count < ian.MinimumActivity);
+            ian.MinimumActivity = 3;
+            Assert.False(count < ian.MinimumActivity);
+
+            ian.NextTargetTime = day.AddHours(12).AddMinutes(1);
+            Assert.Empty(AutoReportHelper.GetDueNotifications(new[] { ian }, day.AddHours(12)));
+            Assert.Single(AutoReportHelper.GetDueNotifications(new[] { ian }, day.AddHours(12).AddMinutes(1)));
+            ian.IsDirty = true;
+            Assert.Empty(AutoReportHelper.GetDueNotifications(new[] { ian }, day.AddHours(13)));
+        }
+    }
+}
