@@ -103,11 +103,7 @@ namespace GARLALIX
 
         private void ProgramsScheduleView_AppointmentEditing(object sender, AppointmentEditingEventArgs e)
         {
-            if (e.Appointment is CalendarProgram prog && prog.Date < DateTime.Today)
-            {
-                MyMessageBox.Show("Programs of past days cannot be changed.", "Unable to Edit", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                e.Cancel = true;
-            }
+            ProgramsScheduleViewContextMenu.IsOpen = false;
         }
 
         private void ProgramsScheduleView_AppointmentSaving(object sender, AppointmentSavingEventArgs e)
