@@ -8,9 +8,11 @@ using Xunit;
 
 namespace TT.Tests
 {
-    public class ReportTests
+    public class ReportTests : IDisposable
     {
         static TTDatabase Db => TestDb.Db;
+
+        public void Dispose() => Db.DeleteOldEvents(new DateTime(2031, 1, 1), new DateTime(2032, 1, 1));
 
         static TTEvent Event(DateTime at, int n, byte outcome = 70) =>
             new TTEvent(long.Parse(at.ToString("yyMMdd")) * 10000000000000 + at.Hour * 100000000000L + n, "TT4001", "Probe B", "Bea", at, "Soup", "Lunch", "Soup prog", "Kettle", "Hot",
@@ -18,12 +20,14 @@ namespace TT.Tests
 
         // LoadData ends in RefreshView, whose collection view is WPF's: where WPF is absent that
         // last call fails after the events are loaded.
-        static List<long> Load(Scope scope, DateTime start, DateTime end)
+        static ReportTemplate Load(Scope scope, DateTime start, DateTime end)
         {
             ReportTemplate template = new ReportTemplate { DateRangeStart = start, DateRangeEnd = end };
             try { template.LoadData(scope); } catch (FileNotFoundException) { }
-            return template.TTEvents.Select(e => e.EventNum).OrderBy(n => n).ToList();
+            return template;
         }
+
+        static List<long> Ids(ReportTemplate template) => template.TTEvents.Select(e => e.EventNum).OrderBy(n => n).ToList();
 
         [Fact]
         public void ReportDataOfADayAWeekAMonthAndARange()
@@ -38,11 +42,19 @@ namespace TT.Tests
             List<long> Nums(params int[] idx) => idx.Select(i => events[i].EventNum).ToList();
             Repository.Instance.AdminSettings.FiscalWeekStart = 1;
 
-            Assert.Equal(Nums(1, 2), Load(Scope.CurrentDay, new DateTime(2031, 3, 5), new DateTime(2031, 3, 5)));
-            Assert.Equal(Nums(1, 2, 3), Load(Scope.WholeWeek, new DateTime(2031, 3, 7), new DateTime(2031, 3, 7)));
-            Assert.Equal(Nums(1, 2, 3, 4, 5), Load(Scope.WholeMonth, new DateTime(2031, 3, 17), new DateTime(2031, 3, 17)));
-            Assert.Equal(Nums(3, 4), Load(Scope.DateRange, new DateTime(2031, 3, 9), new DateTime(2031, 3, 10)));
-            Assert.Empty(Load(Scope.CurrentDay, new DateTime(2031, 3, 6), new DateTime(2031, 3, 6)));
+            ReportTemplate day = Load(Scope.CurrentDay, new DateTime(2031, 3, 5), new DateTime(2031, 3, 9));
+            Assert.Equal(Nums(1, 2), Ids(day));
+            Assert.Equal((day.DateRangeEnd, day.DateRangeDesc), (new DateTime(2031, 3, 5), "Wed, Mar 5, 2031"));
+            ReportTemplate week = Load(Scope.WholeWeek, new DateTime(2031, 3, 7, 15, 0, 0), new DateTime(2031, 3, 7));
+            Assert.Equal(Nums(1, 2, 3), Ids(week));
+            Assert.Equal((week.DateRangeStart, week.DateRangeEnd), (new DateTime(2031, 3, 3), new DateTime(2031, 3, 9)));
+            ReportTemplate month = Load(Scope.WholeMonth, new DateTime(2031, 3, 17), new DateTime(2031, 3, 17));
+            Assert.Equal(Nums(1, 2, 3, 4, 5), Ids(month));
+            Assert.Equal((month.DateRangeStart, month.DateRangeEnd, month.DateRangeDesc), (new DateTime(2031, 3, 1), new DateTime(2031, 3, 31), "March, 2031"));
+            ReportTemplate range = Load(Scope.DateRange, new DateTime(2031, 3, 9), new DateTime(2031, 3, 10));
+            Assert.Equal(Nums(3, 4), Ids(range));
+            Assert.Equal((range.DateRangeStart, range.DateRangeEnd), (new DateTime(2031, 3, 9), new DateTime(2031, 3, 10)));
+            Assert.Empty(Ids(Load(Scope.CurrentDay, new DateTime(2031, 3, 6), new DateTime(2031, 3, 6))));
             Repository.Instance.AdminSettings = null;
         }
 
