@@ -608,7 +608,7 @@ namespace GARLALIX
             }
             //write to log file
             var itemName = Repository.Instance.Items.FirstOrDefault(itm => itm.SmallID == idToDelete).Name;
-            App.Logger.Log(LogLevel.Trace, "The following item was deleted from the Prep-Pal® app by " + Repository.Instance.LoggedInUser?.Name + ": " + itemName);
+            App.Logger.Log(LogLevel.Trace, "The following item was deleted from the Prep-Pal® app by " + Repository.Instance.LoggedInUser.Name + ": " + itemName);
             return true;
         }
         public void RemoveFromCategories(object param)
