@@ -53,8 +53,9 @@ namespace ErikEJ.SqlCe
                             plan.Insert.Parameters[i].Value = SqlCeStore.ToStorage(plan.Properties[i].GetValue(item));
                         connection.NonQuery(plan.Insert);
                         copied++;
+                        // A notice counts one row less than copied, as TTDatabase's callers add back ("NotifyAfter went off one time less").
                         if (NotifyAfter > 0 && copied % NotifyAfter == 0)
-                            RowsCopied?.Invoke(this, new SqlCeRowsCopiedEventArgs(copied));
+                            RowsCopied?.Invoke(this, new SqlCeRowsCopiedEventArgs(copied - 1));
                     }
                     return copied;
                 });

@@ -31,8 +31,7 @@ namespace System.Data.SqlServerCe
             try
             {
                 Scalar("SELECT count(*) FROM sqlite_master");
-                Scalar("PRAGMA journal_mode = WAL");
-                Exec("PRAGMA synchronous = NORMAL");
+                Scalar("PRAGMA journal_mode = DELETE");    // SQL CE keeps one file: every commit lands in the .sdf itself
                 Exec(SqlCeStore.IdentityDdl);
             }
             catch (SqliteException ex) when ((ex.SqliteErrorCode & 0xFF) == 26 || (ex.SqliteErrorCode & 0xFF) == 11)
