@@ -120,7 +120,7 @@ namespace GARLALIX
 		{
 			bool newVersionFound = false, errorOccurred = false;
 			string json = "", resp = "";
-			StoreGroup respObj = null;
+			StoreGrpDto respObj = null;
 			// A missing or non-numeric GroupId is sent as group 0 rather than failing locally.
 			StoreGrpId storeGrp = new StoreGrpId { StoreGroupID = Int32.TryParse(Repository.Instance.Configuration.GroupId, out var groupId) ? groupId : 0,
 													Macaddress = Repository.Instance.Configuration.MacAddr ?? "" };
@@ -141,27 +141,27 @@ namespace GARLALIX
 							// A body of "null" deserializes to a null respObj, and the next line
 							// then throws NullReferenceException, which lands in the general catch
 							// and is reported as "Unable to contact server".
-							respObj = JsonConvert.DeserializeObject<StoreGroup>(resp);
+							respObj = JsonConvert.DeserializeObject<StoreGrpDto>(resp);
 
 							// Compare new and local file dates
-							if (!String.IsNullOrEmpty(respObj.SettingsFile) && respObj.LastUpdated.ToLocalTime() > Repository.Instance.Configuration.LastHqUpdate)
+							if (!String.IsNullOrEmpty(respObj.settingsFile) && respObj.lastUpdated.ToLocalTime() > Repository.Instance.Configuration.LastHqUpdate)
 							{
 								newVersionFound = true;
 							}
 							else
 							{
-								App.Logger.Trace($"{App.CurrentVersionNum}  – Group settings ({ respObj.LastUpdated.ToLocalTime()}) older than last update: {Repository.Instance.Configuration.LastHqUpdate}. {(onDemand ? "(onDemand)" : null)}");
+								App.Logger.Trace($"{App.CurrentVersionNum}  – Group settings ({ respObj.lastUpdated.ToLocalTime()}) older than last update: {Repository.Instance.Configuration.LastHqUpdate}. {(onDemand ? "(onDemand)" : null)}");
 							}
 
 							// Update file URL in local config
-							if (respObj.SettingsFile != Repository.Instance.Configuration.SettingsUrl)
+							if (respObj.settingsFile != Repository.Instance.Configuration.SettingsUrl)
 							{
-								Repository.Instance.Configuration.SettingsUrl = respObj.SettingsFile;
+								Repository.Instance.Configuration.SettingsUrl = respObj.settingsFile;
 								Repository.Instance.TTDatabase.SaveConfiguration(Repository.Instance.Configuration);
 							}
 
 							// Capture group name
-							Repository.Instance.Configuration.GroupName = respObj.Title;
+							Repository.Instance.Configuration.GroupName = respObj.title;
 						}
 						else
 						{
@@ -408,6 +408,21 @@ namespace GARLALIX
 	{
 		public string Email { get; set; }
 		public string Password { get; set; }
+	}
+
+	/// <summary>
+	/// Property names match the server's camel-case JSON directly; lastUpdated is expected in UTC,
+	/// since it is converted with ToLocalTime for comparison.
+	/// </summary>
+	public class StoreGrpDto
+	{
+		public int accountID { get; set; }
+		public int storeGroupID { get; set; }
+		public string title { get; set; }
+		public string settingsFile { get; set; }
+		public short storeCount { get; set; }
+		public DateTime lastUpdated { get; set; }
+
 	}
 
 	public class GrpSettingsDto

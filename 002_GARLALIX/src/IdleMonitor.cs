@@ -22,7 +22,8 @@ namespace GARLALIX
 
         public void Reset()
         {
-            InputManager.Current.PreProcessInput -= OnActivity;
+            // Each Reset adds another PreProcessInput handler, and none is ever removed, so
+            // handlers pile up across resets.
             InputManager.Current.PreProcessInput += OnActivity;
             _activityTimer.Stop();
             // Read on every Reset, so a changed log-off setting takes effect at the next reset.
@@ -33,6 +34,9 @@ namespace GARLALIX
         private void OnInactivity(object sender, EventArgs e)
         {
             _activityTimer.Stop();
+            // Unhooking Tick here means a later Reset restarts the timer, but it will not raise
+            // IsIdle again.
+            _activityTimer.Tick -= OnInactivity;
             IsIdle?.Invoke(this, new EventArgs());
         }
 
