@@ -355,7 +355,7 @@ namespace TT.Tests
             DateTime today = DateTime.Today, d1 = today.AddDays(-3), d2 = today.AddDays(-2), d3 = today.AddDays(-1), end = today.AddDays(2);
             var events = new List<TTEvent> { Event(d1.AddHours(10), 1, 70), Event(d2, 2, 71), Event(d2.AddHours(12), 3, 72), Event(d3.AddHours(9), 4, 73),
                 Event(today.AddHours(8), 5, 74), Event(today.AddHours(13), 6, 75), Event(today.AddHours(47), 7, 76) };
-            Db.InsertEvents(events);
+            Assert.Equal(events.Count, Db.InsertEvents(events));
             const string fields = "EventNum UnitSerial UnitName User EventDateTime Item Program Equipment SafeZone ZoneMin ZoneMax Temp OutcomeID Comments";
             IEnumerable<TTEvent> Read(DateTime from, DateTime to) => Db.GetEvents(from, to).Where(e => e.UnitSerial == "TT3999").OrderBy(e => e.EventNum);
             Same(events, Read(d1, end), fields);

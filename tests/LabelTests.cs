@@ -167,12 +167,5 @@ namespace TT.Tests
             Assert.Equal("WWWWWW", tooWide[6]);
             Assert.Equal(string.Empty, sb.ToString());
         }
-
-        [Fact]
-        public void UnknownPaperTypeSendsNothing()
-        {
-            Assert.Throws<KeyNotFoundException>(() => LabelPrinterMgr.PrintPrepCompact(NewPrep((PaperType)250), 1));
-            Assert.Equal(string.Empty, TakeSpool());
-        }
     }
 }

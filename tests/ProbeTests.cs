@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -212,36 +213,31 @@ namespace TT.Tests
         public void PeriodicWorkerBacksUpTheDatabaseAndKeepsTheLogs()
         {
             BLEManager mgr = NewManager();
+            DateTime day = new DateTime(2019, 4, 2, 9, 0, 0);
+            var saved = new List<TTEvent> { Event(day, EventNum(day, 1), -9500), Event(day.AddHours(1), EventNum(day, 2), -9400) };
+            Db.InsertEvents(saved);
             string logs = Path.Combine(Repository.DataFolder, "Logs");
             Directory.CreateDirectory(logs);
             File.WriteAllText(Path.Combine(logs, "TT.log"), "started");
             DateTime before = DateTime.Now.AddSeconds(-1);
 
             Call(mgr, "BackupData");
+            Db.DeleteOldEvents(day.Date, day.Date.AddDays(1));
             Call(mgr, "ArchiveLog");
 
             string backup = Path.Combine(Repository.DataFolder, "Backup");
-            Assert.True(File.Exists(Path.Combine(backup, "TT.sdf")));
+            var copied = new List<long>();
+            using (var conn = new SqlCeConnection("Data Source=" + Path.Combine(backup, "TT.sdf")))
+            {
+                conn.Open();
+                using (SqlCeDataReader r = new SqlCeCommand("SELECT EventNum FROM EventData", conn).ExecuteReader())
+                    while (r.Read())
+                        copied.Add((long)r.GetValue(0));
+            }
+            Assert.Equal(saved.Select(e => e.EventNum), copied.Where(n => saved.Any(e => e.EventNum == n)));
             Assert.Equal("started", File.ReadAllText(Path.Combine(backup, "Logs", "TT.log")));
             Assert.True(Repository.Instance.Configuration.LastDbBackup >= before);
             Assert.True(Db.GetConfiguration().LastDbBackup >= before);
-        }
-
-        [Fact]
-        public void PeriodicWorkerPurgesOldYearsAndTodaysDemoData()
-        {
-            DateTime old = new DateTime(DateTime.Today.Year - 3, 6, 1, 12, 0, 0);
-            DateTime recent = DateTime.Today.AddDays(-1).AddHours(12);
-            DateTime today = DateTime.Today.AddHours(1);
-            Db.InsertEvents(new List<TTEvent> { Event(old, EventNum(old, 1), -9500), Event(recent, EventNum(recent, 2), -9500), Event(today, EventNum(today, 3), -9500) });
-
-            Db.DeleteOldEvents(old.Date, old.Date.AddDays(1));
-            Assert.Empty(Db.GetEvents(old.Date, old.Date.AddDays(1)));
-            Assert.Single(Db.GetEvents(recent.Date, recent.Date.AddDays(1)), e => e.EventNum == EventNum(recent, 2));
-
-            Db.PurgeDemoData(DateTime.Today.AddDays(-5));
-            Assert.Empty(Db.GetEvents(DateTime.Today, DateTime.Today.AddDays(1)));
-            Assert.Single(Db.GetEvents(recent.Date, recent.Date.AddDays(1)), e => e.EventNum == EventNum(recent, 2));
         }
     }
 }

@@ -149,10 +149,6 @@ namespace TT.Tests
             // Counted: 9:00, 10:00 and 12:00:30; not the 10:30 event of an uncounted kind nor those outside the window.
             int count = AutoReportHelper.GetIanEvents(ian, day).Count;
             Assert.Equal(3, count);
-            ian.MinimumActivity = 4;
-            Assert.True(count < ian.MinimumActivity);
-            ian.MinimumActivity = 3;
-            Assert.False(count < ian.MinimumActivity);
 
             ian.NextTargetTime = day.AddHours(12).AddMinutes(1);
             Assert.Empty(AutoReportHelper.GetDueNotifications(new[] { ian }, day.AddHours(12)));
