@@ -130,6 +130,25 @@ namespace TT.Tests
         }
 
         [Fact]
+        public void GrabAndGoSkuOfTwelveDigitsIsAUpcABarcodeAndAnyOtherIsText()
+        {
+            ComboLabel label = NewCombo(PaperType.Continuous, false);
+            label.SKU = "036000291452";
+            LabelPrinterMgr.PrintGrabnGo(label, 1);
+            string job = TakeSpool();
+            Assert.Matches(@"\nBE,\d+,\d+,2,4,60,0,1,036000291452\n", job);
+            Assert.DoesNotContain(",SKU ", job);
+
+            label = NewCombo(PaperType.Continuous, false);
+            label.Title = "Ham Wrap";
+            label.SKU = "A-12";
+            LabelPrinterMgr.PrintGrabnGo(label, 1);
+            job = TakeSpool();
+            Assert.Contains(",SKU A-12", job);
+            Assert.DoesNotContain("\nBE,", job);
+        }
+
+        [Fact]
         public void AlignmentSampleShowsTheOffsetsItSends()
         {
             LabelPrinterMgr.PrintAlignmentSample(NewPrinter(PaperType.Perforated));

@@ -33,19 +33,30 @@ namespace TT.Tests
         }
 
         [Fact]
-        public void SaveFromSearchResultCopiesTheUnsavedEditIntoTheRepository()
+        public void NewItemAddedFromSearchResultsIsSaved()
         {
-            var blank = new FoodItem { Name = "Menu blank", LabelHeader = "BLANK" };
-            Repo.Items.Add(blank);
-            var copy = new FoodItem { Name = "Menu from search", LabelHeader = "SEARCHED", Price = "1.10" };
-            var vm = new ItemDataFormViewModel { IsFromSearchResult = true, CurrentItem = copy };
-            Assert.Same(blank, Repo.Items.First(i => i.SmallID == 0));
+            // The form opened on search results adds its new item to the search list only.
+            var added = new FoodItem { Name = "Menu from search", LabelHeader = "SEARCHED", Price = "1.10" };
+            var vm = new ItemDataFormViewModel { IsFromSearchResult = true, CurrentItem = added };
 
             vm.SaveProductsToDB();
 
             FoodItem read = Repo.TTDatabase.GetItems().Single(i => i.Name == "Menu from search");
             Assert.Equal(("SEARCHED", "1.10"), (read.LabelHeader, read.Price));
-            Assert.DoesNotContain(Repo.TTDatabase.GetItems(), i => i.Name == "Menu blank");
+        }
+
+        [Fact]
+        public void AssigningATargetPaperKeepsEveryItem()
+        {
+            SavedItem("Menu temperature only");
+            Repo.Items.Add(new FoodItem { IsNewBlankItem = false, Name = "Menu labelled", LabelHeader = "LABELLED", LabelType = LabelTemplateType.Prep_Large });
+            new ItemDataFormViewModel().SaveProductsToDB();
+
+            Assert.True(new TargetPaperViewModel().AssignTargetPaper(PaperType.Perforated));
+
+            var read = Repo.TTDatabase.GetItems();
+            Assert.Equal(LabelTemplateType.None, read.Single(i => i.Name == "Menu temperature only").LabelType);
+            Assert.Equal(PaperType.Perforated, read.Single(i => i.Name == "Menu labelled").TargetPaper);
         }
 
         [Fact]

@@ -53,15 +53,22 @@ namespace GARLALIX
         }
 
         /// <summary>
-        /// Adds the first attached printer as a continuous-paper printer with the default darkness
-        /// and speed, saves it and configures it. Nothing is added when no printer is attached.
+        /// Adds the first attached printer. Nothing is added when no printer is attached.
         /// </summary>
         public static void CreateDefaultPrinter()
         {
             RefreshPrinterStatus();
             string id = SupportedPrinters.FirstOrDefault();
-            if (id == null)
-                return;
+            if (id != null)
+                AddPrinter(id);
+        }
+
+        /// <summary>
+        /// Adds the attached printer as a continuous-paper printer with the default darkness and
+        /// speed, saves it and configures it.
+        /// </summary>
+        private static void AddPrinter(string id)
+        {
             var prtr = new Printer(LabelPrinterMgr.GetMacAddr(id).Result, (byte)PaperType.Continuous, 0, 0, 8, 3) { Name = id };
             Application.Current.Dispatcher.Invoke(() => Repository.Instance.Printers.Add(prtr));
             SavePrinters();
@@ -99,10 +106,10 @@ namespace GARLALIX
         {
             await System.Threading.Tasks.Task.Run(() =>
             {
-                if (Repository.Instance.Printers.Count == 0)
-                    CreateDefaultPrinter();
-                else
-                    RefreshPrinterStatus();
+                // Each attached printer that no configured printer matches is added.
+                RefreshPrinterStatus();
+                foreach (string id in SupportedPrinters.Where(id => !Repository.Instance.Printers.Any(p => p.Name == id)).ToList())
+                    AddPrinter(id);
             });
         }
 
@@ -130,7 +137,7 @@ namespace GARLALIX
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             SavePrinters();
-            foreach (Printer prtr in Repository.Instance.Printers)
+            foreach (Printer prtr in Repository.Instance.Printers.Where(p => p.Name != null))
                 LabelPrinterMgr.ConfigureQuality(prtr);
             lstPrinters.Items.Refresh();
             App.Logger.Log(NLog.LogLevel.Trace, $"{App.CurrentVersionNum}  –  {GetPrintersStr()}");

@@ -282,9 +282,10 @@ namespace GARLALIX
             FormIsDirty = true;
         }
         /// <summary>
-        /// When an item is opened from search results and its SmallID is 0, CurrentItem is not the
-        /// same object as the repository entry. Its edits are first copied into the first SmallID 0
-        /// entry so the save below includes them.
+        /// When an item is opened from search results and its SmallID is 0, CurrentItem is a new
+        /// item added to the search results only, not to the repository. Its edits are first copied
+        /// into the first SmallID 0 entry, or the item itself is added when there is none, so the
+        /// save below includes them.
         /// </summary>
         public void SaveProductsToDB()
         {
@@ -292,6 +293,8 @@ namespace GARLALIX
             {
                 var first = Repository.Instance.Items.FirstOrDefault(x => x.SmallID == 0);
                 first?.CopyChanges(CurrentItem);
+                if (first == null)
+                    Repository.Instance.Items.Add(CurrentItem);
             }
             List<DBReadyFoodItem> itemsToSave = new List<DBReadyFoodItem>();
             for (int i = 0; i < Repository.Instance.Items.Count; i++)

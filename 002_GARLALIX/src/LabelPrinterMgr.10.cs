@@ -67,7 +67,7 @@ namespace GARLALIX
             int a = 0, b = 0, c = 0, d = 0;
             string title = string.IsNullOrWhiteSpace(label.Title) ? emptyHeader : label.Title;
             y = 4 + BldStrMultiLine(builder, TextAlign.Center, CONST.FONT_ATB40B, xL, xR, y, title, ref a, ref b, ref c, ref d, out int cnt);
-            y = BldPriceSku(builder, label.Price, label.SKU, xL, xR, y);
+            y = BldPriceSku(builder, label.Price, label.SKU, xL, xR, y, true);
             if (!string.IsNullOrWhiteSpace(label.PreppedBy))
             {
                 BldStrCenter(builder, CONST.FONT_AB, xL, xR, y, "BY: " + label.PreppedBy);
@@ -76,12 +76,22 @@ namespace GARLALIX
             return BldLabelDates(builder, label, label.HighlightUseBy, null, label.EnjoyThru, xL, xR, y);
         }
 
-        private static int BldPriceSku(StringBuilder builder, string price, string sku, int xL, int xR, int y)
+        /// <summary>
+        /// With upcA (the grab-n-go head), a SKU of all digits and 11 or 12 long is a UPC-A code:
+        /// a centred barcode (95 modules of 2 dots) 60 dots high with its digits below, 87 dots in
+        /// all as CalcGngHeadVertSpan measures it. Any other SKU is printed as text.
+        /// </summary>
+        private static int BldPriceSku(StringBuilder builder, string price, string sku, int xL, int xR, int y, bool upcA = false)
         {
             int a = 0, b = 0, c = 0, d = 0;
             if (!string.IsNullOrWhiteSpace(price))
                 y = 4 + BldStrMultiLine(builder, TextAlign.Center, CONST.FONT_ATD27, xL, xR, y, price.Trim(), ref a, ref b, ref c, ref d, out int cnt);
-            if (!string.IsNullOrWhiteSpace(sku))
+            if (upcA && long.TryParse(sku, out _) && sku.Length >= 11 && sku.Length <= 12)
+            {
+                builder.AppendLine(string.Format("BE,{0},{1},2,4,60,0,1,{2}", (xL + xR - 190) / 2, y, sku));
+                y += 87;
+            }
+            else if (!string.IsNullOrWhiteSpace(sku))
             {
                 BldStrCenter(builder, CONST.FONT_AB, xL, xR, y, "SKU " + sku.Trim());
                 y += CONST.HEIGHT_AB + 4;
@@ -90,19 +100,24 @@ namespace GARLALIX
         }
 
         /// <summary>
-        /// Prints when the food was prepared (or made, for the manufactured focuses) and, when it
-        /// has a shelf life or is marked enjoy-thru, the date it is good until; a highlighted
-        /// use-by is printed large inside a box.
+        /// Prints when the food was prepared and, when it has a shelf life or is marked enjoy-thru,
+        /// the date it is good until, with a line for when it was made before a use-by of the
+        /// manufactured focuses; a highlighted use-by is printed large inside a box.
         /// </summary>
         private static int BldLabelDates(StringBuilder builder, PntLabel label, bool highlight, string useByTag, bool enjoyThru, int xL, int xR, int y)
         {
             UseByFocus focus = ResolvePrepFocus(label);
             bool manufac = focus == UseByFocus.ManufacJustNow || focus == UseByFocus.ManufacOnOrg || focus == UseByFocus.ManufacDayTime;
             string prepOn = FormatLabelDate(label.PreppedOn, focus == UseByFocus.ManufacOnOrg ? UseByFocus.Days : UseByFocus.Both);
-            BldStrCenter(builder, CONST.FONT_AB, xL, xR, y, (manufac ? "MADE: " : "PREP: ") + prepOn);
+            BldStrCenter(builder, CONST.FONT_AB, xL, xR, y, "PREP: " + prepOn);
             y += CONST.HEIGHT_AB + 1;
             if (!enjoyThru && label.LifeMonths <= 0 && label.LifeDays <= 0 && label.LifeHours <= 0)
                 return y;
+            if (manufac && !enjoyThru)
+            {
+                BldStrCenter(builder, CONST.FONT_AB, xL, xR, y, "MADE: " + prepOn);
+                y += CONST.HEIGHT_AB + 1;
+            }
 
             DateTime useBy = label.PreppedOn.AddMonths(label.LifeMonths).AddDays(label.LifeDays).AddHours(label.LifeHours);
             string tag = enjoyThru ? "ENJOY THRU" : string.IsNullOrWhiteSpace(useByTag) ? "USE BY" : useByTag.Trim();

@@ -15,17 +15,16 @@ namespace GARLALIX
         public IEnumerable<PaperType> PaperTypes { get; } = Enum.GetValues(typeof(PaperType)).Cast<PaperType>().Distinct().ToList();
 
         /// <summary>
-        /// Sets the paper on every item with a label type and saves them; false when the selection
-        /// is not a paper type.
+        /// Sets the paper on every item with a label type and saves the whole item list (SaveItems
+        /// deletes the rows of items it is not given); false when the selection is not a paper type.
         /// </summary>
         public bool AssignTargetPaper(object selectedItem)
         {
             if (!(selectedItem is PaperType paper))
                 return false;
-            var items = Repository.Instance.Items.Where(item => item.LabelType != LabelTemplateType.None).ToList();
-            foreach (FoodItem item in items)
+            foreach (FoodItem item in Repository.Instance.Items.Where(item => item.LabelType != LabelTemplateType.None))
                 item.TargetPaper = paper;
-            Repository.Instance.TTDatabase.SaveItems(items.Select(item => new DBReadyFoodItem(item)).ToList());
+            Repository.Instance.TTDatabase.SaveItems(Repository.Instance.Items.Select(item => new DBReadyFoodItem(item)).ToList());
             return true;
         }
     }
