@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
 using BRADEVAN;
 using GARLALIX;
 using Xunit;
@@ -85,6 +86,49 @@ namespace TT.Tests
             Repo.Checklists = null;
             Repo.DynamicChecklists = null;
             Repo.ChecklistItems = null;
+        }
+
+        [Fact]
+        public void GroupPickedForAProgramIsSavedAndItsUnitsGetTheProgram()
+        {
+            Repo.GlobalSettings.EnableProgramGroups = true;
+            Repo.GlobalSettings.EnableCalendarPrograms = false;
+            Repo.ProgramGroups = new ObservableCollection<ProgramGroup> { new ProgramGroup(2, "Grill", false, "1001") };
+            Repo.Programs.Add(Prog(3, "Burgers", true, MemberType.Multi, 0, 3));
+            var mgr = (BLEManager)Activator.CreateInstance(typeof(BLEManager), true);
+            typeof(BLEManager).GetField("currentUnit", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(mgr, new HandheldUnit { SerialNum = 1001 });
+            Assert.Empty(mgr.LoadedPrograms);
+
+            // What the Group column's pick sets, then the page's save and reload.
+            Repo.Programs[0].GroupID = 2;
+            ProgramSetup.SavePrograms();
+            Repo.Programs = null;
+            mgr.LoadedPrograms = null;
+
+            Assert.Equal(new[] { "Burgers" }, mgr.LoadedPrograms.Select(p => p.Name).ToArray());
+        }
+
+        [Fact]
+        public void AnswersEnteredForAQuestionAreSavedAsThePoolTheUnitIsSent()
+        {
+            var choice = new ChecklistItem { SmallID = 3, Name = "Sink", Question = "Is the sink clean?", AnswerType = QuestionType.MultipleSelect };
+            var noAnswers = new ChecklistItem { SmallID = 4, Name = "Floor", Question = "Is the floor dry?", AnswerType = QuestionType.MultipleSelect };
+            // The Answers cell's boxes: a blank box between answers is dropped, and clearing one
+            // takes it out.
+            choice[0] = "Yes";
+            choice[3] = "Not checked";
+            choice[2] = "No";
+            choice[1] = "";
+
+            ProgramSetup.SaveChecklistItems(new[] { choice, noAnswers }, Ids());
+            var saved = TestDb.Db.GetChecklistItems().ToDictionary(i => i.SmallID);
+            Repo.ChecklistItems = null;
+
+            // LoadQuestions sends a multiple-choice question with 1 to 10 answers and refuses one
+            // with none.
+            Assert.Equal(new[] { "Yes", "No" }, saved[3].AnswerPool);
+            Assert.Equal("No", saved[3][1]);
+            Assert.Empty(saved[4].AnswerPool);
         }
 
         [Fact]

@@ -156,7 +156,7 @@ namespace GARLALIX
             SetUpGrid(ProgramsGridView, "Programs", "Programs",
                 DataColumn("ProgramName", "Program", "Name"),
                 DataColumn("ProgramMemberType", "Type", "ProgramMemberType"),
-                DataColumn("GroupName", "Group", "GroupName"),
+                ComboColumn("GroupName", "Group", "GroupID", "ProgramGroups", GridCell_SourceUpdated),
                 DataColumn("Load", "Load", "Load"),
                 DialogColumn("ProgramElementsStr", "Elements", "ProgramElementsStr", ProgramElementsTextBox_PreviewMouseLeftButtonDown, ProgramElementsTextBox_PreviewKeyDown),
                 Advanced(DataColumn("CheckOffItems", "Check Off Items", "CheckOffItems")),
@@ -481,7 +481,15 @@ namespace GARLALIX
                 DataColumn("QuestionName", "Name", "Name"),
                 DataColumn("Question", "Question", "Question"),
                 DataColumn("AnswerType", "Answer Type", "AnswerType"),
-                DataColumn("Comment", "Comment", "Comment"));
+                TextColumn<ValidateMultiAnswerTextBoxBehavior>("Answers", "Answers", GridCell_SourceUpdated, "[0]", "[1]", "[2]", "[3]", "[4]", "[5]", "[6]", "[7]", "[8]", "[9]"),
+                DataColumn("NumericUnits", "Units", "NumericUnits"),
+                DataColumn("NumericMin", "Min", "NumericMin"),
+                DataColumn("NumericMax", "Max", "NumericMax"),
+                DataColumn("TempMin", "Temp Min", "TempMin"),
+                DataColumn("TempMax", "Temp Max", "TempMax"),
+                DataColumn("AlertUser", "Alert User", "AlertUser"),
+                DataColumn("LogAnswer", "Log Answer", "LogAnswer"),
+                TextColumn<ValidateDirectiveTextBoxBehavior>("Comment", "Comment", GridCell_SourceUpdated, "Comment"));
 
             ChecklistItemsReorderBehavior = new RowReorderBehavior();
             Interaction.GetBehaviors(ChecklistItemsGridView).Add(ChecklistItemsReorderBehavior);

@@ -1,8 +1,11 @@
+using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Interactivity;
 using BRADEVAN;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
@@ -52,6 +55,47 @@ namespace GARLALIX
             box.AddHandler(UIElement.PreviewMouseLeftButtonDownEvent, click);
             box.AddHandler(UIElement.PreviewKeyDownEvent, key);
             return new Telerik.Windows.Controls.GridViewColumn { UniqueName = uniqueName, Header = header, CellTemplate = new DataTemplate { VisualTree = box } };
+        }
+
+        /// <summary>
+        /// A cell whose combo box picks an entry of a repository list by name and sets the row's
+        /// value to that entry's SmallID.
+        /// </summary>
+        private static Telerik.Windows.Controls.GridViewColumn ComboColumn(string uniqueName, string header, string path, string listPath, EventHandler<DataTransferEventArgs> edited)
+        {
+            FrameworkElementFactory box = new FrameworkElementFactory(typeof(ComboBox));
+            box.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(listPath) { Source = Repository.Instance });
+            box.SetValue(ItemsControl.DisplayMemberPathProperty, "Name");
+            box.SetValue(Selector.SelectedValuePathProperty, "SmallID");
+            box.SetBinding(Selector.SelectedValueProperty, new Binding(path) { Mode = BindingMode.TwoWay, NotifyOnSourceUpdated = true });
+            box.AddHandler(Binding.SourceUpdatedEvent, edited);
+            return new Telerik.Windows.Controls.GridViewColumn { UniqueName = uniqueName, Header = header, CellTemplate = new DataTemplate { VisualTree = box } };
+        }
+
+        /// <summary>
+        /// A cell of text boxes edited in place, one per path, each held by the behaviour T to
+        /// what the unit's screen shows.
+        /// </summary>
+        private static Telerik.Windows.Controls.GridViewColumn TextColumn<T>(string uniqueName, string header, EventHandler<DataTransferEventArgs> edited, params string[] paths) where T : Behavior<TextBox>, new()
+        {
+            FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
+            panel.SetValue(StackPanel.OrientationProperty, System.Windows.Controls.Orientation.Horizontal);
+            foreach (string path in paths)
+            {
+                FrameworkElementFactory box = new FrameworkElementFactory(typeof(TextBox));
+                box.SetBinding(TextBox.TextProperty, new Binding(path) { Mode = BindingMode.TwoWay, NotifyOnSourceUpdated = true });
+                box.SetValue(FrameworkElement.MinWidthProperty, 30.0);
+                // A template builds its text boxes when the cell shows, so the behaviour is
+                // attached then, once per box.
+                box.AddHandler(FrameworkElement.LoadedEvent, new RoutedEventHandler((s, e) =>
+                {
+                    if (!Interaction.GetBehaviors((TextBox)s).OfType<T>().Any())
+                        Interaction.GetBehaviors((TextBox)s).Add(new T());
+                }));
+                box.AddHandler(Binding.SourceUpdatedEvent, edited);
+                panel.AppendChild(box);
+            }
+            return new Telerik.Windows.Controls.GridViewColumn { UniqueName = uniqueName, Header = header, CellTemplate = new DataTemplate { VisualTree = panel } };
         }
 
         /// <summary>

@@ -352,6 +352,14 @@ namespace GARLALIX
             DataGridIsDirty = configDirty = true;
         }
 
+        /// <summary>
+        /// A value typed or picked in a cell that is edited in place, outside the grid's own edit.
+        /// </summary>
+        private void GridCell_SourceUpdated(object sender, DataTransferEventArgs e)
+        {
+            DataGridIsDirty = configDirty = true;
+        }
+
         private void GridViewContextMenu_Opening(object sender, Telerik.Windows.RadRoutedEventArgs e)
         {
             RadContextMenu menu = (RadContextMenu)sender;

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 namespace BRADEVAN
@@ -87,6 +88,22 @@ namespace BRADEVAN
         public string[] AnswerPool
         {
             get { return string.IsNullOrEmpty(answerPoolStr) ? new string[0] : answerPoolStr.Split(new[] { ANSWER_SEPARATOR }, StringSplitOptions.None); }
+        }
+
+        /// <summary>
+        /// The answer at the given place of the pool, "" past its end. Setting one rewrites the
+        /// pool without its blank answers, so the unit gets no empty answer.
+        /// </summary>
+        public string this[int index]
+        {
+            get { return index < AnswerPool.Length ? AnswerPool[index] : ""; }
+            set
+            {
+                string[] pool = AnswerPool.Concat(new string[Math.Max(0, index + 1 - AnswerPool.Length)]).ToArray();
+                pool[index] = value;
+                AnswerPoolStr = string.Join(ANSWER_SEPARATOR, pool.Where(answer => !string.IsNullOrWhiteSpace(answer)));
+                OnPropertyChanged("Item[]");
+            }
         }
 
         public int AnswerIndex { get => answerIndex; set => Set(ref answerIndex, value); }
