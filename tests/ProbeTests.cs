@@ -97,7 +97,7 @@ namespace TT.Tests
             Assert.Equal(11, Call(mgr, "EnsureValidDirectiveLength", "Reheat 74°C"));
 
             string translated = (string)Call(mgr, "TranslateSpecialChars", "Hold ≥ 63°C, ≤ 5°C");
-            Assert.Equal("Hold \u0013 63\u007FC, \u0012 5\u007FC", translated);
+            Assert.Equal("Hold \u000D 63\u007FC, \u000C 5\u007FC", translated);
             Assert.Equal(translated.Length, System.Text.Encoding.ASCII.GetBytes(translated).Length);
         }
 

@@ -42,7 +42,7 @@ namespace GARLALIX
                    " is no longer paired in this software. You will need to un-pair the Temp-Taker® handheld device via its Settings → Bluetooth menu and then try pairing again.";
                 // Looked up here on the calling thread, before the UI lambda removes it from the
                 // bound collection.
-                var bleDeviceDisplay = Repository.Instance.BluetoothLEDevices.FirstOrDefault(it => it.DeviceInfo.Name == "TT" + unit.SerialNum + " (connected)");
+                var bleDeviceDisplay = Repository.Instance.BluetoothLEDevices.FirstOrDefault(it => it.DeviceInfo.Name == BleUuids.CONNECTED_PREFIX + unit.SerialNum);
                 // Not awaited, so the message box does not block the connect attempt, which still
                 // falls through to the null check and returns null.
                 _ = parentWindow.Dispatcher.InvokeAsync(() =>

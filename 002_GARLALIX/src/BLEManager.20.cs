@@ -15,9 +15,9 @@ namespace GARLALIX
 {
     public partial class BLEManager
     {
-        // Device font glyphs for the characters the PC writes as ≤ and ≥ (° is sent as 0x7F).
-        const char LESS_EQUAL_CHAR = (char)0x12;
-        const char GREATER_EQUAL_CHAR = (char)0x13;
+        // Device font glyphs for the characters the PC writes as ≤ and ≥ (° is sent as 0x7F); the upload parser reads them back.
+        const char LESS_EQUAL_CHAR = (char)0x0C;
+        const char GREATER_EQUAL_CHAR = (char)0x0D;
         // The unit's LCD rows are 128 px wide; a question followed by "MORE" keeps five of its six rows.
         const int QUESTION_PIXEL_WIDTH = 5 * 128;
         const string DB_FILE_NAME = "TT.sdf";
