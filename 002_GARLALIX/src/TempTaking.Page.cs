@@ -40,6 +40,7 @@ namespace GARLALIX
         private bool dynamicCookingGroupsIsDirty;
         private bool dynamicCoolingGroupsIsDirty;
         private bool dataGridIsDirty;
+        private bool scheduleViewIsDirty;
         private int prevItemCount;
         private FoodItem pasteOriginalItem;
 
@@ -62,13 +63,22 @@ namespace GARLALIX
             set
             {
                 dataGridIsDirty = value;
+                MainWindow.UnsavedChanges = dataGridIsDirty || scheduleViewIsDirty;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DataGridIsDirty)));
             }
         }
 
         public bool ItemsCollectionIsDirty { get; set; }
 
-        public bool ScheduleViewIsDirty { get; set; }
+        public bool ScheduleViewIsDirty
+        {
+            get { return scheduleViewIsDirty; }
+            set
+            {
+                scheduleViewIsDirty = value;
+                MainWindow.UnsavedChanges = dataGridIsDirty || scheduleViewIsDirty;
+            }
+        }
 
         /// <summary>
         /// Marks the one-item or dynamic group collection of the program's type as changed.
