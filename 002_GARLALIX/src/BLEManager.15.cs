@@ -289,7 +289,7 @@ namespace GARLALIX
                                                 currentUnit.UsersDirty = true;
                                                 CloseAutoMessageByName(AMB_DL_ERROR + currentUnitSerialNum);
 
-                                                if (!await LoadConfig())
+                                                if (!await LoadConfigShowingProgress())
                                                 {
                                                     // On failure the dirty flags stay set, so the next
                                                     // tick tries again.

@@ -269,6 +269,34 @@ namespace GARLALIX
             return true;
         }
 
+        /// <summary>
+        /// LoadConfig with the main window's progress bar shown; the status text naming the unit is
+        /// kept in processingText.Tag, which LoadProgGroups shows again after the items.
+        /// </summary>
+        private async Task<bool> LoadConfigShowingProgress()
+        {
+            ShowLoadProgress("Loading settings to " + currentUnitSerialNum + "...");
+            try
+            {
+                return await LoadConfig();
+            }
+            finally
+            {
+                ShowLoadProgress(null);
+            }
+        }
+
+        private void ShowLoadProgress(string status)
+        {
+            parentWindow.Dispatcher.Invoke(() =>
+            {
+                mainPage.processingText.Text = status;
+                mainPage.processingText.Tag = status;
+                mainPage.processingProgressBar.Value = 0;
+                mainPage.processingProgressBar.Visibility = status == null ? Visibility.Collapsed : Visibility.Visible;
+            });
+        }
+
         private Task<bool> LoadItems(GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer)
         {
             return WriteFoodItemsToDevice(writeCharacteristic, readBuffer);
