@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -70,12 +71,16 @@ namespace GARLALIX
                 try
                 {
                     await bleMgr.CommPing();
-                    if (DataForSftp.Count > 0 && !IsSftpBatchInUse && DateTime.Now >= nextSftpTry)
+                    if (!IsSftpBatchInUse && DateTime.Now >= nextSftpTry)
                     {
                         List<TTEvent> batch = DataForSftp.ToList();
                         if (bleMgr.AutoGenerateCsv(batch))
                         {
                             DataForSftp.RemoveRange(0, batch.Count);
+                        }
+                        if (Repository.Instance.GlobalSettings.SftpEnabled && SftpFilesWaiting())
+                        {
+                            bleMgr.ExecuteSftpBatch();
                         }
                         nextSftpTry = DateTime.Now.AddMilliseconds(SFTP_RETRY_INTERVAL_MS);
                     }
@@ -86,6 +91,13 @@ namespace GARLALIX
                 }
                 await Task.Delay(COMM_PING_INTERVAL_MS);
             }
+        }
+
+        /// <summary>True when CSV files written for the SFTP upload wait in the AutoGenCsv folder.</summary>
+        private static bool SftpFilesWaiting()
+        {
+            string folder = App.CommonDataPath + "AutoGenCsv\\";
+            return Directory.Exists(folder) && Directory.EnumerateFiles(folder, "*.csv").Any();
         }
 
         private void StopBluetooth()
