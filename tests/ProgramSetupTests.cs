@@ -152,5 +152,37 @@ namespace TT.Tests
             Assert.Equal(Ids(4003), copies[1].ProgramElements);
             Assert.Equal(2, TestDb.Db.GetCalendarPrograms().Count(p => p.Date == from));
         }
+
+        [Fact]
+        public void SendingSetUpMarksEveryPairedUnitAndClearsTheConfigurationsDirtyFlags()
+        {
+            TestDb.Db.SaveUnit(new HandheldUnit { SerialNum = 7101, PcbRev = 'B', IsPaired = true });
+            TestDb.Db.SaveUnit(new HandheldUnit { SerialNum = 7102, PcbRev = 'B', IsPaired = true });
+            TestDb.Db.SaveUnit(new HandheldUnit { SerialNum = 7103, PcbRev = 'B' });
+            Repo.HandheldUnits = null;
+            Configuration config = Repo.Configuration;
+            config.ConfigDirty = config.GenSetsDirty = config.UsersDirty = true;
+            try
+            {
+                Repo.SendSetUpToPairedUnits();
+
+                var units = TestDb.Db.GetUnits().ToDictionary(u => u.SerialNum);
+                Assert.All(Repo.PairedUnits, u => Assert.True(units[u.SerialNum].ConfigDirty && units[u.SerialNum].GenSetsDirty && units[u.SerialNum].UsersDirty && units[u.SerialNum].StringsDirty));
+                Assert.Contains(Repo.PairedUnits, u => u.SerialNum == 7102);
+                Assert.False(units[7103].ConfigDirty || units[7103].GenSetsDirty || units[7103].UsersDirty || units[7103].StringsDirty);
+                Assert.False(config.DownloadReady);
+                Configuration saved = TestDb.Db.GetConfiguration();
+                Assert.False(saved.ConfigDirty || saved.GenSetsDirty || saved.UsersDirty);
+            }
+            finally
+            {
+                foreach (HandheldUnit unit in TestDb.Db.GetUnits().Where(u => u.SerialNum > 7100 && u.SerialNum < 7104))
+                {
+                    unit.IsPaired = false;
+                    TestDb.Db.SaveUnit(unit);
+                }
+                Repo.HandheldUnits = null;
+            }
+        }
     }
 }

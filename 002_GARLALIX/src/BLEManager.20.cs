@@ -26,6 +26,9 @@ namespace GARLALIX
 
         private MainWindow mainPage => parentWindow as MainWindow;
 
+        /// <summary>False after pairing a unit whose serial number this station did not hold.</summary>
+        public bool IsKnownUnit => isKnownUnit;
+
         private async Task InitializeAsync()
         {
             await CheckPairingStatus();

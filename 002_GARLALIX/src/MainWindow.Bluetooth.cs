@@ -137,11 +137,12 @@ namespace GARLALIX
         /// <summary>Marks every unit's settings for download; CommPing sends them when each unit next connects.</summary>
         public static void TriggerDownload(List<HandheldUnit> units)
         {
-            foreach (HandheldUnit unit in units)
-            {
-                unit.ConfigDirty = unit.GenSetsDirty = unit.UsersDirty = unit.StringsDirty = true;
-                Repository.Instance.TTDatabase.SaveUnit(unit);
-            }
+            Repository.Instance.SetDownloadDirty(units);
+        }
+
+        private void btnSendSetUp_Click(object sender, RoutedEventArgs e)
+        {
+            Repository.Instance.SendSetUpToPairedUnits();
         }
     }
 }

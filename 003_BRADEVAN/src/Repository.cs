@@ -494,6 +494,30 @@ namespace BRADEVAN
         }
 
         /// <summary>
+        /// Marks the units to take the configuration, settings, users and strings on their next
+        /// connection.
+        /// </summary>
+        public void SetDownloadDirty(List<HandheldUnit> units)
+        {
+            foreach (HandheldUnit unit in units)
+            {
+                unit.ConfigDirty = unit.GenSetsDirty = unit.UsersDirty = unit.StringsDirty = true;
+                TTDatabase.SaveUnit(unit);
+            }
+        }
+
+        /// <summary>
+        /// Sends the set-up to every paired unit and clears the configuration's dirty flags, so the
+        /// next change sets ConfigDirty (and DownloadReady) again.
+        /// </summary>
+        public void SendSetUpToPairedUnits()
+        {
+            SetDownloadDirty(PairedUnits);
+            Configuration.ConfigDirty = Configuration.GenSetsDirty = Configuration.UsersDirty = false;
+            TTDatabase.SaveConfiguration(Configuration);
+        }
+
+        /// <summary>
         /// An imported configuration stays pending until every paired unit has taken its
         /// configuration and settings.
         /// </summary>
