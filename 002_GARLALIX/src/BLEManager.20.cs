@@ -15,9 +15,9 @@ namespace GARLALIX
 {
     public partial class BLEManager
     {
-        // Device font glyphs for the characters the PC writes as ≤ and ≥ (° is sent as 0x7F).
-        const char LESS_EQUAL_CHAR = (char)0x12;
-        const char GREATER_EQUAL_CHAR = (char)0x13;
+        // Device font glyphs for the characters the PC writes as ≤ and ≥ (° is sent as 0x7F); the upload parser reads them back.
+        const char LESS_EQUAL_CHAR = (char)0x0C;
+        const char GREATER_EQUAL_CHAR = (char)0x0D;
         // The unit's LCD rows are 128 px wide; a question followed by "MORE" keeps five of its six rows.
         const int QUESTION_PIXEL_WIDTH = 5 * 128;
         const string DB_FILE_NAME = "TT.sdf";
@@ -25,6 +25,9 @@ namespace GARLALIX
         private string loadedGroupsKey;
 
         private MainWindow mainPage => parentWindow as MainWindow;
+
+        /// <summary>False after pairing a unit whose serial number this station did not hold.</summary>
+        public bool IsKnownUnit => isKnownUnit;
 
         private async Task InitializeAsync()
         {
@@ -267,6 +270,34 @@ namespace GARLALIX
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// LoadConfig with the main window's progress bar shown; the status text naming the unit is
+        /// kept in processingText.Tag, which LoadProgGroups shows again after the items.
+        /// </summary>
+        private async Task<bool> LoadConfigShowingProgress()
+        {
+            ShowLoadProgress("Loading settings to " + currentUnitSerialNum + "...");
+            try
+            {
+                return await LoadConfig();
+            }
+            finally
+            {
+                ShowLoadProgress(null);
+            }
+        }
+
+        private void ShowLoadProgress(string status)
+        {
+            parentWindow.Dispatcher.Invoke(() =>
+            {
+                mainPage.processingText.Text = status;
+                mainPage.processingText.Tag = status;
+                mainPage.processingProgressBar.Value = 0;
+                mainPage.processingProgressBar.Visibility = status == null ? Visibility.Collapsed : Visibility.Visible;
+            });
         }
 
         private Task<bool> LoadItems(GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer)
