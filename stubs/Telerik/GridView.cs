@@ -1,4 +1,6 @@
-// Stands in for Telerik UI for WPF (RadGridView, its columns, rows, cells and export).
+// Stands in for Telerik UI for WPF (RadGridView, its columns, rows, cells and export). It draws a header row and a row of
+// cells per shown item (templates in Themes/Generic.xaml), selects a clicked row, edits a cell on double-click or F2 and
+// commits on Enter or on leaving the row.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,6 +16,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
 using Expression = System.Linq.Expressions.Expression;
@@ -241,7 +244,7 @@ namespace Telerik.Windows.Controls
     {
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(GridViewColumn));
         public static readonly DependencyProperty UniqueNameProperty = DependencyProperty.Register("UniqueName", typeof(string), typeof(GridViewColumn));
-        public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.Register("IsVisible", typeof(bool), typeof(GridViewColumn), new PropertyMetadata(true));
+        public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.Register("IsVisible", typeof(bool), typeof(GridViewColumn), new PropertyMetadata(true, (d, e) => ((GridViewColumn)d).DataControl?.Draw()));
         public static readonly DependencyProperty IsFilterableProperty = DependencyProperty.Register("IsFilterable", typeof(bool), typeof(GridViewColumn), new PropertyMetadata(true));
         public static readonly DependencyProperty IsReorderableProperty = DependencyProperty.Register("IsReorderable", typeof(bool), typeof(GridViewColumn), new PropertyMetadata(true));
         public static readonly DependencyProperty HeaderCellStyleProperty = DependencyProperty.Register("HeaderCellStyle", typeof(Style), typeof(GridViewColumn));
@@ -444,6 +447,22 @@ namespace Telerik.Windows.Controls
             }
         }
 
+        internal bool CanEdit(object item)
+        {
+            PropertyDescriptor property = null;
+            string[] names = dataMemberBinding == null || dataMemberBinding.Path == null ? new string[0] : dataMemberBinding.Path.Path.Split('.');
+            foreach (string name in names)
+            {
+                item = property == null ? item : property.GetValue(item);
+                property = item == null ? null : TypeDescriptor.GetProperties(item)[name];
+                if (property == null)
+                {
+                    return false;
+                }
+            }
+            return property != null && !property.IsReadOnly;
+        }
+
         private object Probe(object item, bool write, object value)
         {
             if (dataMemberBinding == null || item == null)
@@ -533,6 +552,10 @@ namespace Telerik.Windows.Controls
 
     public class RadGridView : GridViewDataControl
     {
+        static RadGridView()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadGridView), new FrameworkPropertyMetadata(typeof(RadGridView)));
+        }
     }
 }
 
@@ -767,6 +790,11 @@ namespace Telerik.Windows.Controls.GridView
 
     public class GridViewCellBase : ContentControl
     {
+        static GridViewCellBase()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(GridViewCellBase), new FrameworkPropertyMetadata(typeof(GridViewCellBase)));
+        }
+
         public GridViewColumn Column { get; internal set; }
     }
 
@@ -809,6 +837,11 @@ namespace Telerik.Windows.Controls.GridView
 
     public class GridViewRow : GridViewRowItem
     {
+        static GridViewRow()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(GridViewRow), new FrameworkPropertyMetadata(typeof(GridViewRow)));
+        }
+
         public GridViewDataControl GridViewDataControl { get; internal set; }
 
         public bool IsValid
@@ -977,11 +1010,17 @@ namespace Telerik.Windows.Controls.GridView
         public static readonly DependencyProperty CurrentColumnProperty = DependencyProperty.Register("CurrentColumn", typeof(GridViewColumn), typeof(GridViewDataControl));
         public static readonly DependencyProperty RowStyleSelectorProperty = DependencyProperty.Register("RowStyleSelector", typeof(StyleSelector), typeof(GridViewDataControl), new PropertyMetadata(null, (d, e) => ((GridViewDataControl)d).Rows.ToList().ForEach(((GridViewDataControl)d).PrepareRow)));
 
+        private Decorator headerHost;
+        private ItemsControl rowsHost;
+        private GridViewCell editedCell;
+        private bool drawPending;
+
         public GridViewDataControl()
         {
             Columns = new GridViewColumnCollection(this);
             Columns.CollectionChanged += (s, e) => Items.Refresh();
             Items.CollectionChanged += (s, e) => Rows.ToList().ForEach(PrepareRow);
+            Items.CollectionChanged += (s, e) => Draw();
             CommandBindings.Add(new CommandBinding(RadGridViewCommands.Delete, (s, e) => DeleteSelected(), (s, e) => e.CanExecute = SelectedItem != null || Rows.Any(r => r.IsSelected)));
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Paste, (s, e) => Paste(Clipboard.GetText()), (s, e) => e.CanExecute = Clipboard.ContainsText()));
             InputBindings.Add(new KeyBinding(RadGridViewCommands.Delete, Key.Delete, ModifierKeys.None));
@@ -1210,6 +1249,7 @@ namespace Telerik.Windows.Controls.GridView
 
         internal void OnColumnChanged(GridViewColumn column, DependencyPropertyChangedEventArgs? widthChange)
         {
+            Draw();
             if (widthChange.HasValue)
             {
                 ColumnWidthChanged?.Invoke(this, new ColumnWidthChangedEventArgs(column, (GridViewLength)widthChange.Value.OldValue, (GridViewLength)widthChange.Value.NewValue));
@@ -1217,6 +1257,23 @@ namespace Telerik.Windows.Controls.GridView
             else
             {
                 ColumnDisplayIndexChanged?.Invoke(this, new GridViewColumnEventArgs(column));
+            }
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            headerHost = GetTemplateChild("PART_Header") as Decorator;
+            rowsHost = GetTemplateChild("PART_Rows") as ItemsControl;
+            Draw();
+        }
+
+        internal void Draw()
+        {
+            if (rowsHost != null && !drawPending)
+            {
+                drawPending = true;
+                Dispatcher.BeginInvoke(new Action(DrawRows), DispatcherPriority.DataBind);
             }
         }
 
@@ -1255,6 +1312,36 @@ namespace Telerik.Windows.Controls.GridView
             }
         }
 
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseLeftButtonDown(e);
+            GridViewCell cell = (e.OriginalSource as DependencyObject).ParentOfType<GridViewCell>();
+            if (cell != null && (RowInEditMode == null || RowInEditMode == cell.ParentRow || CommitCell() && RowInEditMode.CommitEdit()))
+            {
+                cell.ParentRow.IsSelected = true;
+                CurrentColumn = cell.Column;
+            }
+        }
+
+        protected override void OnMouseDoubleClick(MouseButtonEventArgs e)
+        {
+            base.OnMouseDoubleClick(e);
+            BeginCellEdit((e.OriginalSource as DependencyObject).ParentOfType<GridViewCell>());
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            if (e.Key == Key.F2)
+            {
+                BeginCellEdit(this.ChildrenOfType<GridViewCell>().FirstOrDefault(c => c.ParentRow.Item == SelectedItem && c.Column == CurrentColumn));
+            }
+            else if (e.Key == Key.Enter && CommitCell() && RowInEditMode != null)
+            {
+                e.Handled = RowInEditMode.CommitEdit();
+            }
+        }
+
         protected override void OnItemsSourceChanged()
         {
             RowInEditMode = null;
@@ -1274,6 +1361,74 @@ namespace Telerik.Windows.Controls.GridView
             {
                 selectedRow.IsSelected = true;
             }
+        }
+
+        private static Grid CellsGrid(List<GridViewColumn> columns, Func<GridViewColumn, FrameworkElement> createCell)
+        {
+            Grid grid = new Grid();
+            foreach (GridViewColumn column in columns)
+            {
+                FrameworkElement cell = createCell(column);
+                Grid.SetColumn(cell, grid.ColumnDefinitions.Count);
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = column.Width.IsAbsolute ? new GridLength(column.Width.Value) : GridLength.Auto, SharedSizeGroup = "Column" + grid.ColumnDefinitions.Count });
+                grid.Children.Add(cell);
+            }
+            return grid;
+        }
+
+        private void DrawRows()
+        {
+            drawPending = false;
+            List<GridViewColumn> columns = Columns.Where(c => c.IsVisible).OrderBy(c => c.DisplayIndex).ToList();
+            headerHost.Child = CellsGrid(columns, column =>
+            {
+                GridViewCellBase header = new GridViewCellBase { Column = column, Style = column.HeaderCellStyle };
+                header.SetBinding(ContentControl.ContentProperty, new Binding("Header") { Source = column });
+                return header;
+            });
+            List<GridViewRow> shown = Items.Cast<object>().Select(item => RowFor(item, true)).ToList();
+            foreach (GridViewRow row in shown)
+            {
+                row.Content = CellsGrid(columns, column =>
+                {
+                    GridViewCell cell = new GridViewCell { Column = column, ParentRow = row };
+                    cell.Content = column.CreateCellElement(cell, row.Item);
+                    return cell;
+                });
+            }
+            rowsHost.ItemsSource = shown;
+        }
+
+        private void BeginCellEdit(GridViewCell cell)
+        {
+            GridViewBoundColumnBase column = cell == null ? null : cell.Column as GridViewBoundColumnBase;
+            if (column == null || cell == editedCell || !column.CanEdit(cell.ParentRow.Item) || !CommitCell())
+            {
+                return;
+            }
+            SelectedItem = cell.ParentRow.Item;
+            if (BeginEdit())
+            {
+                editedCell = cell;
+                cell.Content = column.CreateCellEditElement(cell, cell.ParentRow.Item);
+                Dispatcher.BeginInvoke(new Action(() => ((UIElement)cell.Content).Focus()), DispatcherPriority.Loaded);
+            }
+        }
+
+        private bool CommitCell()
+        {
+            GridViewCell cell = editedCell;
+            if (cell == null)
+            {
+                return true;
+            }
+            if (!cell.CommitEdit())
+            {
+                return false;
+            }
+            editedCell = null;
+            cell.Content = cell.Column.CreateCellElement(cell, cell.ParentRow.Item);
+            return true;
         }
 
         private string ExportValue(ExportElement element, GridViewColumn column, object value, ExportFormat format)

@@ -1,10 +1,14 @@
-// Stands in for Telerik UI for WPF (RadScheduleView and its appointments).
+// Stands in for Telerik UI for WPF (RadScheduleView and its appointments). It draws a line per appointment of the visible
+// month (start, end, subject; template in Themes/Generic.xaml), selects a clicked one and opens the edit dialog on a
+// double-click.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Telerik.Windows.Controls.ScheduleView;
 
@@ -187,14 +191,15 @@ namespace Telerik.Windows.Controls.ScheduleView
 
     public class ScheduleViewBase : Control
     {
-        public static readonly DependencyProperty AppointmentsSourceProperty = DependencyProperty.Register("AppointmentsSource", typeof(IEnumerable), typeof(ScheduleViewBase));
+        public static readonly DependencyProperty AppointmentsSourceProperty = DependencyProperty.Register("AppointmentsSource", typeof(IEnumerable), typeof(ScheduleViewBase), new PropertyMetadata(null, (d, e) => ((ScheduleViewBase)d).OnAppointmentsSourceChanged(e.OldValue as INotifyCollectionChanged, e.NewValue as INotifyCollectionChanged)));
         public static readonly DependencyProperty SelectedSlotProperty = DependencyProperty.Register("SelectedSlot", typeof(Slot), typeof(ScheduleViewBase));
         public static readonly DependencyProperty ActiveViewDefinitionProperty = DependencyProperty.Register("ActiveViewDefinition", typeof(ViewDefinitionBase), typeof(ScheduleViewBase));
         public static readonly DependencyProperty DialogHostFactoryProperty = DependencyProperty.Register("DialogHostFactory", typeof(IScheduleViewDialogHostFactory), typeof(ScheduleViewBase));
 
         private readonly List<IOccurrence> selectedAppointments = new List<IOccurrence>();
         private bool editingNew;
-        private DateTime visibleStart;
+        private DateTime visibleStart = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+        private ItemsControl appointmentsHost;
 
         public event EventHandler<AppointmentCreatingEventArgs> AppointmentCreating;
         public event EventHandler<AppointmentCreatedEventArgs> AppointmentCreated;
@@ -220,6 +225,7 @@ namespace Telerik.Windows.Controls.ScheduleView
                 if (start != visibleStart)
                 {
                     visibleStart = start;
+                    ShowAppointments();
                     VisibleRangeChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
@@ -332,9 +338,16 @@ namespace Telerik.Windows.Controls.ScheduleView
             return true;
         }
 
-        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        public override void OnApplyTemplate()
         {
-            base.OnMouseLeftButtonDown(e);
+            base.OnApplyTemplate();
+            appointmentsHost = GetTemplateChild("PART_Appointments") as ItemsControl;
+            ShowAppointments();
+        }
+
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseLeftButtonDown(e);
             AppointmentItem item = (e.OriginalSource as DependencyObject).ParentOfType<AppointmentItem>();
             selectedAppointments.Clear();
             if (item != null && item.Appointment is IOccurrence)
@@ -369,6 +382,33 @@ namespace Telerik.Windows.Controls.ScheduleView
                 Cancel();
             }
         }
+
+        private void OnAppointmentsSourceChanged(INotifyCollectionChanged old, INotifyCollectionChanged current)
+        {
+            if (old != null)
+            {
+                old.CollectionChanged -= OnAppointmentsChanged;
+            }
+            if (current != null)
+            {
+                current.CollectionChanged += OnAppointmentsChanged;
+            }
+            ShowAppointments();
+        }
+
+        private void OnAppointmentsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            ShowAppointments();
+        }
+
+        private void ShowAppointments()
+        {
+            if (appointmentsHost != null)
+            {
+                DateTime visibleEnd = visibleStart.AddMonths(1);
+                appointmentsHost.ItemsSource = AppointmentsSource == null ? null : AppointmentsSource.OfType<IOccurrence>().Where(o => o.Start < visibleEnd && o.End >= visibleStart).OrderBy(o => o.Start).ToList();
+            }
+        }
     }
 }
 
@@ -376,6 +416,10 @@ namespace Telerik.Windows.Controls
 {
     public class RadScheduleView : ScheduleViewBase
     {
+        static RadScheduleView()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadScheduleView), new FrameworkPropertyMetadata(typeof(RadScheduleView)));
+        }
     }
 
     public class ViewDefinitionBase : DependencyObject
@@ -410,6 +454,26 @@ namespace Telerik.Windows.Controls
 
     public class SchedulerDialog : ContentControl
     {
+        static SchedulerDialog()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(SchedulerDialog), new FrameworkPropertyMetadata(typeof(SchedulerDialog)));
+        }
+
+        public SchedulerDialog()
+        {
+            AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, e) => Close(((Button)e.OriginalSource).IsDefault)));
+        }
+
+        private void Close(bool save)
+        {
+            if (save)
+            {
+                this.ChildrenOfType<TextBox>().ToList().ForEach(box => box.GetBindingExpression(TextBox.TextProperty).UpdateSource());
+            }
+            RadWindow window = this.ParentOfType<RadWindow>();
+            window.DialogResult = save;
+            window.Close();
+        }
     }
 
     public class RadWindow : ContentControl
