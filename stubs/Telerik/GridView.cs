@@ -1171,7 +1171,7 @@ namespace Telerik.Windows.Controls.GridView
 
         public bool CommitRowEdit(GridViewRow row)
         {
-            if (row == null || row != RowInEditMode)
+            if (row == null || row != RowInEditMode || !CommitCell())
             {
                 return false;
             }
@@ -1197,6 +1197,7 @@ namespace Telerik.Windows.Controls.GridView
             {
                 return false;
             }
+            EndCellEdit();
             bool inserted = Items.CurrentAddItem == row.Item;
             if (inserted)
             {
@@ -1316,7 +1317,7 @@ namespace Telerik.Windows.Controls.GridView
         {
             base.OnPreviewMouseLeftButtonDown(e);
             GridViewCell cell = (e.OriginalSource as DependencyObject).ParentOfType<GridViewCell>();
-            if (cell != null && (RowInEditMode == null || RowInEditMode == cell.ParentRow || CommitCell() && RowInEditMode.CommitEdit()))
+            if (cell != null && (RowInEditMode == null || RowInEditMode == cell.ParentRow || RowInEditMode.CommitEdit()))
             {
                 cell.ParentRow.IsSelected = true;
                 CurrentColumn = cell.Column;
@@ -1336,7 +1337,7 @@ namespace Telerik.Windows.Controls.GridView
             {
                 BeginCellEdit(this.ChildrenOfType<GridViewCell>().FirstOrDefault(c => c.ParentRow.Item == SelectedItem && c.Column == CurrentColumn));
             }
-            else if (e.Key == Key.Enter && CommitCell() && RowInEditMode != null)
+            else if (e.Key == Key.Enter && RowInEditMode != null)
             {
                 e.Handled = RowInEditMode.CommitEdit();
             }
@@ -1379,6 +1380,7 @@ namespace Telerik.Windows.Controls.GridView
         private void DrawRows()
         {
             drawPending = false;
+            editedCell = null;
             List<GridViewColumn> columns = Columns.Where(c => c.IsVisible).OrderBy(c => c.DisplayIndex).ToList();
             headerHost.Child = CellsGrid(columns, column =>
             {
@@ -1417,18 +1419,21 @@ namespace Telerik.Windows.Controls.GridView
 
         private bool CommitCell()
         {
-            GridViewCell cell = editedCell;
-            if (cell == null)
-            {
-                return true;
-            }
-            if (!cell.CommitEdit())
+            if (editedCell != null && !editedCell.CommitEdit())
             {
                 return false;
             }
-            editedCell = null;
-            cell.Content = cell.Column.CreateCellElement(cell, cell.ParentRow.Item);
+            EndCellEdit();
             return true;
+        }
+
+        private void EndCellEdit()
+        {
+            if (editedCell != null)
+            {
+                editedCell.Content = editedCell.Column.CreateCellElement(editedCell, editedCell.ParentRow.Item);
+                editedCell = null;
+            }
         }
 
         private string ExportValue(ExportElement element, GridViewColumn column, object value, ExportFormat format)
