@@ -29,8 +29,10 @@ namespace GARLALIX
             Owner = Application.Current.MainWindow;
         }
 
+        // Hooked as PreviewExecuted, ahead of the document viewer's own Print, which it replaces.
         private void Print_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            e.Handled = true;
             grid.SubwayPrint(franchiseNumber, eventData, refDate);
         }
     }

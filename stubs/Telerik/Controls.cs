@@ -176,6 +176,18 @@ namespace Telerik.Windows.Controls
 
     public class RadTabControl : TabControl
     {
+        // Loads the selected tab's content afresh, as the Telerik control does: WPF's TabControl
+        // keeps the shown content of a shared template and only swaps its data.
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            if (GetTemplateChild("PART_SelectedContentHost") is ContentPresenter host && host.ContentTemplate != null)
+            {
+                DataTemplate template = host.ContentTemplate;
+                host.SetCurrentValue(ContentPresenter.ContentTemplateProperty, null);
+                host.SetCurrentValue(ContentPresenter.ContentTemplateProperty, template);
+            }
+        }
     }
 
     public class RadTabItem : TabItem
