@@ -22,6 +22,7 @@ namespace GARLALIX {
                     break;
                 case 3:
                     ((Grid)target).Loaded += TabItemGrid_Loaded;
+                    ((Grid)target).Unloaded += TabItemGrid_Unloaded;
                     break;
                 // Both events go to the same combo box; the preview handler runs before the
                 // control reacts to the mouse, ahead of any selection change that click produces.

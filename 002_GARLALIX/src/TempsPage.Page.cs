@@ -174,6 +174,24 @@ namespace GARLALIX
                 gv.ScrollIntoViewAsync(gv.Items[gv.Items.Count - 1], null);
         }
 
+        /// <summary>
+        /// Keeps the filters and sorting changed in the tab's grid in its template (Tag), which
+        /// the templates' Save stores and auto-reports and IAN apply.
+        /// </summary>
+        private void TabItemGrid_Unloaded(object sender, RoutedEventArgs e)
+        {
+            Grid grid = sender as Grid;
+            ReportTemplate template = grid.Tag as ReportTemplate;
+            RadGridView gv = grid.FindChildByType<RadGridView>();
+            if (template == null || gv == null)
+                return;
+            if (template.FiltersStale)
+                template.FilterSettings = gv.SaveColumnFilters();
+            if (template.SortingStale)
+                gv.SaveSortDescriptorsToTemplate(template);
+            template.FiltersStale = template.SortingStale = false;
+        }
+
         private void cboViewScope_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             isMovingRange = false;
