@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -449,6 +450,22 @@ namespace GARLALIX
             onlyGlobalSettingDirty = false;
         }
 
+        /// <summary>
+        /// Adds or removes the clicked day in the notification row's weekdays.
+        /// </summary>
+        private void WeekdayCheckBox_Click(object sender, RoutedEventArgs e)
+        {
+            var cb = sender as CheckBox;
+            var notif = (cb.ParentOfType<GridViewRow>()?.Item ?? cb.ParentOfType<RadComboBox>()?.DataContext) as IANotification;
+            if (notif == null)
+                return;
+            byte day = (byte)(DayOfWeek)cb.Tag;
+            var days = notif.Weekdays.Where(d => d != day);
+            notif.Weekdays = (cb.IsChecked == true ? days.Append(day) : days).ToArray();
+            DataGridIsDirty = true;
+            onlyGlobalSettingDirty = false;
+        }
+
         private void TextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             var textBox = sender as TextBox;
@@ -535,13 +552,15 @@ namespace GARLALIX
     }
 
     /// <summary>
-    /// True when the template id (first value) is among the report's target ids (second value).
+    /// True when the id (first value: a template id or a weekday) is among the row's ids (second
+    /// value: a report's target templates or a notification's weekdays).
     /// </summary>
     public class TemplateSelectedConverter : IMultiValueConverter
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            return values.Length == 2 && values[0] is short id && values[1] is short[] ids && ids.Contains(id);
+            return values.Length == 2 && values[0] is IConvertible id && values[1] is IEnumerable ids
+                && ids.Cast<IConvertible>().Any(i => i.ToInt32(culture) == id.ToInt32(culture));
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
