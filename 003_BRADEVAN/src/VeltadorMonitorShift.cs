@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace BRADEVAN
 {
@@ -64,9 +65,20 @@ namespace BRADEVAN
             set { shiftStr = value; OnPropertyChanged("ShiftStr"); }
         }
 
+        /// <summary>The cutoff as the grid shows and edits it ("7:30 PM"); text that is no time keeps the cutoff.</summary>
         public string CutoffTimeStr
         {
             get { return DateTimeFiscalExtensions.TimeStr(CutoffHour, CutoffMin, CutoffAM); }
+            set
+            {
+                if (DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime time))
+                {
+                    CutoffHour = (byte)(time.Hour % 12 == 0 ? 12 : time.Hour % 12);
+                    CutoffMin = (byte)time.Minute;
+                    CutoffAM = time.Hour < 12;
+                }
+                OnPropertyChanged("CutoffTimeStr");
+            }
         }
 
         public string BuildShiftString()
