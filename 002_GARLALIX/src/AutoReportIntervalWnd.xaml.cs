@@ -31,15 +31,15 @@ namespace GARLALIX
         }
 
         /// <summary>
-        /// Weekly reports pick a weekday; monthly ones also a weekday (0–6), a weekday of the
-        /// week (8) or a calendar day (9).
+        /// Weekly reports pick a weekday; monthly ones also a weekday (0–6), a calendar day (7) or
+        /// a weekday of the week (8).
         /// </summary>
         private void cboInterval_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var interval = (ReportInterval)cboInterval.SelectedItem;
             var days = Enum.GetNames(typeof(DayOfWeek)).ToList();
             if (interval == ReportInterval.Monthly)
-                days.AddRange(new[] { "", "Weekday", "Calendar day" });
+                days.AddRange(new[] { "Calendar day", "Weekday" });
             int selected = cboDayType.SelectedIndex;
             cboDayType.ItemsSource = days;
             cboDayType.SelectedIndex = Math.Max(0, Math.Min(selected, days.Count - 1));
@@ -59,11 +59,6 @@ namespace GARLALIX
             if (interval == ReportInterval.Daily && TimeWindow.Minutes(sh, sm, sa) >= TimeWindow.Minutes(eh, em, ea))
             {
                 txtError.Text = "The data window must end after it starts.";
-                return;
-            }
-            if (interval == ReportInterval.Monthly && cboDayType.SelectedIndex == 7)
-            {
-                txtError.Text = "Choose the day of the month.";
                 return;
             }
             report.ReportInterval = interval;
