@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
@@ -51,24 +52,50 @@ namespace GARLALIX
                     }
                     else if (!AutoReportSuspended)
                     {
+                        // Only the report dates moved here are saved, onto the stored rows (matched
+                        // by position while no row is added or deleted unsaved): grid edits not yet
+                        // saved stay unsaved.
+                        ObservableCollection<PeriodicReport> stored = Repository.Instance.TTDatabase.GetPeriodicReports();
+                        bool moved = false;
                         foreach (PeriodicReport rep in due)
                         {
+                            DateTime last = rep.LastReportDate;
                             if (rep.ReportInterval == ReportInterval.Weekly)
                                 await AutoReportHelper.GenerateWeeklyReports(rep.NextTargetDate, rep);
                             else if (rep.ReportInterval == ReportInterval.Monthly)
                                 await AutoReportHelper.GenerateMonthlyReports(rep.NextTargetDate, rep);
                             else
                                 await AutoReportHelper.GenerateDailyReports(rep.NextTargetDate, rep);
+                            if (rep.LastReportDate != last && stored.Count == Repository.Instance.PeriodicReports.Count)
+                            {
+                                stored[Repository.Instance.PeriodicReports.IndexOf(rep)].LastReportDate = rep.LastReportDate;
+                                moved = true;
+                            }
                         }
-                        Repository.Instance.TTDatabase.SavePeriodicReports(Repository.Instance.PeriodicReports.Select(r => new DBReadyPeriodicReport(r)).ToList());
+                        if (moved)
+                            Repository.Instance.TTDatabase.SavePeriodicReports(stored.Select(r => new DBReadyPeriodicReport(r)).ToList());
                     }
                 }
                 List<IANotification> ians = AutoReportHelper.GetDueNotifications(Repository.Instance.IANotifications, now);
                 if (ians.Count > 0 && now >= IanRetryTime)
                 {
+                    // As above: only the evaluation time and a switch-off made here are saved.
+                    ObservableCollection<IANotification> stored = Repository.Instance.TTDatabase.GetIANotifications();
+                    bool evaluated = false;
                     foreach (IANotification ian in ians)
+                    {
+                        DateTime last = ian.LastIanEvaluation;
                         await AutoReportHelper.EvaluateIAN(ian);
-                    Repository.Instance.TTDatabase.SaveIANotifications(Repository.Instance.IANotifications);
+                        if ((ian.LastIanEvaluation != last || !ian.Enabled) && stored.Count == Repository.Instance.IANotifications.Count)
+                        {
+                            IANotification row = stored[Repository.Instance.IANotifications.IndexOf(ian)];
+                            row.LastIanEvaluation = ian.LastIanEvaluation;
+                            row.Enabled = ian.Enabled;
+                            evaluated = true;
+                        }
+                    }
+                    if (evaluated)
+                        Repository.Instance.TTDatabase.SaveIANotifications(stored);
                 }
             }
             catch (Exception ex)

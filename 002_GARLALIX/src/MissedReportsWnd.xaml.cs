@@ -1,13 +1,12 @@
 using System.Collections.Generic;
 using System.Windows;
 using BRADEVAN;
-using NLog;
 
 namespace GARLALIX
 {
     /// <summary>
     /// Lists the auto-reports held back while paired probes have not yet connected. Closed by
-    /// the program once they all have; Report Now resumes auto-reporting at once.
+    /// the program once they all have.
     /// </summary>
     public partial class MissedReportsWnd : DialogWindowBase
     {
@@ -15,13 +14,6 @@ namespace GARLALIX
         {
             InitializeComponent();
             lstReports.ItemsSource = reports;
-        }
-
-        private void btnReportNow_Click(object sender, RoutedEventArgs e)
-        {
-            MainWindow.AutoReportSuspended = false;
-            App.Logger.Log(LogLevel.Trace, "Auto-Report resumed by " + Repository.Instance.LoggedInUser?.Name + " before all paired units connected.");
-            Close();
         }
 
         private void btnWait_Click(object sender, RoutedEventArgs e)

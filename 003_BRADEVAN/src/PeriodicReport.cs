@@ -205,6 +205,19 @@ namespace BRADEVAN
         }
 
         /// <summary>
+        /// The period scheduled before NextTargetDate is not reported: every run moves
+        /// NextTargetDate after now, reported or not, and a start sets it so too.
+        /// </summary>
+        public bool PreviousPeriodUnreported
+        {
+            get
+            {
+                return LastReportDate < NextTargetDate
+                    && LastReportDate < PreviousScheduled((byte)ReportInterval, WeekIndex, DayType, ReportHour, ReportMin, AMReport, NextTargetDate);
+            }
+        }
+
+        /// <summary>
         /// Starts the schedule afresh: LastReportDate becomes the last scheduled time up to now,
         /// so no past report is made up, and NextTargetDate the one after.
         /// </summary>
