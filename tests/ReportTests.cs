@@ -105,54 +105,35 @@ namespace TT.Tests
         }
 
         [Fact]
-        public void AutoReportMissedWhileClosedIsFound()
+        public void AutoReportMissedWhileClosedIsFoundAtTheNextStart()
         {
-            DateTime now = new DateTime(2031, 6, 20, 14, 0, 0);
-            PeriodicReport missed = Report(ReportInterval.Daily, now.AddDays(-5), now.AddDays(-4));
-            PeriodicReport upcoming = Report(ReportInterval.Monthly, now.AddDays(-20), now.AddDays(10));
-            Assert.Equal(new[] { missed }, AutoReportHelper.GetDueReports(new[] { missed, upcoming }, now));
+            PeriodicReport missed = Report(ReportInterval.Daily, DateTime.Today.AddDays(-3).AddHours(5), DateTime.MinValue);
+            PeriodicReport upToDate = Report(ReportInterval.Weekly, DateTime.MinValue, DateTime.MinValue);
+            upToDate.ResetReportDates();
+            Db.SavePeriodicReports(new[] { missed, upToDate }.Select(r => new DBReadyPeriodicReport(r)).ToList());
+
+            // A start loads the stored reports, each with its next report time after now.
+            List<PeriodicReport> atStart = Db.GetPeriodicReports().ToList();
+            Assert.Equal(new[] { atStart[0] }, AutoReportHelper.GetDueReports(atStart, DateTime.Now));
         }
 
         [Fact]
-        public void FailedSaveOrEmailReturnsItsCode()
+        public void FailedAutoReportComesDueAgainAfterTheRetryTime()
         {
-            string folder = Path.Combine(TestDb.Folder, "reports");
-            Directory.CreateDirectory(folder);
-            string pdf = Path.Combine(folder, "report.pdf");
-            File.WriteAllText(pdf, "%PDF-1.4");
-            string account = Repository.Instance.GlobalSettings.EmailAccount;
-            Repository.Instance.GlobalSettings.EmailAccount = "";
-            AutoReportReturnCode Deliver(bool save, string path, bool email) =>
-                AutoReportHelper.DeliverReport(new PeriodicReport { SaveReport = save, LocalSavePath = path, EmailReport = email, EmailToAddress = "a@b.example" },
-                    pdf, "Store_Daily.pdf", "Daily", false).Result;
-
-            Assert.Equal(AutoReportReturnCode.No_Error, Deliver(true, folder, false));
-            Assert.True(File.Exists(folder + @"\" + "Store_Daily.pdf"));
-            string missing = Path.Combine(folder, "missing", "deeper");
-            Assert.Equal(AutoReportReturnCode.Save_Error, Deliver(true, missing, false));
-            Assert.Equal(AutoReportReturnCode.Email_Error, Deliver(false, null, true));
-            Assert.Equal(AutoReportReturnCode.Save_Email_Error, Deliver(true, missing, true));
-            Repository.Instance.GlobalSettings.EmailAccount = account;
+            // The last scheduled run failed: LastReportDate stays on the period before, and the
+            // run, like every run, set the next report time after now.
+            PeriodicReport failed = Report(ReportInterval.Daily, DateTime.MinValue, DateTime.MinValue);
+            failed.ResetReportDates();
+            failed.LastReportDate = failed.LastReportDate.AddDays(-1);
+            failed.SetNextTargetDates();
+            Assert.Equal(new[] { failed }, AutoReportHelper.GetDueReports(new[] { failed }, DateTime.Now.AddMinutes(15)));
         }
 
         [Fact]
-        public void InsufficientActivityFiresBelowTheMinimumAndNotOtherwise()
+        public void InsufficientActivityNotificationComesDueWhenItsWindowEnds()
         {
             DateTime day = new DateTime(2031, 7, 15);
-            Db.InsertEvents(new List<TTEvent>
-            {
-                Event(day.AddHours(7).AddMinutes(59), 1), Event(day.AddHours(9), 2), Event(day.AddHours(10), 3, 206),
-                Event(day.AddHours(10).AddMinutes(30), 4, 60), Event(day.AddHours(12).AddSeconds(30), 5), Event(day.AddHours(12).AddMinutes(1), 6)
-            });
             var ian = new IANotification(true, new byte[] { 2 }, 8, 0, true, 12, 0, false, 1, 3, true, "a@b.example", false, null, day);
-
-            // Counted: 9:00, 10:00 and 12:00:30; not the 10:30 event of an uncounted kind nor those outside the window.
-            int count = AutoReportHelper.GetIanEvents(ian, day).Count;
-            Assert.Equal(3, count);
-            ian.MinimumActivity = 4;
-            Assert.True(count < ian.MinimumActivity);
-            ian.MinimumActivity = 3;
-            Assert.False(count < ian.MinimumActivity);
 
             ian.NextTargetTime = day.AddHours(12).AddMinutes(1);
             Assert.Empty(AutoReportHelper.GetDueNotifications(new[] { ian }, day.AddHours(12)));

@@ -44,13 +44,14 @@ namespace GARLALIX
         public static int IanRetryCounter = 0;
 
         /// <summary>
-        /// Enabled reports whose scheduled time has come and whose period is not yet reported;
-        /// a report missed while the program was closed is among them.
+        /// Enabled reports whose scheduled time has come and whose period is not yet reported, or
+        /// whose period before NextTargetDate is unreported: missed while the program was closed,
+        /// or failed (the timer runs them again once MainWindow.AutoReportRetryTime has passed).
         /// </summary>
         public static List<PeriodicReport> GetDueReports(IEnumerable<PeriodicReport> reports, DateTime now)
         {
             return reports.Where(r => r.Enabled && !r.IntervalSettingsDirty && r.TargetTemplates != null
-                && now >= r.NextTargetDate && r.LastReportDate < r.NextTargetDate).ToList();
+                && (now >= r.NextTargetDate && r.LastReportDate < r.NextTargetDate || r.PreviousPeriodUnreported)).ToList();
         }
 
         /// <summary>
@@ -177,7 +178,7 @@ namespace GARLALIX
                         " found no template available for auto-email.");
                     break;
                 }
-                else if (resultCode == AutoReportReturnCode.No_Template_Selected)
+                else if (resultCode == AutoReportReturnCode.No_Templates_Found)
                 {
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + fileNameDate.ToString("yyyy-MM-dd") + " data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
@@ -330,7 +331,7 @@ namespace GARLALIX
                         " found no template available for auto-email.");
                     break;
                 }
-                else if (resultCode == AutoReportReturnCode.No_Template_Selected)
+                else if (resultCode == AutoReportReturnCode.No_Templates_Found)
                 {
                     App.Logger.Log(NLog.LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " week's data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
@@ -474,7 +475,7 @@ namespace GARLALIX
                         " found no template available for auto-email.");
                     break;
                 }
-                else if (resultCode == AutoReportReturnCode.No_Template_Selected)
+                else if (resultCode == AutoReportReturnCode.No_Templates_Found)
                 {
                     App.Logger.Log(NLog.LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " month's data scheduled for " +
                         rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
@@ -771,7 +772,88 @@ namespace GARLALIX
                     if (result == AutoReportReturnCode.File_Generation_Error)
                         return result;
 
-                    result = await DeliverReport(rep, App.TempDirPath + templatedFilename, templatedFilename, template.Name, logIfFails);
+                    if (rep.SaveReport == true)
+                    {
+                        try
+                        {
+
+                            if (rep.SaveToCloud == false)
+                            {
+                                FileInfo f = new FileInfo(App.TempDirPath + templatedFilename);
+                                // Overwrites an existing file of the same name in the local
+                                // folder.
+                                f.CopyTo(rep.LocalSavePath + @"\" + templatedFilename, true);
+                            }
+                            else
+                            {
+                                NetworkHelper networkHelper = new NetworkHelper(rep.CloudSavePath, rep.IconBytes3, rep.IconBytes4);
+                                var netCode = networkHelper.CopyToCloud(App.TempDirPath + templatedFilename, templatedFilename, false);
+                                // Any non-zero return code from CopyToCloud counts as a save
+                                // failure, even when no exception is thrown.
+                                if (netCode != 0)
+                                    result = AutoReportReturnCode.Save_Error;
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            if (logIfFails)
+                                App.Logger.Log(NLog.LogLevel.Trace, "An error occurred attempting to save an auto-generated report for template " + template.Name + ". " + ex.ToString());
+                            result = AutoReportReturnCode.Save_Error;
+                        }
+                    }
+                    if (rep.EmailReport == true)
+                    {
+                        // A missing sender account counts as an email error, so the caller's retry
+                        // and message box handling apply.
+                        if (string.IsNullOrWhiteSpace(Repository.Instance.GlobalSettings.EmailAccount))
+                        {
+                            if (logIfFails)
+                                App.Logger.Log(LogLevel.Trace, "Could not email an auto-generated report for template " + template.Name + " because Email Account is not set up.");
+                            // OR keeps any save error already recorded, so both failures together
+                            // produce the combined code.
+                            result = result | AutoReportReturnCode.Email_Error;
+                        }
+                        else
+                        {
+                            MailMessage mail = new MailMessage();
+                            SmtpClient SmtpServer = new SmtpClient(Repository.Instance.GlobalSettings.EmailServer);
+                            SmtpServer.Port = Repository.Instance.GlobalSettings.EmailPort;
+                            SmtpServer.EnableSsl = Repository.Instance.GlobalSettings.UseSsl;
+                            SmtpServer.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
+                            mail.From = new MailAddress(Repository.Instance.GlobalSettings.EmailAccount);
+                            // With default credentials off, the account credentials are built from
+                            // GlobalSettings.IconBytes1 and IconBytes2.
+                            SmtpServer.UseDefaultCredentials = Repository.Instance.GlobalSettings.UseWindowsCredentials;
+                            if (!SmtpServer.UseDefaultCredentials)
+                                SmtpServer.Credentials = new System.Net.NetworkCredential(Repository.Instance.GlobalSettings.IconBytes1,
+                                Repository.Instance.GlobalSettings.IconBytes2);
+
+                            List<MailAddress> toAddresses = TempsPage.GetMailToAddresses(rep.EmailToAddress);
+                            for (int i = 0; i < toAddresses.Count; i++)
+                            {
+                                mail.To.Add(toAddresses[i]);
+                            }
+                            mail.Subject = "Temp-Taker Report - " + Repository.Instance.GlobalSettings.ReportSubtitle + " " + template.Name;
+                            StringBuilder bodyStr = new StringBuilder();
+                            bodyStr.AppendLine("Automated report generated by Prep n Temp®.");
+                            bodyStr.AppendLine();
+                            bodyStr.AppendLine("For product information, visit www.vendor.example.");
+                            mail.Body = bodyStr.ToString();
+                            // Attaches the temp PDF written at the conversion step above.
+                            Attachment newAttachment = new Attachment(App.TempDirPath + templatedFilename);
+                            mail.Attachments.Add(newAttachment);
+                            try
+                            {
+                                await SmtpServer.SendMailAsync(mail);
+                            }
+                            catch (Exception ex)
+                            {
+                                if (logIfFails)
+                                    App.Logger.Log(NLog.LogLevel.Trace, "An error occurred attempting to email an auto-generated report for template " + template.Name + ". " + ex.ToString());
+                                result = result | AutoReportReturnCode.Email_Error;
+                            }
+                        }
+                    }
                     // Only a double failure stops the remaining templates. A single save or email
                     // failure lets the loop continue.
                     if (result == AutoReportReturnCode.Save_Email_Error)
@@ -779,107 +861,8 @@ namespace GARLALIX
                 }
             }
             if (templateCounter == 0)
-                result = AutoReportReturnCode.No_Template_Selected;
+                result = AutoReportReturnCode.No_Templates_Found;
             return result;
-        }
-
-        /// <summary>
-        /// Saves the report PDF (local folder or network share) and emails it as the report asks;
-        /// a failed save gives Save_Error, a failed email Email_Error, both Save_Email_Error.
-        /// </summary>
-        public static async Task<AutoReportReturnCode> DeliverReport(PeriodicReport rep, string pdfPath, string fileName, string templateName, bool logIfFails)
-        {
-            AutoReportReturnCode result = AutoReportReturnCode.No_Error;
-            if (rep.SaveReport == true)
-            {
-                try
-                {
-                    if (rep.SaveToCloud == false)
-                    {
-                        FileInfo f = new FileInfo(pdfPath);
-                        // Overwrites an existing file of the same name in the local folder.
-                        f.CopyTo(rep.LocalSavePath + @"\" + fileName, true);
-                    }
-                    else
-                    {
-                        NetworkHelper networkHelper = new NetworkHelper(rep.CloudSavePath, rep.IconBytes3, rep.IconBytes4);
-                        var netCode = networkHelper.CopyToCloud(pdfPath, fileName, false);
-                        // Any non-zero return code from CopyToCloud counts as a save failure, even
-                        // when no exception is thrown.
-                        if (netCode != 0)
-                            result = AutoReportReturnCode.Save_Error;
-                    }
-                }
-                catch (Exception ex)
-                {
-                    if (logIfFails)
-                        LogTrace("An error occurred attempting to save an auto-generated report for template " + templateName + ". " + ex.ToString());
-                    result = AutoReportReturnCode.Save_Error;
-                }
-            }
-            if (rep.EmailReport == true)
-            {
-                // A missing sender account counts as an email error, so the caller's retry and
-                // message box handling apply.
-                if (string.IsNullOrWhiteSpace(Repository.Instance.GlobalSettings.EmailAccount))
-                {
-                    if (logIfFails)
-                        LogTrace("Could not email an auto-generated report for template " + templateName + " because Email Account is not set up.");
-                    // OR keeps any save error already recorded, so both failures together produce
-                    // the combined code.
-                    result = result | AutoReportReturnCode.Email_Error;
-                }
-                else if (!await SendReportMail(rep, pdfPath, templateName, logIfFails))
-                    result = result | AutoReportReturnCode.Email_Error;
-            }
-            return result;
-        }
-
-        private static async Task<bool> SendReportMail(PeriodicReport rep, string pdfPath, string templateName, bool logIfFails)
-        {
-            MailMessage mail = new MailMessage();
-            SmtpClient SmtpServer = new SmtpClient(Repository.Instance.GlobalSettings.EmailServer);
-            SmtpServer.Port = Repository.Instance.GlobalSettings.EmailPort;
-            SmtpServer.EnableSsl = Repository.Instance.GlobalSettings.UseSsl;
-            SmtpServer.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
-            mail.From = new MailAddress(Repository.Instance.GlobalSettings.EmailAccount);
-            // With default credentials off, the account credentials are built from
-            // GlobalSettings.IconBytes1 and IconBytes2.
-            SmtpServer.UseDefaultCredentials = Repository.Instance.GlobalSettings.UseWindowsCredentials;
-            if (!SmtpServer.UseDefaultCredentials)
-                SmtpServer.Credentials = new System.Net.NetworkCredential(Repository.Instance.GlobalSettings.IconBytes1,
-                Repository.Instance.GlobalSettings.IconBytes2);
-
-            List<MailAddress> toAddresses = TempsPage.GetMailToAddresses(rep.EmailToAddress);
-            for (int i = 0; i < toAddresses.Count; i++)
-            {
-                mail.To.Add(toAddresses[i]);
-            }
-            mail.Subject = "Temp-Taker Report - " + Repository.Instance.GlobalSettings.ReportSubtitle + " " + templateName;
-            StringBuilder bodyStr = new StringBuilder();
-            bodyStr.AppendLine("Automated report generated by Prep n Temp®.");
-            bodyStr.AppendLine();
-            bodyStr.AppendLine("For product information, visit www.vendor.example.");
-            mail.Body = bodyStr.ToString();
-            // Attaches the temp PDF written at the conversion step.
-            Attachment newAttachment = new Attachment(pdfPath);
-            mail.Attachments.Add(newAttachment);
-            try
-            {
-                await SmtpServer.SendMailAsync(mail);
-            }
-            catch (Exception ex)
-            {
-                if (logIfFails)
-                    LogTrace("An error occurred attempting to email an auto-generated report for template " + templateName + ". " + ex.ToString());
-                return false;
-            }
-            return true;
-        }
-
-        private static void LogTrace(string message)
-        {
-            App.Logger.Log(LogLevel.Trace, message);
         }
 
         /// <summary>
@@ -891,7 +874,19 @@ namespace GARLALIX
         public static async Task EvaluateIAN(IANotification ian)
         {
             if (ian.IsDirty) return;
-            List<TTEvent> source = GetIanEvents(ian, DateTime.Today);
+            List<TTEvent> source = null;
+            DateTime sourceDateTimeStart = DateTime.Today.SetTime(GetHourIn24Clock(ian.StartHour, ian.StartAM), (int)ian.StartMin);
+            // The end time includes second 59 of its minute, as in the daily report.
+            DateTime sourceDateTimeEnd = DateTime.Today.SetTime(GetHourIn24Clock(ian.EndHour, ian.EndAM), (int)ian.EndMin, 59);
+            source = Repository.Instance.TTDatabase.GetEvents(sourceDateTimeStart.Date, sourceDateTimeStart.Date.AddDays(1),
+                sourceDateTimeStart, sourceDateTimeEnd).ToList();
+            DateTime fileNameDate = sourceDateTimeEnd; // for saving
+            var testName = fileNameDate.ToString("yyyy-MM-dd_HHmm");
+            byte[] desiredCodes = { 70, 20, 10, 150,
+            12, 13, 14, 15, 16, 17, 18, 201, 206, 214, 219 };
+            // Keeps only events whose OutcomeID is in desiredCodes. Unlike reports, this filter is
+            // applied to the list before it reaches the grid.
+            source = source.Where(evt => Array.Exists(desiredCodes, c => c == evt.OutcomeID)).ToList(); // apply filter here, instead of applying within CreateXPS
             var template = Repository.Instance.ReportTemplates.Where(t => t.SmallID == ian.TargetTemplateId).FirstOrDefault();
             // An unknown template ID logs and returns without calling SetNextTargetTime.
             if (template == null)
@@ -932,20 +927,6 @@ namespace GARLALIX
                     App.Logger.Log(LogLevel.Trace, "Generated Insufficient Activity Notification for " + ian.ToStr + ". Events recorded: " + localViewGrid.Items.Count);
             }
             ian.SetNextTargetTime(false);
-        }
-
-        /// <summary>
-        /// The events of the notification's time window on the given day that count as activity
-        /// (temperatures and answers); the window end includes second 59 of its minute.
-        /// </summary>
-        public static List<TTEvent> GetIanEvents(IANotification ian, DateTime day)
-        {
-            DateTime sourceDateTimeStart = day.Date.SetTime(GetHourIn24Clock(ian.StartHour, ian.StartAM), (int)ian.StartMin);
-            DateTime sourceDateTimeEnd = day.Date.SetTime(GetHourIn24Clock(ian.EndHour, ian.EndAM), (int)ian.EndMin, 59);
-            byte[] desiredCodes = { 70, 20, 10, 150,
-            12, 13, 14, 15, 16, 17, 18, 201, 206, 214, 219 };
-            return Repository.Instance.TTDatabase.GetEvents(sourceDateTimeStart.Date, sourceDateTimeStart.Date.AddDays(1), sourceDateTimeStart, sourceDateTimeEnd)
-                .Where(evt => Array.Exists(desiredCodes, c => c == evt.OutcomeID)).ToList();
         }
 
         /// <summary>

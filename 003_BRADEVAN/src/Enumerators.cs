@@ -30,8 +30,7 @@ namespace BRADEVAN
         Email_Error = 8,
         No_Email_Template = 10,
         Save_Email_Error = 12,
-        No_Templates_Found = 15,
-        No_Template_Selected = 16
+        No_Templates_Found = 15
     }
 
     /// <summary>
