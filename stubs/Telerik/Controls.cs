@@ -180,13 +180,10 @@ namespace Telerik.Windows.Controls
         // keeps the shown content of a shared template and only swaps its data.
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
+            ContentPresenter host = GetTemplateChild("PART_SelectedContentHost") as ContentPresenter;
+            host?.SetCurrentValue(ContentPresenter.ContentTemplateProperty, null);
             base.OnSelectionChanged(e);
-            if (GetTemplateChild("PART_SelectedContentHost") is ContentPresenter host && host.ContentTemplate != null)
-            {
-                DataTemplate template = host.ContentTemplate;
-                host.SetCurrentValue(ContentPresenter.ContentTemplateProperty, null);
-                host.SetCurrentValue(ContentPresenter.ContentTemplateProperty, template);
-            }
+            host?.SetCurrentValue(ContentPresenter.ContentTemplateProperty, SelectedContentTemplate);
         }
     }
 
