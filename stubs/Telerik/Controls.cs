@@ -176,6 +176,15 @@ namespace Telerik.Windows.Controls
 
     public class RadTabControl : TabControl
     {
+        // Loads the selected tab's content afresh, as the Telerik control does: WPF's TabControl
+        // keeps the shown content of a shared template and only swaps its data.
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            ContentPresenter host = GetTemplateChild("PART_SelectedContentHost") as ContentPresenter;
+            host?.SetCurrentValue(ContentPresenter.ContentTemplateProperty, null);
+            base.OnSelectionChanged(e);
+            host?.SetCurrentValue(ContentPresenter.ContentTemplateProperty, SelectedContentTemplate);
+        }
     }
 
     public class RadTabItem : TabItem
