@@ -1,6 +1,9 @@
 // Stands in for Telerik UI for WPF (RadGridView, its columns, rows, cells and export). It draws a header row and a row of
-// cells per shown item (templates in Themes/Generic.xaml), selects a clicked row, edits a cell on double-click or F2 and
-// commits on Enter or on leaving the row.
+// cells per shown item (templates in Themes/Generic.xaml), with a row of the group's key before each group while grouped;
+// selects a clicked row, edits a cell on double-click or F2 and commits on Enter or on leaving the row. A click on a
+// header sorts by its column (ascending, descending, none), a header dropped on another moves its column there, the
+// header's right edge sizes the column, and a filterable column's filter button opens a popup of distinct values and
+// an operator and value, with Filter and Clear.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,8 +17,10 @@ using System.Net;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Threading;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
@@ -1013,6 +1018,7 @@ namespace Telerik.Windows.Controls.GridView
         private Decorator headerHost;
         private ItemsControl rowsHost;
         private GridViewCell editedCell;
+        private GridViewColumn pressedColumn;
         private bool drawPending;
 
         public GridViewDataControl()
@@ -1384,21 +1390,157 @@ namespace Telerik.Windows.Controls.GridView
             List<GridViewColumn> columns = Columns.Where(c => c.IsVisible).OrderBy(c => c.DisplayIndex).ToList();
             headerHost.Child = CellsGrid(columns, column =>
             {
-                GridViewCellBase header = new GridViewCellBase { Column = column, Style = column.HeaderCellStyle };
-                header.SetBinding(ContentControl.ContentProperty, new Binding("Header") { Source = column });
-                return header;
-            });
-            List<GridViewRow> shown = Items.Cast<object>().Select(item => RowFor(item, true)).ToList();
-            foreach (GridViewRow row in shown)
-            {
-                row.Content = CellsGrid(columns, column =>
+                GridViewCellBase header = new GridViewCellBase { Column = column, Style = column.HeaderCellStyle, Content = HeaderContent(column) };
+                header.MouseLeftButtonDown += (s, e) => pressedColumn = column;
+                header.MouseLeftButtonUp += (s, e) => OnHeaderReleased(column);
+                Grid edge = new Grid();
+                Thumb grip = new Thumb { Width = 5, HorizontalAlignment = HorizontalAlignment.Right, Cursor = Cursors.SizeWE, Opacity = 0 };
+                grip.DragCompleted += (s, e) =>
                 {
-                    GridViewCell cell = new GridViewCell { Column = column, ParentRow = row };
-                    cell.Content = column.CreateCellElement(cell, row.Item);
-                    return cell;
-                });
+                    if (e.HorizontalChange != 0)
+                    {
+                        column.Width = new GridViewLength(Math.Max(10, edge.ActualWidth + e.HorizontalChange));
+                    }
+                };
+                edge.Children.Add(header);
+                edge.Children.Add(grip);
+                return edge;
+            });
+            List<FrameworkElement> shown = new List<FrameworkElement>();
+            IEnumerable<QueryableCollectionViewGroup> groups = Items.Groups == null ? new[] { new QueryableCollectionViewGroup(null, Items.Cast<object>().ToList()) } : Items.Groups.Cast<QueryableCollectionViewGroup>();
+            foreach (QueryableCollectionViewGroup group in groups)
+            {
+                if (Items.Groups != null)
+                {
+                    shown.Add(new Border { Background = SystemColors.ControlBrush, Padding = new Thickness(4, 2, 4, 2), Child = new TextBlock { Text = Convert.ToString(group.Key, CultureInfo.CurrentCulture), FontWeight = FontWeights.Bold } });
+                }
+                foreach (object item in group.Items)
+                {
+                    GridViewRow row = RowFor(item, true);
+                    row.Content = CellsGrid(columns, column =>
+                    {
+                        GridViewCell cell = new GridViewCell { Column = column, ParentRow = row };
+                        cell.Content = column.CreateCellElement(cell, row.Item);
+                        return cell;
+                    });
+                    shown.Add(row);
+                }
             }
             rowsHost.ItemsSource = shown;
+        }
+
+        private StackPanel HeaderContent(GridViewColumn column)
+        {
+            ColumnSortDescriptor sort = SortDescriptors.OfType<ColumnSortDescriptor>().FirstOrDefault(d => d.Column == column);
+            ContentPresenter title = new ContentPresenter();
+            title.SetBinding(ContentPresenter.ContentProperty, new Binding("Header") { Source = column });
+            StackPanel content = new StackPanel { Orientation = Orientation.Horizontal };
+            content.Children.Add(title);
+            content.Children.Add(new TextBlock { Text = sort == null ? string.Empty : sort.SortDirection == ListSortDirection.Ascending ? " \u25B2" : " \u25BC" });
+            if (column.IsFilterable)
+            {
+                Button filter = new Button { Content = "\uE71C", FontFamily = new FontFamily("Segoe MDL2 Assets"), Margin = new Thickness(4, 0, 0, 0), Focusable = false };
+                filter.Click += (s, e) => OpenFilter(column, filter);
+                content.Children.Add(filter);
+            }
+            return content;
+        }
+
+        private void OnHeaderReleased(GridViewColumn column)
+        {
+            GridViewColumn pressed = pressedColumn;
+            pressedColumn = null;
+            if (pressed == column)
+            {
+                SortBy(column);
+            }
+            else if (pressed != null && pressed.IsReorderable && column.IsReorderable)
+            {
+                MoveColumn(pressed, column);
+            }
+        }
+
+        private void SortBy(GridViewColumn column)
+        {
+            GridViewSortingEventArgs args = new GridViewSortingEventArgs(column);
+            Sorting?.Invoke(this, args);
+            if (args.Cancel)
+            {
+                return;
+            }
+            ColumnSortDescriptor current = SortDescriptors.OfType<ColumnSortDescriptor>().FirstOrDefault(d => d.Column == column);
+            SortDescriptors.Clear();
+            if (current == null || current.SortDirection == ListSortDirection.Ascending)
+            {
+                SortDescriptors.Add(new ColumnSortDescriptor { Column = column, SortDirection = current == null ? ListSortDirection.Ascending : ListSortDirection.Descending });
+            }
+        }
+
+        private void MoveColumn(GridViewColumn moved, GridViewColumn target)
+        {
+            GridViewColumnEventArgs args = new GridViewColumnEventArgs(moved);
+            ColumnReordering?.Invoke(this, args);
+            if (args.Cancel)
+            {
+                return;
+            }
+            List<GridViewColumn> order = Columns.OrderBy(c => c.DisplayIndex).ToList();
+            int index = order.IndexOf(target);
+            order.Remove(moved);
+            order.Insert(index, moved);
+            for (int i = 0; i < order.Count; i++)
+            {
+                if (order[i].DisplayIndex != i)
+                {
+                    order[i].SetCurrentValue(GridViewColumn.DisplayIndexProperty, i);
+                }
+            }
+        }
+
+        private void OpenFilter(GridViewColumn column, Button button)
+        {
+            IColumnFilterDescriptor descriptor = column.ColumnFilterDescriptor;
+            GridViewDistinctValuesLoadingEventArgs distinct = new GridViewDistinctValuesLoadingEventArgs(column, (ItemsSource as IEnumerable ?? new object[0]).Cast<object>().Select(column.GetValueForItem).Distinct().ToList());
+            DistinctValuesLoading?.Invoke(this, distinct);
+            GridViewFilterOperatorsLoadingEventArgs operators = new GridViewFilterOperatorsLoadingEventArgs(column, Enum.GetValues(typeof(FilterOperator)).Cast<FilterOperator>());
+            FilterOperatorsLoading?.Invoke(this, operators);
+            List<CheckBox> boxes = (distinct.ItemsSource ?? new object[0]).Cast<object>().Select(v => new CheckBox { Content = new TextBlock { Text = Convert.ToString(v, CultureInfo.CurrentCulture) }, Tag = v, IsChecked = descriptor.DistinctFilter.DistinctValues.Contains(v) }).ToList();
+            OperatorValueFilterDescriptorBase field = descriptor.FieldFilter.Filter1;
+            ComboBox operatorBox = new ComboBox { ItemsSource = operators.AvailableOperators, SelectedItem = field.Operator, Margin = new Thickness(0, 6, 0, 2) };
+            TextBox valueBox = new TextBox { Text = field.Value == OperatorValueFilterDescriptorBase.UnsetValue ? string.Empty : Convert.ToString(field.Value, CultureInfo.CurrentCulture) };
+            Button apply = new Button { Content = "Filter", MinWidth = 60, Margin = new Thickness(0, 6, 6, 0) };
+            Button clear = new Button { Content = "Clear", MinWidth = 60, Margin = new Thickness(0, 6, 0, 0) };
+            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, Children = { apply, clear } };
+            StackPanel panel = new StackPanel { Margin = new Thickness(6), Children = { new ScrollViewer { MaxHeight = 200, VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = new ItemsControl { ItemsSource = boxes } }, operatorBox, valueBox, buttons } };
+            Popup popup = new Popup { PlacementTarget = button, StaysOpen = false, Child = new Border { Background = SystemColors.WindowBrush, BorderBrush = SystemColors.ActiveBorderBrush, BorderThickness = new Thickness(1), Child = panel } };
+            apply.Click += (s, e) =>
+            {
+                popup.IsOpen = false;
+                FilterDescriptors.SuspendNotifications();
+                foreach (CheckBox box in boxes)
+                {
+                    if (box.IsChecked == true)
+                    {
+                        descriptor.DistinctFilter.AddDistinctValue(box.Tag);
+                    }
+                    else
+                    {
+                        descriptor.DistinctFilter.RemoveDistinctValue(box.Tag);
+                    }
+                }
+                if (operatorBox.SelectedItem != null)
+                {
+                    field.Operator = (FilterOperator)operatorBox.SelectedItem;
+                }
+                field.Value = valueBox.Text.Length == 0 ? OperatorValueFilterDescriptorBase.UnsetValue : valueBox.Text;
+                FilterDescriptors.ResumeNotifications();
+            };
+            clear.Click += (s, e) =>
+            {
+                popup.IsOpen = false;
+                column.ClearFilters();
+            };
+            popup.IsOpen = true;
         }
 
         private void BeginCellEdit(GridViewCell cell)
