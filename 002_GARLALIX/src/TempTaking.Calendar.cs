@@ -64,11 +64,11 @@ namespace GARLALIX
 
         /// <summary>
         /// Programs whose elements have a picker of their own are edited there instead of in the
-        /// schedule view's appointment dialog.
+        /// schedule view's appointment dialog. A new program gets the appointment dialog, where it is named.
         /// </summary>
         private void ProgramsScheduleView_ShowDialog(object sender, ShowDialogEventArgs e)
         {
-            if (e.DialogType != DialogType.AppointmentDialog || !(e.Appointment is CalendarProgram prog))
+            if (e.DialogType != DialogType.AppointmentDialog || !(e.Appointment is CalendarProgram prog) || !Repository.Instance.CalendarPrograms.Contains(prog))
                 return;
             if (prog.ProgramMemberType == MemberType.Multi || prog.ProgramMemberType == MemberType.Question)
             {

@@ -1,15 +1,18 @@
-// Stands in for Telerik UI for WPF (RadScheduleView and its appointments). It draws a line per appointment of the visible
-// month (start, end, subject; template in Themes/Generic.xaml), selects a clicked one and opens the edit dialog on a
-// double-click.
+// Stands in for Telerik UI for WPF (RadScheduleView and its appointments). It draws the visible month as a grid of days
+// (template in Themes/Generic.xaml), each with its day number and its appointments' subjects; a click selects the day or
+// the appointment, a double-click opens the edit dialog of an appointment or creates one on the day, and the previous
+// and next buttons move the month.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using System.Windows.Media;
 using Telerik.Windows.Controls.ScheduleView;
 
 namespace Telerik.Windows.Controls.ScheduleView
@@ -93,6 +96,11 @@ namespace Telerik.Windows.Controls.ScheduleView
         }
 
         public DateTime DateTime { get; private set; }
+
+        public override string ToString()
+        {
+            return DateTime.Day.ToString(CultureInfo.CurrentCulture);
+        }
     }
 
     public enum DialogType
@@ -199,7 +207,8 @@ namespace Telerik.Windows.Controls.ScheduleView
         private readonly List<IOccurrence> selectedAppointments = new List<IOccurrence>();
         private bool editingNew;
         private DateTime visibleStart = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
-        private ItemsControl appointmentsHost;
+        private Panel daysHost;
+        private TextBlock monthTitle;
 
         public event EventHandler<AppointmentCreatingEventArgs> AppointmentCreating;
         public event EventHandler<AppointmentCreatedEventArgs> AppointmentCreated;
@@ -221,13 +230,8 @@ namespace Telerik.Windows.Controls.ScheduleView
             set
             {
                 SetValue(SelectedSlotProperty, value);
-                DateTime start = value == null ? visibleStart : new DateTime(value.Start.Year, value.Start.Month, 1);
-                if (start != visibleStart)
-                {
-                    visibleStart = start;
-                    ShowAppointments();
-                    VisibleRangeChanged?.Invoke(this, EventArgs.Empty);
-                }
+                ShowMonth(value == null ? visibleStart : new DateTime(value.Start.Year, value.Start.Month, 1));
+                MarkSelectedDay();
             }
         }
 
@@ -341,18 +345,26 @@ namespace Telerik.Windows.Controls.ScheduleView
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            appointmentsHost = GetTemplateChild("PART_Appointments") as ItemsControl;
+            daysHost = GetTemplateChild("PART_Days") as Panel;
+            monthTitle = GetTemplateChild("PART_Title") as TextBlock;
+            ((ButtonBase)GetTemplateChild("PART_Previous")).Click += (s, e) => ShowMonth(visibleStart.AddMonths(-1));
+            ((ButtonBase)GetTemplateChild("PART_Next")).Click += (s, e) => ShowMonth(visibleStart.AddMonths(1));
             ShowAppointments();
         }
 
-        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
+        protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
         {
-            base.OnPreviewMouseLeftButtonDown(e);
+            base.OnPreviewMouseDown(e);
             AppointmentItem item = (e.OriginalSource as DependencyObject).ParentOfType<AppointmentItem>();
             selectedAppointments.Clear();
             if (item != null && item.Appointment is IOccurrence)
             {
                 selectedAppointments.Add((IOccurrence)item.Appointment);
+            }
+            TimerRulerItemProxy day = DayAt(e.OriginalSource);
+            if (day != null)
+            {
+                SelectedSlot = new Slot(day.DateTime, day.DateTime.AddDays(1));
             }
         }
 
@@ -360,11 +372,12 @@ namespace Telerik.Windows.Controls.ScheduleView
         {
             base.OnMouseDoubleClick(e);
             AppointmentItem item = (e.OriginalSource as DependencyObject).ParentOfType<AppointmentItem>();
-            if (item == null || !BeginEdit(item.Appointment))
+            object appointment = item == null ? (DayAt(e.OriginalSource) == null ? null : CreateNew()) : BeginEdit(item.Appointment) ? item.Appointment : null;
+            if (appointment == null)
             {
                 return;
             }
-            ShowDialogEventArgs args = new ShowDialogEventArgs(item.Appointment, DialogType.AppointmentDialog);
+            ShowDialogEventArgs args = new ShowDialogEventArgs(appointment, DialogType.AppointmentDialog);
             ShowDialog?.Invoke(this, args);
             if (args.Cancel)
             {
@@ -373,14 +386,16 @@ namespace Telerik.Windows.Controls.ScheduleView
             }
             IScheduleViewDialogHost host = (DialogHostFactory ?? new ScheduleViewDialogHostFactory()).CreateNew(this, DialogType.AppointmentDialog);
             host.Show(true);
-            if (host.DialogResult == true)
-            {
-                Commit();
-            }
-            else
+            if (host.DialogResult != true || !Commit())
             {
                 Cancel();
             }
+        }
+
+        private static TimerRulerItemProxy DayAt(object source)
+        {
+            FrameworkElement element = source as FrameworkElement ?? (source as DependencyObject).ParentOfType<FrameworkElement>();
+            return element == null ? null : element.DataContext as TimerRulerItemProxy;
         }
 
         private void OnAppointmentsSourceChanged(INotifyCollectionChanged old, INotifyCollectionChanged current)
@@ -401,12 +416,58 @@ namespace Telerik.Windows.Controls.ScheduleView
             ShowAppointments();
         }
 
+        private void ShowMonth(DateTime start)
+        {
+            if (start != visibleStart)
+            {
+                visibleStart = start;
+                ShowAppointments();
+                VisibleRangeChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
         private void ShowAppointments()
         {
-            if (appointmentsHost != null)
+            if (daysHost == null)
             {
-                DateTime visibleEnd = visibleStart.AddMonths(1);
-                appointmentsHost.ItemsSource = AppointmentsSource == null ? null : AppointmentsSource.OfType<IOccurrence>().Where(o => o.Start < visibleEnd && o.End >= visibleStart).OrderBy(o => o.Start).ToList();
+                return;
+            }
+            DateTime visibleEnd = visibleStart.AddMonths(1);
+            List<IOccurrence> shown = AppointmentsSource == null ? new List<IOccurrence>() : AppointmentsSource.OfType<IOccurrence>().Where(o => o.Start < visibleEnd && o.End >= visibleStart).OrderBy(o => o.Start).ToList();
+            DateTimeFormatInfo format = CultureInfo.CurrentCulture.DateTimeFormat;
+            monthTitle.Text = visibleStart.ToString("Y", format);
+            daysHost.Children.Clear();
+            for (int i = 0; i < 7; i++)
+            {
+                daysHost.Children.Add(new TextBlock { Text = format.AbbreviatedDayNames[((int)format.FirstDayOfWeek + i) % 7], HorizontalAlignment = HorizontalAlignment.Center });
+            }
+            for (DateTime day = visibleStart.AddDays(-(((int)visibleStart.DayOfWeek - (int)format.FirstDayOfWeek + 7) % 7)); day < visibleEnd; day = day.AddDays(1))
+            {
+                if (day < visibleStart)
+                {
+                    daysHost.Children.Add(new Border());
+                    continue;
+                }
+                TimerRulerItemProxy proxy = new TimerRulerItemProxy(day);
+                StackPanel content = new StackPanel();
+                content.Children.Add(new TimeRulerMonthViewItem { Content = proxy, FontWeight = FontWeights.Bold });
+                foreach (IOccurrence occurrence in shown.Where(o => o.Start < day.AddDays(1) && (o.End > day || o.Start >= day)))
+                {
+                    AppointmentItem item = new AppointmentItem { DataContext = occurrence };
+                    item.SetBinding(ContentControl.ContentProperty, "Subject");
+                    content.Children.Add(item);
+                }
+                daysHost.Children.Add(new Border { Child = content, DataContext = proxy, MinHeight = 60, BorderBrush = Brushes.LightGray, BorderThickness = new Thickness(0, 0, 1, 1) });
+            }
+            MarkSelectedDay();
+        }
+
+        private void MarkSelectedDay()
+        {
+            foreach (Border cell in daysHost == null ? new Border[0] : daysHost.Children.OfType<Border>())
+            {
+                TimerRulerItemProxy day = cell.DataContext as TimerRulerItemProxy;
+                cell.Background = day != null && SelectedSlot != null && day.DateTime == SelectedSlot.Start.Date ? Brushes.LightBlue : Brushes.White;
             }
         }
     }
