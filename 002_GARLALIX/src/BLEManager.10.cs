@@ -148,7 +148,7 @@ namespace GARLALIX
 
                 //Add up the sizes to get the total
                 short size = (short)(31 + nameStrLen + questionLen + commentLen + aLengths[0] + aLengths[1] + aLengths[2] + aLengths[3] + aLengths[4] + aLengths[5] + aLengths[6] + aLengths[7] + aLengths[8] + aLengths[9] + numAnswers);
-                size += (short)(6 + unitsStrLen + commentLen + 20);
+                size += (short)(6 + unitsStrLen + 20);
                 uint16Convert = BitConverter.GetBytes(size);
                 //send checklist item packet size
                 if (!(await WritePacket(uint16Convert, writeCharacteristic)))
