@@ -218,6 +218,7 @@ namespace GARLALIX {
             }
 
             if (referencedCookingItemRemoved) {
+                Repository.Instance.DynamicCookingGroups = Repository.Instance.DynamicCookingGroups.Where(grp => grp.ProgramID < 5000 || existingProgIds.Contains(grp.ProgramID)).ToList();
                 bool configDirtyStatus = Repository.Instance.Configuration.ConfigDirty;
                 Repository.Instance.Configuration.ConfigNum--;
                 SaveCookingItemsToDB();
