@@ -62,9 +62,9 @@ namespace GARLALIX
             {
                 double Value1 = Convert.ToDouble(ZoneMin) / 100 + 100;
                 if (schemaType == Schema.WebApi3p1)
-                    formatString = ">= {0:F" + settings.TempRes.ToString() + "}";
+                    formatString = ">= {0:F" + resolution.ToString() + "}";
                 else
-                    formatString = "≥ {0:F" + settings.TempRes.ToString() + "}";
+                    formatString = "≥ {0:F" + resolution.ToString() + "}";
                 if (unitsMode == 'F')
                 {
                     Value1 = Value1 * 1.8 + 32;
@@ -75,9 +75,9 @@ namespace GARLALIX
             {
                 double Value1 = Convert.ToDouble(ZoneMax) / 100 + 100;
                 if (schemaType == Schema.WebApi3p1)
-                    formatString = "<= {0:F" + settings.TempRes.ToString() + "}";
+                    formatString = "<= {0:F" + resolution.ToString() + "}";
                 else
-                    formatString = "≤ {0:F" + settings.TempRes.ToString() + "}";
+                    formatString = "≤ {0:F" + resolution.ToString() + "}";
                 if (unitsMode == 'F')
                 {
                     Value1 = Value1 * 1.8 + 32;
@@ -698,11 +698,16 @@ namespace GARLALIX
                     {
                         // Each line is split at the first ':', '=' or space. The key is
                         // lower-cased and the value trimmed, so "Port = 22" gives key "port" and
-                        // value "= 22" trimmed to "= 22"; lines starting with a separator, or with
-                        // none, are skipped.
+                        // value "22" (a ':' or '=' after a space split is dropped); lines starting
+                        // with a separator, or with none, are skipped.
                         int splitIndex = line.IndexOfAny(new char[] { ':', '=', ' ' });
                         if (splitIndex > 0)
-                            configDict.Add(line.Substring(0, splitIndex).ToLower(), line.Substring(splitIndex + 1).Trim());
+                        {
+                            string value = line.Substring(splitIndex + 1).Trim();
+                            if (line[splitIndex] == ' ' && value.Length > 0 && (value[0] == ':' || value[0] == '='))
+                                value = value.Substring(1).Trim();
+                            configDict.Add(line.Substring(0, splitIndex).ToLower(), value);
+                        }
                     }
 
                     // Execute sftp batch script
