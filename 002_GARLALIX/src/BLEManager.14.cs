@@ -67,7 +67,7 @@ namespace GARLALIX
 
             try
             {
-                if (Directory.EnumerateFiles(csvPath, "*.csv").Count() > 0)
+                if ((sender as Process).ExitCode == 0 && Directory.EnumerateFiles(csvPath, "*.csv").Count() > 0)
                 {
                     foreach (var line in File.ReadLines(configPath))
                     {
@@ -79,7 +79,12 @@ namespace GARLALIX
                             // Keys are lower-cased and values trimmed, so "Port = 22" becomes port
                             // -> "22". A repeated key makes Add throw, which ends the batch
                             // through the catch below.
-                            dict.Add(line.Substring(0, idx).ToLower(), line.Substring(idx + 1).Trim());
+                            string rest = line.Substring(idx + 1).Trim();
+                            if (line[idx] == ' ' && rest.Length > 0 && (rest[0] == ':' || rest[0] == '='))
+                            {
+                                rest = rest.Substring(1).Trim();
+                            }
+                            dict.Add(line.Substring(0, idx).ToLower(), rest);
                         }
                     }
                     string port;
@@ -120,7 +125,8 @@ namespace GARLALIX
                 }
                 else
                 {
-                    // With no CSV files left, the batch is over and the in-use flag is released.
+                    // With no CSV files left, or when the last run failed, the batch is over and the
+                    // in-use flag is released.
                     MainWindow.IsSftpBatchInUse = false;
                 }
             }
