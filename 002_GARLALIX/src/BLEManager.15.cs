@@ -31,29 +31,44 @@ namespace GARLALIX
                 !MainWindow.UnsavedChanges && !Instance.ImportInProgress && AllRxBuffersEmpty())
             {
                 MainWindow.DbBackupInProgress = true;
-                // Invoke blocks this task until purge, backup and log archive have all finished on
-                // the UI thread; the window stays disabled for the whole run.
-                parentWindow.Dispatcher.Invoke(() =>
+                try
                 {
-                    parentWindow.IsEnabled = false;
-                    statusWindow = new DownloadProgressWnd();
-                    statusWindow.Status = "Backing Up Database";
-                    statusWindow.Percent = 0;
-                    statusWindow.Show(parentWindow);
-                    statusWindow.Percent = 10;
-                    PurgeOldData();
-                    statusWindow.Percent = 40;
-                    BackupData();
-                    statusWindow.Percent = 90;
-                    ArchiveLog();
-                    statusWindow.Percent = 100;
-                    statusWindow.Close();
-                    parentWindow.IsEnabled = true;
-                });
-                // The stopwatch is reset only after a backup, so the interval counts from the end
-                // of the last backup.
-                archiveStopwatch.Reset();
-                MainWindow.DbBackupInProgress = false;
+                    // Invoke blocks this task until purge, backup and log archive have all finished
+                    // on the UI thread; the window stays disabled for the whole run.
+                    parentWindow.Dispatcher.Invoke(() =>
+                    {
+                        parentWindow.IsEnabled = false;
+                        try
+                        {
+                            statusWindow = new DownloadProgressWnd();
+                            statusWindow.Status = "Backing Up Database";
+                            statusWindow.Percent = 0;
+                            statusWindow.Show(parentWindow);
+                            statusWindow.Percent = 10;
+                            PurgeOldData();
+                            statusWindow.Percent = 40;
+                            BackupData();
+                            statusWindow.Percent = 90;
+                            ArchiveLog();
+                            statusWindow.Percent = 100;
+                        }
+                        finally
+                        {
+                            if (statusWindow != null && statusWindow.IsVisible)
+                            {
+                                statusWindow.Close();
+                            }
+                            parentWindow.IsEnabled = true;
+                        }
+                    });
+                }
+                finally
+                {
+                    // The stopwatch is reset after every backup, failed or not, so the interval
+                    // counts from the end of the last one.
+                    archiveStopwatch.Reset();
+                    MainWindow.DbBackupInProgress = false;
+                }
                 await KeepRadioAlive();
             }
 
@@ -186,7 +201,7 @@ namespace GARLALIX
                     try
                     {
                         // ConnectedDevices can change while it is being enumerated; on that
-                        // exception currentConnectedDevice keeps its previous value.
+                        // exception currentConnectedDevice is cleared and the unit is skipped.
                         currentConnectedDevice = MainWindow.ConnectedDevices
                             .FirstOrDefault(d => d.Device.DeviceId == currentUnit.BluetoothDeviceId);
                     }
@@ -196,6 +211,7 @@ namespace GARLALIX
                         {
                             App.Logger.Log(NLog.LogLevel.Trace, "Caught InvalidOperationException in CommPing: Collection was modified; enumeration operation may not execute.");
                         }
+                        currentConnectedDevice = null;
                     }
 
                     if (currentConnectedDevice != null)
