@@ -40,6 +40,11 @@ namespace GARLALIX
             // The device is disposed by hand on each early return, so any new exit before the
             // connected device is registered must dispose it too.
             var dev = await BluetoothLEDevice.FromIdAsync(device.Id).AsTask().ConfigureAwait(false);
+            if (dev == null)
+            {
+                BLEManager.errorDetail = "Unable to open device " + device.Name + ".";
+                return false;
+            }
             GattDeviceServicesResult getGattServicesResult = null;
 
             try
@@ -137,6 +142,8 @@ namespace GARLALIX
             {
                 BLEManager.errorDetail = "Error sending CMD_INHOUSE_PAIR to " + dev.Name + ". [" + BLEManager.errorDetail + "] ";
                 App.Logger.Log(NLog.LogLevel.Trace, BLEManager.errorDetail);
+                MainWindow.ConnectedDevices.Remove(connectedDevice);
+                connectedDevice.Dispose();
                 return false;
             }
 
@@ -150,6 +157,8 @@ namespace GARLALIX
             {
                 BLEManager.errorDetail = "Did not receive ACK/NACK after CMD_INHOUSE_PAIR  from " + dev.Name + ". [" + BLEManager.errorDetail + "] ";
                 App.Logger.Log(NLog.LogLevel.Trace, BLEManager.errorDetail);
+                MainWindow.ConnectedDevices.Remove(connectedDevice);
+                connectedDevice.Dispose();
                 return false;
             }
 
@@ -160,6 +169,8 @@ namespace GARLALIX
                 device.Paired2Another = true;
                 BLEManager.errorDetail = "Device already paired to another PC.";
                 App.Logger.Log(NLog.LogLevel.Trace, BLEManager.errorDetail);
+                MainWindow.ConnectedDevices.Remove(connectedDevice);
+                connectedDevice.Dispose();
                 return false;
             }
 
@@ -169,6 +180,8 @@ namespace GARLALIX
             {
                 BLEManager.errorDetail = "Timeout waiting for unit FirmwareVerNum from " + dev.Name + ". [" + BLEManager.errorDetail + "] ";
                 App.Logger.Log(NLog.LogLevel.Trace, BLEManager.errorDetail);
+                MainWindow.ConnectedDevices.Remove(connectedDevice);
+                connectedDevice.Dispose();
                 return isReply;
             }
 
@@ -189,6 +202,8 @@ namespace GARLALIX
                 // The result is ignored because pairing fails here whether or not the write
                 // succeeds.
                 await WritePacket(data, writeGattChar);
+                MainWindow.ConnectedDevices.Remove(connectedDevice);
+                connectedDevice.Dispose();
                 return false;
             }
 
@@ -201,6 +216,8 @@ namespace GARLALIX
             {
                 BLEManager.errorDetail = "Error authenticating CMD_INHOUSE_PAIR from " + dev.Name + ". [" + BLEManager.errorDetail + "] ";
                 App.Logger.Log(NLog.LogLevel.Trace, BLEManager.errorDetail);
+                MainWindow.ConnectedDevices.Remove(connectedDevice);
+                connectedDevice.Dispose();
                 return false;
             }
 
@@ -211,6 +228,8 @@ namespace GARLALIX
             {
                 BLEManager.errorDetail = "Error sending MasterPairCode to " + dev.Name + ".";
                 App.Logger.Log(NLog.LogLevel.Trace, BLEManager.errorDetail);
+                MainWindow.ConnectedDevices.Remove(connectedDevice);
+                connectedDevice.Dispose();
                 return false;
             }
 
@@ -224,6 +243,8 @@ namespace GARLALIX
             {
                 BLEManager.errorDetail = "Did not receive SlavePairCode from " + dev.Name + ".";
                 App.Logger.Log(NLog.LogLevel.Trace, BLEManager.errorDetail);
+                MainWindow.ConnectedDevices.Remove(connectedDevice);
+                connectedDevice.Dispose();
                 return false;
             }
 
@@ -235,6 +256,8 @@ namespace GARLALIX
             {
                 BLEManager.errorDetail = "Error sending CMD_INHOUSE_PAIR to " + dev.Name + ". [" + BLEManager.errorDetail + "] ";
                 App.Logger.Log(NLog.LogLevel.Trace, BLEManager.errorDetail);
+                MainWindow.ConnectedDevices.Remove(connectedDevice);
+                connectedDevice.Dispose();
                 return false;
             }
 
