@@ -123,10 +123,15 @@ namespace GARLALIX
                 }
 
                 // Packet size counts the framing bytes plus the name and two bytes per zone. For
-                // example, a 10-character name with 3 zones gives 8 + 10 + 6 = 24. The cast to
-                // byte wraps silently if the sum passes 255, so the name and zone lengths must
-                // keep it under that.
-                byte packetSize = (byte)(8 + itemNameLen + globalZoneCount * 2);
+                // example, a 10-character name with 3 zones gives 8 + 10 + 6 = 24. A sum above
+                // 255 cannot fit in the size byte, so such an item stops the load.
+                int fullPacketSize = 8 + itemNameLen + globalZoneCount * 2;
+                if (fullPacketSize > byte.MaxValue)
+                {
+                    errorDetail = "Item '" + items[i].Name + "' is too large to load. Reduce the length of its name or the number of Zones assigned to it.";
+                    return false;
+                }
+                byte packetSize = (byte)fullPacketSize;
                 totalSizeUsed += packetSize;
 
                 // The running total includes the item that overflowed. Nothing is written for that
