@@ -49,7 +49,7 @@ namespace GARLALIX
 
     /// <summary>
     /// Returns the byte count the unit reports as a 4-byte little-endian int, then ACKs it. Any
-    /// send or read failure returns 0, the same value as an empty unit.
+    /// send or read failure returns -1, so it is not mistaken for an empty unit.
     /// </summary>
     public async Task<int> GetTotalBytes(GattCharacteristic writeCharacteristic, ConcurrentQueue<byte> readBuffer)
     {
@@ -57,17 +57,17 @@ namespace GARLALIX
       if (!await WritePacket(cmdCodeSequence, writeCharacteristic))
       { 
         App.Logger.Log(LogLevel.Trace, "Error sending CMD_GET_TOTAL_BYTES to device " + currentUnitSerialNum + ". [" + errorDetail + "]");
-        return 0;
+        return -1;
       }
       if (!ReceiveBytes(1, out byte[] rxBuffer, readBuffer, READ_TIMEOUT_LONG) || rxBuffer[0] != ACK) 
       {
         App.Logger.Log(LogLevel.Trace, "Did not receive ACK after sending CMD_GET_TOTAL_BYTES to device " + currentUnitSerialNum + ".");
-        return 0;
+        return -1;
       }
       if (!ReceiveBytes(4, out rxBuffer, readBuffer, READ_TIMEOUT_LONG)) 
       {
         App.Logger.Log(LogLevel.Trace, "A timeout occurred while waiting for total byte count from device " + currentUnitSerialNum + ".");
-        return 0;
+        return -1;
       }
       int totalBytesToProcess = BitConverter.ToInt32(rxBuffer, 0);
 
@@ -993,9 +993,15 @@ namespace GARLALIX
         }
       }
 
-      // Zero means either an empty unit or a failed query. Either way no data is uploaded and the
-      // session is still ended normally.
+      // Zero means an empty unit and the session is ended normally. A negative value means the
+      // query failed, so the session is ended without upload and the failure is reported.
       int totalBytes = await GetTotalBytes(writeCharacteristic, readBuffer);
+      if (totalBytes < 0)
+      {
+        await EndCommSessNoUpload(writeCharacteristic, readBuffer);
+        errorDetail = "Unable to GetTotalBytes from " + currentUnitSerialNum + ". " + errorDetail;
+        return false;
+      }
 
       if (totalBytes > 0)
       {
