@@ -291,14 +291,14 @@ namespace GARLALIX
                 // type byte ends the loop.
                 if (readBytes[0] == 1 || readBytes[0] == 2 || readBytes[0] == 3)
                 {
-                    success = ReceiveBytes(4, out readBytes, null, READ_TIMEOUT_LONG);
+                    success = ReceiveBytes(4, out intBytes, null, READ_TIMEOUT_LONG);
 
                     if (!success)
                     {
                         errorDetail = "Timeout waiting for BytesProcessed. Counter: " + counter + ".";
                         return success;
                     }
-                    bytesProcessed = BitConverter.ToInt32(readBytes, 0);
+                    bytesProcessed = BitConverter.ToInt32(intBytes, 0);
 
                     // Update GUi if it is locked
                     if (isGuiLockedInSession)
@@ -842,7 +842,7 @@ namespace GARLALIX
             targetEvent.CorrectiveOption = Encoding.ASCII.GetString(readBytes, 0, correctionByteCount).Replace('\u007F', '°');
 
             // Add temp data item to list
-            if (duplicateEventNumFound == false)
+            if (duplicateEventNumFound == false || dupBleEvent1 == null)
             {
                 tempDataToStore.Add(targetEvent);
             }
