@@ -117,8 +117,9 @@ namespace GARLALIX
                 j = 6;
                 writeBytes[++j] = Convert.ToByte(opt.RequireUpload);
                 writeBytes[++j] = (byte)nameStrLen;
+                ++j;
                 if (nameStrLen > 0)
-                    Buffer.BlockCopy(Encoding.ASCII.GetBytes(opt.Name.Replace('°', (char)0x7F)), 0, writeBytes, ++j, nameStrLen);
+                    Buffer.BlockCopy(Encoding.ASCII.GetBytes(opt.Name.Replace('°', (char)0x7F)), 0, writeBytes, j, nameStrLen);
                 j += nameStrLen;
                 writeBytes[j] = (byte)belowMinDirLen;
                 ++j;
