@@ -507,6 +507,7 @@ namespace GARLALIX
 								// written once, after all programs are checked.
 								App.Logger.Log(NLog.LogLevel.Trace, "Excess OneItemGroups found for program " + LoadedPrograms[i].Name + " (ID# " + LoadedPrograms[i].SmallID + "). Purging groups...");
 								updateNeeded = true;
+								groups = BRADEVAN.Repository.Instance.OneItemGroups.Where(grp => grp.ProgramID == LoadedPrograms[i].SmallID).ToList();
 							}
 							else if (groups.Count == 0 && groupCount > 0)
 							{
