@@ -88,13 +88,16 @@ namespace GARLALIX
         public override IDocumentPaginatorSource Source { get { return null; } }
 
         /// <summary>
-        /// GetPage ignores pageNumber and draws whichever page currentPage names. The tracking
-        /// sheet has to be drawn first, because it fills outOfRangeEventNums, which the action log
-        /// reads, and because it moves currentPage to 2. Every call after that draws the action log
-        /// again.
+        /// GetPage draws the page that pageNumber names. The tracking sheet fills
+        /// outOfRangeEventNums, which the action log reads, and moves currentPage to 2, so a
+        /// request for the action log before that draws the tracking sheet first.
         /// </summary>
         public override DocumentPage GetPage(int pageNumber)
         {
+            if (pageNumber == 1 && currentPage == 1)
+            {
+                GetPage(0);
+            }
             DrawingVisual drawingVisual = new DrawingVisual();
             Point ptText = new Point(margin, margin);
             FormattedText ftText;
@@ -107,10 +110,12 @@ namespace GARLALIX
 
             using (DrawingContext dc = drawingVisual.RenderOpen())
             {
-                switch (currentPage)
+                switch (pageNumber + 1)
                 {
                     case 1: // Chicken Tracking System
                     {
+                        outOfRangeEventNums.Clear();
+                        fontSize = 10;
                         ftText = GetFormattedText("Chicken Tracking System", typefaceBlackBold, 21);
                         ptText.X = (pageSize.Width - ftText.Width) / 2;
                         ptText.Y += 0;
@@ -179,12 +184,13 @@ namespace GARLALIX
                         dc.DrawText(ftText, ptText);
 
                         // unit heading fields
+                        ptText.X = margin;
                         dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(ptText.X, ptText.Y, freezerCol1Width, headerCellHeight));
                         ptText.X += freezerCol1Width;
                         dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(ptText.X, ptText.Y, freezerCol2Width, headerCellHeight));
                         ptText.X += freezerCol2Width;
-                        dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(ptText.X, ptText.Y, productColumnWidth, headerCellHeight));
-                        ptText.X += productColumnWidth;
+                        dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(ptText.X, ptText.Y, freezerCol3Width, headerCellHeight));
+                        ptText.X += freezerCol3Width;
                         dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(ptText.X, ptText.Y, freezerCol4Width, headerCellHeight));
                         ptText.X += freezerCol4Width;
                         dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(ptText.X, ptText.Y, thawCol1Width, headerCellHeight));
@@ -689,9 +695,9 @@ namespace GARLALIX
                             }
                         }
 
-                        // Hands the next GetPage call to the action log. This must come after the
+                        // Records that the action log's data is ready. This must come after the
                         // day loop, which fills outOfRangeEventNums.
-                        currentPage++;
+                        currentPage = 2;
                         break;
                     }
 
@@ -732,8 +738,8 @@ namespace GARLALIX
                         double instructionsTop = sectionTop + tableHeight + 10;
                         double padding = 5;
                         // This sets the field, not a local. Every later GetFormattedText call that
-                        // uses the default size draws at 12 from here on, including calls made
-                        // after this page.
+                        // uses the default size draws at 12 from here on, until the tracking sheet
+                        // sets it back to 10.
                         fontSize = 12;
                         double smallFontSize = 10;
 
