@@ -60,8 +60,12 @@ namespace GARLALIX
 
         void timer_Tick(object sender, System.EventArgs e)
         {
-            (dialog as SchedulerDialog).FindChildByType<System.Windows.Controls.TextBox>().Focus();
             (sender as System.Windows.Threading.DispatcherTimer).Stop();
+            System.Windows.Controls.TextBox textBox = (dialog as SchedulerDialog).FindChildByType<System.Windows.Controls.TextBox>();
+            if (textBox != null)
+            {
+                textBox.Focus();
+            }
         }
     }
 }
