@@ -94,6 +94,8 @@ namespace GARLALIX
                     }
                 }
 
+                try
+                {
                 //Create our PrintDialog and set our PrintTicket
                 var pdialog = new PrintDialog
                 {
@@ -202,8 +204,11 @@ namespace GARLALIX
                 }
 
 
-                // The original default is restored only on this normal path. An exception thrown
-                // before this point leaves the substituted printer as the system default.
+                }
+                finally
+                {
+                // The original default is restored once the print attempt ends, whether or not
+                // an exception was thrown.
                 if (bPrinterChangedViaWMI)
                 {
                     bPrinterChangedViaWMI = false;
@@ -219,6 +224,7 @@ namespace GARLALIX
                             break;
                         }
                     }
+                }
                 }
             }
             catch (Exception exc)
@@ -510,7 +516,7 @@ namespace GARLALIX
         /// <summary>
         /// Always prints the franchise log on Letter landscape with 0.5 inch margins. It uses the
         /// same DYMO default-printer swap as Print, but has no exception handling, so a failure
-        /// propagates and skips the restore.
+        /// propagates after the original default is restored.
         /// </summary>
         public static bool SubwayPrint(this RadGridView source, string franchiseNumber, IEnumerable<TTEvent> eventData, DateTime refDate, bool showDialog = true)
         {
@@ -534,6 +540,8 @@ namespace GARLALIX
                 }
             }
 
+            try
+            {
             //Create our PrintDialog and set our PrintTicket
             var pdialog = new PrintDialog
             {
@@ -570,7 +578,9 @@ namespace GARLALIX
                 bReturn = true; //We actually printed
 
             }
-
+            }
+            finally
+            {
             if (bPrinterChangedViaWMI)
             {
                 bPrinterChangedViaWMI = false;
@@ -584,6 +594,7 @@ namespace GARLALIX
                         break;
                     }
                 }
+            }
             }
 
             return bReturn;
