@@ -660,7 +660,7 @@ namespace GARLALIX
               Printer.Command.Send($"^G0");
               // VerticalAlign is in tenths and is subtracted from 29, with one decimal place. For
               // example, 15 sends "^E27.5" and -10 sends "^E30.0".
-              Printer.Command.Send($"^E{29 - (prtr.VerticalAlign / 10.0):F1}");
+              Printer.Command.Send(string.Format(System.Globalization.CultureInfo.InvariantCulture, "^E{0:F1}", 29 - (prtr.VerticalAlign / 10.0)));
               Printer.Command.Send($"^D1");
 
               Printer.Command.Send("~Q+0");
@@ -680,7 +680,7 @@ namespace GARLALIX
               if (isLrg1)
               {
                 Printer.Command.Send($"^G1");
-                Printer.Command.Send(string.Format("^Q{0:F1},3", 50.9));
+                Printer.Command.Send(string.Format(System.Globalization.CultureInfo.InvariantCulture, "^Q{0:F1},3", 50.9));
               }
               else
               {
@@ -701,7 +701,7 @@ namespace GARLALIX
 
             if (!isLrg2 && !isLrg1)
             {
-              SendPrtCmd(string.Format("^Q{0:F1},{1:F1},2+\r\n^P1\r\n^L\r\nE\r\n",
+              SendPrtCmd(string.Format(System.Globalization.CultureInfo.InvariantCulture, "^Q{0:F1},{1:F1},2+\r\n^P1\r\n^L\r\nE\r\n",
                 CONST.PERF_SEG_MM, CONST.PERF_BLACK_MM), prtr.Name);
 
               // Math.Round defaults to rounding halves to even. The small bump makes an exact .5
