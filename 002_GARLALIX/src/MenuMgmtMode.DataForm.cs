@@ -217,9 +217,9 @@ namespace GARLALIX {
             Repository.Instance.Items.Remove(Repository.Instance.Items.FirstOrDefault(i => i.SmallID == itemId));
             viewModel.SaveProductsToDB();
 
-            // Uses the count taken before deletion, e.g. 5 items at index 4 gives 4, not the new
-            // last index 3.
-            this.DataForm.CurrentIndex = (index >= items) ? items - 1 : index;
+            // The count was taken before deletion, so one fewer remains, e.g. 5 items at index 4
+            // gives the new last index 3.
+            this.DataForm.CurrentIndex = (index >= items - 1) ? items - 2 : index;
           }
           else {
             this.DataForm.DeleteItem();
