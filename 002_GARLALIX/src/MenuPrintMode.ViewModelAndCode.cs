@@ -359,8 +359,8 @@ namespace GARLALIX
       {
         if (Repository.Instance.LoggedInUser == null)
         {
-          // With one user that user is taken without asking. With no users the else branch indexes
-          // an empty list and throws.
+          // With one user that user is taken without asking. With no users the name is left
+          // empty.
           if (Repository.Instance.Users.Count > 1)
           {
             ((MainWindow)Application.Current.MainWindow).btnLogin2_Click(null, null); //Open the user login box
@@ -371,7 +371,7 @@ namespace GARLALIX
             }
             currUser = Repository.Instance.LoggedInUser.Name;
           }
-          else
+          else if (Repository.Instance.Users.Count == 1)
             currUser = Repository.Instance.Users[0].Name;
         }
         else currUser = Repository.Instance.LoggedInUser.Name;
