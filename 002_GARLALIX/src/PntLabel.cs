@@ -65,11 +65,13 @@ namespace GARLALIX {
 
     private async Task ProcessQueueAsync() {
       IsProcessing = true;
-      // The loop ends only after Complete is called and the queue is drained.
-      foreach (var task in _queue.GetConsumingEnumerable()) {
-        // This will block until there is an item in the queue
-        await task();
-      }
+      // The loop ends only after Complete is called and the queue is drained, or after Cancel is called.
+      try {
+        foreach (var task in _queue.GetConsumingEnumerable(cts.Token)) {
+          // This will block until there is an item in the queue
+          await task();
+        }
+      } catch (OperationCanceledException) { }
       IsProcessing = false;
     }
 
@@ -95,7 +97,7 @@ namespace GARLALIX {
           App.Logger.Trace($"Exception printing {labelDesc}: {ex.InnerException}. Thread id: {AppDomain.GetCurrentThreadId()}");
         }
       });
-      if (!IsProcessing)
+      if (System.Threading.Interlocked.CompareExchange(ref _threadSafeBoolBackValue, 1, 0) == 0)
         this.StartProcessing();
     }
   }
