@@ -399,7 +399,7 @@ namespace GARLALIX
             // are still allowed, so items can be removed or reordered.
             if (maxLimitReached)
             {
-                if (e.Source is ListBox && (e.Source as ListBox).Name == "SourceList")
+                if (sender == SourceList)
                 {
                     e.QueryResult = false;
                     e.Handled = true;
@@ -563,10 +563,17 @@ namespace GARLALIX
             {
                 // When the drag finishes, the payload is removed from the list it came from. This
                 // runs after the drop has added it to its new list.
-                var collection = e.Options.Source.ParentOfType<ItemsControl>().ItemsSource as System.Collections.IList;
+                var sourceControl = e.Options.Source.ParentOfType<ItemsControl>();
+                var collection = sourceControl.ItemsSource as System.Collections.IList;
                 var dragPayload = e.Options.Payload as DragDropOperation;
 
-                collection.Remove(dragPayload.Payload);
+                // The dragged row's own container gives its current index, so a copy inserted
+                // earlier in the same list is not the one removed.
+                var sourceIndex = sourceControl.ItemContainerGenerator.IndexFromContainer(e.Options.Source);
+                if (sourceIndex >= 0)
+                    collection.RemoveAt(sourceIndex);
+                else
+                    collection.Remove(dragPayload.Payload);
             }
             // Called after every drag step so the limit label reflects the counts once items have
             // moved.
