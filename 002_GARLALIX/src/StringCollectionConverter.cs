@@ -30,9 +30,8 @@ namespace GARLALIX
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Splits on commas only, so the space after each comma stays at the start of the next
-            // item and empty pieces are dropped.
-            return value.ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            // Splits on commas and trims the space around each item; empty pieces are dropped.
+            return value.ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToList();
         }
     }
 }
