@@ -1266,7 +1266,7 @@ namespace GARLALIX
         {
             if (user != null)
             {
-                var nameComponents = user.Trim().Split(' ');
+                var nameComponents = user.Trim().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 if (nameComponents != null)
                 {
                     if (nameComponents.Length == 1)
