@@ -62,9 +62,9 @@ namespace GARLALIX
             switch (source.Status)
             {
                 case TaskStatus.Faulted:
-                    // Passes the AggregateException itself, so awaiting the proxy surfaces its
-                    // first inner exception, not the wrapper.
-                    proxy.TrySetException(source.Exception);
+                    // Passes the AggregateException's inner exceptions, so awaiting the proxy
+                    // surfaces the first of them, not the wrapper.
+                    proxy.TrySetException(source.Exception.InnerExceptions);
                     break;
                 case TaskStatus.Canceled:
                     proxy.TrySetCanceled();
