@@ -586,7 +586,10 @@ namespace GARLALIX
                     e.Cancel = true;
                     return;
                 }
+            }
 
+            foreach (FoodItem item in e.Items)
+            {
                 // A null new value marks the name as removed so report filters on it get updated
                 // at save. The IDs are applied to groups only when the user saves.
                 dirtyValues.Add(new ModifiedValue(item.Name, null));
