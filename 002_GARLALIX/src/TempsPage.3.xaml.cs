@@ -165,8 +165,8 @@ namespace GARLALIX
                 sbMailBody.AppendLine("For product information, visit www.product-info.example.");
                 mail.Body = sbMailBody.ToString();
 
-                // If SendMailAsync throws, the next line does not run and IsBusy is not cleared in
-                // this method.
+                // If SendMailAsync throws, the next line does not run; the finally block clears
+                // IsBusy instead.
                 MainWindow.IsBusy = true;
                 await SmtpServer.SendMailAsync(mail);
                 MainWindow.IsBusy = false;
@@ -203,6 +203,7 @@ namespace GARLALIX
             }
             finally
             {
+                MainWindow.IsBusy = false;
                 SmtpServer.Dispose();
                 mail.Dispose();
             }
