@@ -272,9 +272,9 @@ namespace GARLALIX
                                 i2++;
                             }
                            
-                            // The group ended before the page filled, so the next group starts at
-                            // its first item.
-                            if (i2 < rowsPerPage)
+                            // The group was printed to its end, so the next group starts at its
+                            // first item.
+                            if (groupId != Int32.MaxValue - 1)
                             {
                                 //We run out of groups in the middle of the page.
                                 groupItemCounter = 0;
