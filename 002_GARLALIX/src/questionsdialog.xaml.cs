@@ -285,6 +285,7 @@ namespace GARLALIX
                 // items back, so no item appears twice.
                 SourceList.ItemsSource = availableItems = new ObservableCollection<ChecklistItem>(Repository.Instance.ChecklistItems.ToList());
                 selectedItems.Clear();
+                this.VerifyRowLimit();
             }
         }
 
@@ -294,7 +295,7 @@ namespace GARLALIX
         {
             // Drags that start from the available list are refused at the limit, so drag and drop
             // cannot exceed the row count.
-            if (this.maxLimitReached && e.Source is ListBox && (e.Source as ListBox).Name == "SourceList")
+            if (this.maxLimitReached && sender == SourceList)
             {
                 e.QueryResult = false;
                 e.Handled = true;
@@ -477,7 +478,15 @@ namespace GARLALIX
                 var sourceCollection = sourceListBox.ItemsSource as System.Collections.IList;
 
                 DragDropOperation operation = e.Options.Payload as DragDropOperation;
-                sourceCollection.Remove(operation.Payload);
+                int sourceIndex = sourceListBox.ItemContainerGenerator.IndexFromContainer(e.Options.Source);
+                if (sourceIndex >= 0)
+                {
+                    sourceCollection.RemoveAt(sourceIndex);
+                }
+                else
+                {
+                    sourceCollection.Remove(operation.Payload);
+                }
             }
             // Limits are checked again on every drag status, so the label and the blocks follow
             // each move.
