@@ -175,8 +175,8 @@ namespace BRADEVAN
         }
 
         /// <summary>
-        /// Restore point for RestoreSelections. It is replaced only by the constructor and
-        /// BackupSelections.
+        /// Restore point for RestoreSelections. It is replaced only by the constructor, Replicate
+        /// and BackupSelections.
         /// </summary>
         private short[] itemsBackup = new short[]{};
 
@@ -348,6 +348,9 @@ namespace BRADEVAN
 
             // Update the dependent.
             this.Items = this.SelectedList.ToArray();
+
+            // Update AssignedProducts and the check states from the restored selection.
+            this.RefreshSelectedProducts();
         }
 
         /// <summary>
@@ -529,6 +532,8 @@ namespace BRADEVAN
             copy.Name = Name + "(2)";
             copy.ImageUrl = ImageUrl;
             copy.Items = Items;
+            copy.SelectedList = new List<short>(Items);
+            copy.itemsBackup = copy.SelectedList.ToArray();
             copy.Hide = Hide;
             return copy;
         }
