@@ -161,7 +161,7 @@ namespace BRADEVAN
                 // Also notifies the backup flag, since ShouldBackUp is computed from importDirty.
                 importDirty = value;
                 OnPropertyChanged("ImportDirty");
-                OnPropertyChanged("ShouldBackup");
+                OnPropertyChanged("ShouldBackUp");
             }
         }
 
@@ -179,7 +179,7 @@ namespace BRADEVAN
             set
             {
                 shouldBackUp = value;
-                OnPropertyChanged("ShouldBackup");
+                OnPropertyChanged("ShouldBackUp");
                 OnPropertyChanged("ShowLastFileImport");
             }
         }
