@@ -129,7 +129,7 @@ namespace BRADEVAN
                 }
 
                 description = value;
-                this.OnPropertyChanged(new PropertyChangedEventArgs("Function"));
+                this.OnPropertyChanged(new PropertyChangedEventArgs("Description"));
             }
         }
         #endregion
