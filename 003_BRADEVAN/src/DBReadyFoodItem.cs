@@ -99,12 +99,11 @@ namespace BRADEVAN
             LabelHeader = item.LabelHeader;
             ImageUrl = item.ImageUrl;
             LabelType = (byte)item.LabelType;
-            // The shelf-life parts are nullable on the source and read with Value, so a FoodItem
-            // with any of them unset throws InvalidOperationException here instead of storing
-            // zero.
-            LifeMos = item.LifeMos.Value;
-            LifeDays = item.LifeDays.Value;
-            LifeHours = item.LifeHours.Value;
+            // The shelf-life parts are nullable on the source, so any of them left unset is
+            // stored as zero.
+            LifeMos = item.LifeMos.GetValueOrDefault();
+            LifeDays = item.LifeDays.GetValueOrDefault();
+            LifeHours = item.LifeHours.GetValueOrDefault();
             EndOfDay = item.EndOfDay;
             EndOfShift = item.EndOfShift;
             AlertOnExp = item.AlertOnExp;
