@@ -86,7 +86,7 @@ namespace BRADEVAN
             DynamicChecklist dcItem = new DynamicChecklist();
             dcItem.ProgramID = this.ProgramID;
             // Goes through the Items setter, so the copy re-checks its ids.
-            dcItem.Items = this.Items;
+            dcItem.Items = this.Items == null ? null : (short[])this.Items.Clone();
             return dcItem;
         }
     }
