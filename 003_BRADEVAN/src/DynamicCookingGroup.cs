@@ -99,7 +99,7 @@ namespace BRADEVAN
             DynamicCookingGroup gItem = new DynamicCookingGroup();
             gItem.ProgramID = this.ProgramID;
             // Goes through the Items setter, so the copy re-checks its ids against the repository.
-            gItem.Items = this.Items;
+            gItem.Items = this.Items == null ? null : (short[])this.Items.Clone();
             return gItem;
         }
     }
