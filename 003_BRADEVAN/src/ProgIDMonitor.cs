@@ -34,6 +34,11 @@ namespace BRADEVAN
             // first, then 7.
             while (this.counter < this.idsInUse.Count)
             {
+                if (this.idsInUse[this.counter] < this.nextId)
+                {
+                    this.counter++;
+                    continue;
+                }
                 if (this.idsInUse[this.counter] != this.nextId)
                 {
                     this.nextId++;
@@ -91,6 +96,11 @@ namespace BRADEVAN
 
             while (this.counter < this.idsInUse.Count)
             {
+                if (this.idsInUse[this.counter] < this.nextId)
+                {
+                    this.counter++;
+                    continue;
+                }
                 if (this.idsInUse[this.counter] != this.nextId)
                 {
                     this.nextId++;
@@ -168,6 +178,11 @@ namespace BRADEVAN
 
             while (this.counter < this.idsInUse.Count)
             {
+                if (this.idsInUse[this.counter] < this.nextId)
+                {
+                    this.counter++;
+                    continue;
+                }
                 if (this.idsInUse[this.counter] != this.nextId)
                 {
                     this.nextId++;
