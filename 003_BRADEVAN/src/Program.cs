@@ -1079,7 +1079,7 @@ namespace BRADEVAN
 
         if (oldGroup != null)
         {
-          DynamicChecklist newGroup = new DynamicChecklist(newProg.SmallID, oldGroup.Items);
+          DynamicChecklist newGroup = new DynamicChecklist(newProg.SmallID, oldGroup.Items?.ToArray());
 
           Repository.Instance.DynamicChecklists.Add(newGroup);
         }
@@ -1157,14 +1157,15 @@ namespace BRADEVAN
       }
       else
       {
-        // All other Program types get the original element IDs.
-        newProg.ProgramElements = ProgramElements;
+        // All other Program types get a copy of the original element IDs.
+        newProg.ProgramElements = ProgramElements?.ToArray();
       }
 
-      // newProg is past its initial load, so this only rebuilds ReminderAlarmsStr and ticks no
-      // times.
+      // Treated as newProg's initial load, so this rebuilds ReminderAlarmsStr and ticks the
+      // matching times in newProg's own AvailableTimes.
+      newProg.isInitialLoad = true;
       newProg.ReminderAlarms = ReminderAlarms;
-      newProg.AvailableTimes = AvailableTimes;
+      newProg.isInitialLoad = false;
       // Last, so the copy's SortOrder follows the same group.
       newProg.GroupID = GroupID;
 
