@@ -318,6 +318,7 @@ namespace BRADEVAN
         }
 
         // Gridview DataContext
+        [NonSerialized]
         ICollectionView gridViewSource;
         public ICollectionView GridViewSource
         {
