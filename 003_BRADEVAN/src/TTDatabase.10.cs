@@ -280,6 +280,7 @@ namespace BRADEVAN
 					else
 					{
 						// Need to replace n rows with n rows, so update them.
+						List<CoolingOption> surplusOptions = new List<CoolingOption>();
 						foreach (CoolingOption coolingOption in coolingOptions)
 						{
 							if (rs.Read())
@@ -294,6 +295,22 @@ namespace BRADEVAN
 								rs.SetValue(rs.GetOrdinal("Description"), EnforceLongLength(coolingOption.Description));
 								rs.Update();
 							}
+							else
+							{
+								surplusOptions.Add(coolingOption);
+							}
+						}
+
+						// Need to remove the remaining rows.
+						while (rs.Read())
+						{
+							rs.Delete();
+						}
+
+						// Need to add rows at the end for options beyond the existing rows.
+						if (surplusOptions.Count > 0)
+						{
+							InsertRows("CoolingOptions", surplusOptions);
 						}
 					}
 				}
