@@ -339,28 +339,9 @@ namespace BRADEVAN
                         smallIDCmd.IndexName = "PK_Users";
                         resultSet = smallIDCmd.ExecuteResultSet(ResultSetOptions.Scrollable | ResultSetOptions.Updatable);
 
-                        // Users are matched to existing rows by position in PK_Users order, not by
-                        // ID. A row can therefore end up holding a different user's data while
-                        // keeping its old key.
-                        if (rowCount >= users.Count())
-                        {
-                            UpdateRows();
-                        }
-                        else if(rowCount < users.Count())
-                        {
-                            // The copy is consumed from the front. There are fewer rows than users
-                            // here, so usersCopy[0] exists for every row read. For example, 2 rows
-                            // and 4 users update 2 rows and insert 2 new ones.
-                            List<User> usersCopy = users.ToList();
-                            while (resultSet.Read())
-                            {
-                                UpdateARow(usersCopy[0]);
-                                usersCopy.RemoveAt(0);                        
-                            }
-
-                            // if we're here before EOF, insert what's left in the list
-                            InsertRows("Users", mon.AssignRandomIDs(usersCopy));
-                        }
+                        // Users are matched to existing rows by ID, so every row keeps holding the
+                        // data of the user whose key it carries.
+                        UpdateRows();
                     }
                 }
                 catch (Exception ex)
@@ -406,15 +387,24 @@ namespace BRADEVAN
 
             void UpdateRows()
             {
-                foreach (User user in users)
+                // Each row is matched to the user with the same ID. Rows with no matching user are
+                // surplus, so they are deleted, and users with no matching row are inserted.
+                List<User> unmatched = users.ToList();
+                while (resultSet.Read())
                 {
-                    if (resultSet.Read())
+                    int rowID = Convert.ToInt32(resultSet.GetValue(resultSet.GetOrdinal("ID")));
+                    User user = unmatched.FirstOrDefault(u => u.ID == rowID);
+                    if (user != null)
+                    {
                         UpdateARow(user);
+                        unmatched.Remove(user);
+                    }
+                    else
+                        resultSet.Delete();
                 }
 
-                // Rows past the last user are surplus, so they are deleted.
-                while (resultSet.Read())
-                    resultSet.Delete();
+                if (unmatched.Count > 0)
+                    InsertRows("Users", mon.AssignRandomIDs(unmatched));
             }
         }
 
