@@ -86,10 +86,13 @@ namespace BRADEVAN
                 short nextId_local = nextId;
                 while (counter < idsInUse.Count)
                 {
-                    // This relies on idsInUse being sorted ascending and free of IDs below the
-                    // starting value. An ID lower than nextId never matches, so the loop takes it
-                    // as a gap and stops advancing the cursor. Duplicate IDs in the list stop it
-                    // the same way.
+                    // This relies on idsInUse being sorted ascending. IDs lower than nextId,
+                    // including duplicates, are skipped so the cursor keeps advancing.
+                    if (idsInUse[counter] < nextId)
+                    {
+                        counter++;
+                        continue;
+                    }
                     if (idsInUse[counter] == nextId)
                     {
                         counter++;
