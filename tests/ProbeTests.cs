@@ -153,6 +153,14 @@ namespace TT.Tests
         }
 
         [Fact]
+        public void WebApiZoneLimitWithOneSideSetHasTwoDecimalsInCelsius()
+        {
+            var settings = new ViewSettings { TempRes = 0, TempUnits = 'F' };
+            Assert.Equal(">= 5.00", BLEManager.BuildZoneLimitsValue(new TTEvent { ZoneMin = -9500 }, settings, Schema.WebApi3p1));
+            Assert.Equal("<= 63.00", BLEManager.BuildZoneLimitsValue(new TTEvent { ZoneMax = -3700 }, settings, Schema.WebApi3p1));
+        }
+
+        [Fact]
         public void ResentEventsAreRecognisedByEveryFieldTheProbeSent()
         {
             BLEManager mgr = NewManager();
