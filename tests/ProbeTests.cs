@@ -161,6 +161,40 @@ namespace TT.Tests
         }
 
         [Fact]
+        public void CookingGroupOfAPurgedProgramLeavesMemoryAsItLeavesTheDatabase()
+        {
+            Repository repo = Repository.Instance;
+            BLEManager mgr = NewManager();
+            List<DynamicCookingGroup> savedGroups = Db.GetDynamicCookingGroups();
+            List<CookingItem> savedItems = Db.GetCookingItems();
+            try
+            {
+                repo.OneItemGroups = new List<OneItemGroup>();
+                repo.DynamicTiltGroups = new List<DynamicTiltGroup>();
+                repo.DynamicChecklists = new List<DynamicChecklist>();
+                repo.DynamicCoolingGroups = new List<DynamicCoolingGroup>();
+                repo.CookingItems = new List<CookingItem> { new CookingItem(7, 1, 60, 80), new CookingItem(8, 2, 60, 80) };
+                repo.DynamicCookingGroups = new List<DynamicCookingGroup> { new DynamicCookingGroup(5001, new short[] { 7 }), new DynamicCookingGroup(5002, new short[] { 8 }) };
+
+                Call(mgr, "PurgeOrphanedDynamicGroups", new List<short> { 5001 });
+
+                Assert.Equal(new short[] { 5001 }, Db.GetDynamicCookingGroups().Select(g => g.ProgramID));
+                Assert.Equal(new short[] { 5001 }, repo.DynamicCookingGroups.Select(g => g.ProgramID));
+            }
+            finally
+            {
+                Db.SaveDynamicCookingGroups(savedGroups.Select(g => new DBReadyDynamicCookingGroup(g)).ToList(), false);
+                Db.SaveCookingItems(savedItems.Select(i => new DBReadyCookingItem(i)).ToList());
+                repo.OneItemGroups = null;
+                repo.DynamicTiltGroups = null;
+                repo.DynamicChecklists = null;
+                repo.DynamicCoolingGroups = null;
+                repo.CookingItems = null;
+                repo.DynamicCookingGroups = null;
+            }
+        }
+
+        [Fact]
         public void ResentEventsAreRecognisedByEveryFieldTheProbeSent()
         {
             BLEManager mgr = NewManager();
