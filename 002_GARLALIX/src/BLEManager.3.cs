@@ -865,7 +865,13 @@ namespace GARLALIX
 			// until IsFirmwareOk's message handler closes or re-enables them.
 			wasCommSessStarted = true;
 
-			if (await GetTotalBytes(writeCharacteristic, readBuffer) <= 0)
+			int totalBytes = await GetTotalBytes(writeCharacteristic, readBuffer);
+			if (totalBytes < 0)
+			{
+				AbortComm("Unable to GetTotalBytes from " + currentUnitSerialNum + " in IsDLPossible.");
+				return false;
+			}
+			if (totalBytes == 0)
 			{
 				return true;
 			}
