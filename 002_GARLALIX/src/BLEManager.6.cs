@@ -348,7 +348,7 @@ namespace GARLALIX
 
             // Non-colliding events are always queued. A colliding event is queued under the
             // fallback number only if its content differs from the stored record(s).
-            if (!duplicateEventNumFound)
+            if (!duplicateEventNumFound || dataFound == null)
             {
                 tempDataToStore.Add(chkLstPackData);
             }
