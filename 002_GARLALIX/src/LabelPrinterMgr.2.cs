@@ -227,7 +227,7 @@ namespace GARLALIX
                                     SendPrtCmd("^XSET,ACROSSGAP,0", label.TargetPrinter?.Name);
                                     vars.IsAcrossgapEn = false;
                                 }
-                                SendPrtCmd(string.Format("^Q{0:F1},{1:F1},2+\r\n^P1\r\n^L\r\nE\r\n", CONST.PERF_SEG_MM, CONST.PERF_BLACK_MM), label.TargetPrinter?.Name);
+                                SendPrtCmd(string.Format(CultureInfo.InvariantCulture, "^Q{0:F1},{1:F1},2+\r\n^P1\r\n^L\r\nE\r\n", CONST.PERF_SEG_MM, CONST.PERF_BLACK_MM), label.TargetPrinter?.Name);
                                 SendPrtCmd(string.Format("^B{0}\r\nE\r\n", (int)Math.Round(CONST.PERF_SEG_MM + 0.001)), label.TargetPrinter?.Name);
                             }
                             vars.IsPrevLabelGngPort = false;
@@ -585,7 +585,7 @@ namespace GARLALIX
                         vars.IsRotationEn = true;
                     }
                     builder.AppendLine("^Q50,0");
-                    builder.AppendLine(string.Format("^W{0:F1}", lengthMm));
+                    builder.AppendLine(string.Format(CultureInfo.InvariantCulture, "^W{0:F1}", lengthMm));
                     builder.AppendLine(string.Format("^XSETCUT,DOUBLECUT,{0}", splitDim));
                     builder.AppendLine(string.Format("^P{0}", printQty));
                     builder.AppendLine("^L");
@@ -607,7 +607,7 @@ namespace GARLALIX
                         SendPrtCmd("^XSET,ACROSSGAP,1", prtr.Name);
                         vars.IsAcrossgapEn = true;
                     }
-                    builder.AppendLine(string.Format("^W{0:F1}", lengthMm));
+                    builder.AppendLine(string.Format(CultureInfo.InvariantCulture, "^W{0:F1}", lengthMm));
                     builder.AppendLine(string.Format("^Q50,{0},2+", (int)CONST.PERF_BLACK_MM));
                     builder.AppendLine(string.Format("^P{0}", printQty));
                     builder.AppendLine("^L");
@@ -623,7 +623,7 @@ namespace GARLALIX
                         vars.IsRotationEn = false;
                     }
                     builder.AppendLine(string.Format("^XSETCUT,DOUBLECUT,{0}", splitDim));
-                    builder.AppendLine(string.Format("^Q{0:F1},0", lengthMm));
+                    builder.AppendLine(string.Format(CultureInfo.InvariantCulture, "^Q{0:F1},0", lengthMm));
                     builder.AppendLine("^W50");
                     builder.AppendLine(string.Format("^P{0}", printQty));
                     builder.AppendLine("^L");
@@ -649,7 +649,7 @@ namespace GARLALIX
                             SendPrtCmd("^XSET,ACROSSGAP,1", prtr.Name);
                             vars.IsAcrossgapEn = true;
                         }
-                        builder.AppendLine(string.Format("^Q{0:F1},{1:F1},2+", lengthMm, CONST.PERF_BLACK_MM));                        
+                        builder.AppendLine(string.Format(CultureInfo.InvariantCulture, "^Q{0:F1},{1:F1},2+", lengthMm, CONST.PERF_BLACK_MM));                        
                     }
                     else
                     {
@@ -658,7 +658,7 @@ namespace GARLALIX
                             SendPrtCmd("^XSET,ACROSSGAP,0", prtr.Name);
                             vars.IsAcrossgapEn = false;
                         }
-                        builder.AppendLine(string.Format("^Q{0:F1},{1:F1},2+", CONST.PERF_SEG_MM, CONST.PERF_BLACK_MM));
+                        builder.AppendLine(string.Format(CultureInfo.InvariantCulture, "^Q{0:F1},{1:F1},2+", CONST.PERF_SEG_MM, CONST.PERF_BLACK_MM));
                     }
                     builder.AppendLine("^W50");
                     builder.AppendLine(string.Format("^P{0}", printQty));
