@@ -118,7 +118,7 @@ namespace GARLALIX
                 sb.AppendLine(String.Format("^H{0}", prtr.Darkness));               //darkness
                 sb.AppendLine(String.Format("^S{0}", prtr.Speed));                  //speed
                 sb.AppendLine(String.Format("^R{0}", horiz));                       //offset
-                sb.AppendLine(String.Format("^E{0:F1}", vert));                     //vertical distance from physical label top of the gap in between duplicated labels
+                sb.AppendLine(String.Format(System.Globalization.CultureInfo.InvariantCulture, "^E{0:F1}", vert));                     //vertical distance from physical label top of the gap in between duplicated labels
                 sb.AppendLine("^P1");                                               //one copy of each label but repeated, as a segment
                 sb.AppendLine("^L");                                                //begin picture
 
@@ -130,7 +130,7 @@ namespace GARLALIX
 
                 // The second job changes only the length. Width, darkness and speed carry over
                 // from the first job.
-                sb.AppendLine(String.Format("^Q{0:F1},0", 50.9));                   //label length 50.9mm, no gap
+                sb.AppendLine(String.Format(System.Globalization.CultureInfo.InvariantCulture, "^Q{0:F1},0", 50.9));                   //label length 50.9mm, no gap
                 sb.AppendLine("^P1");                                               //one copy of each label
                 sb.AppendLine("^L");                                                //begin picture
 
@@ -231,7 +231,7 @@ namespace GARLALIX
                 }
                 // The label height is set to one perf segment, with the black mark sensed to find
                 // its start.
-                sb.AppendLine(String.Format("^Q{0:F1},{1:F1},2+", CONST.PERF_SEG_MM, CONST.PERF_BLACK_MM)); //label height = one full perf segment; black mark length
+                sb.AppendLine(String.Format(System.Globalization.CultureInfo.InvariantCulture, "^Q{0:F1},{1:F1},2+", CONST.PERF_SEG_MM, CONST.PERF_BLACK_MM)); //label height = one full perf segment; black mark length
                 sb.AppendLine("^W50");                                          //label width 50mm (400 dots)
                 sb.AppendLine(String.Format("^H{0}", prtr.Darkness));           //darkness
                 sb.AppendLine(String.Format("^S{0}", prtr.Speed));              //speed
