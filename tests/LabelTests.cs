@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -156,6 +157,24 @@ namespace TT.Tests
             foreach (string field in new[] { "^R4", "~Q-5", "^H9", "^S3", ",Horizontal = 4", ",Vertical = -5", "INCREASE moves UP", "TIP: Peel label" })
                 Assert.Contains(field, jobs);
             Assert.Equal(3, jobs.Split("^L").Length - 1);
+        }
+
+        [Fact]
+        public void LabelLengthsAreSentWithAPointUnderACommaCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                LabelPrinterMgr.PrintAlignmentSample(NewPrinter(PaperType.Perforated));
+                Assert.Contains("^Q28.5,2.3,2+", TakeSpool());
+                LabelPrinterMgr.PrintGrabnGo(NewCombo(PaperType.GngLandscape2Wide5InCut, true), 1);
+                Assert.Matches(@"\n\^W\d+\.\d\n", TakeSpool());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
