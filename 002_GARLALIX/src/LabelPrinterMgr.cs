@@ -44,9 +44,9 @@ namespace GARLALIX
             //
             var label = new PrepLargeLabel();
             label.Title = "Print Quality Test";
-            // When no user is logged in, the first user is named, so Users must not be empty here.
+            // When no user is logged in, the first user is named. With no users no name is printed.
             if (Repository.Instance.LoggedInUser == null)
-                label.PreppedBy = Repository.Instance.Users[0].Name.ToAscii("?");
+                label.PreppedBy = Repository.Instance.Users.FirstOrDefault()?.Name.ToAscii("?");
             else
                 label.PreppedBy = Repository.Instance.LoggedInUser.Name.ToAscii("?");
             label.PreppedOn = System.DateTime.Now;
