@@ -320,7 +320,7 @@ namespace GARLALIX
 									{
 										var newDynamicChecklist = new DynamicChecklist(
 											pastedProgram.SmallID,
-											existingDynamicChecklist.Items
+											existingDynamicChecklist.Items?.ToArray()
 											);
 										Repository.Instance.DynamicChecklists.Add(newDynamicChecklist);
 										dynamicChecklistsIsDirty = true;
@@ -487,7 +487,7 @@ namespace GARLALIX
 									{
 										var newDynamicChecklist = new DynamicChecklist(
 											newProgram.SmallID,
-											existingDynamicChecklist.Items
+											existingDynamicChecklist.Items?.ToArray()
 											);
 										Repository.Instance.DynamicChecklists.Add(newDynamicChecklist);
 										dynamicChecklistsIsDirty = true;
