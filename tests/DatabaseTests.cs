@@ -111,6 +111,13 @@ namespace TT.Tests
         }
 
         [Fact]
+        public void ItemWithAShelfLifePartLeftEmptyIsStoredAsZero()
+        {
+            var item = new DBReadyFoodItem(new FoodItem { Name = "No months", AssignedZones = Ids(), LifeMos = null, LifeDays = 3 });
+            Assert.Equal(((byte)0, (byte)3), (item.LifeMos, item.LifeDays));
+        }
+
+        [Fact]
         public void ListSavedOverLongerAndShorterKeepsOnlyNewRows()
         {
             List<DBReadyCategory> Cats(params string[] names) => names.Select((n, i) => new DBReadyCategory(new Category((short)(10 + i), n, null, Ids((short)i), false))).ToList();
