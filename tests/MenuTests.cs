@@ -78,6 +78,21 @@ namespace TT.Tests
         }
 
         [Fact]
+        public void CancellingTheProductPickerUnticksTheDiscardedProducts()
+        {
+            short a = SavedItem("Menu pick A").SmallID, b = SavedItem("Menu pick B").SmallID;
+            var cat = new Category(0, "Menu pick", null, new[] { a }, false);
+            cat.AvailableProducts.Single(p => p.SmallID == b).IsChecked = true;
+
+            cat.RestoreSelections();
+
+            Assert.False(cat.AvailableProducts.Single(p => p.SmallID == b).IsChecked);
+            Assert.Equal(new[] { a }, cat.AssignedProducts.Select(p => p.SmallID));
+            Repo.Items.Where(i => i.SmallID == a || i.SmallID == b).ToList().ForEach(i => Repo.Items.Remove(i));
+            new ItemDataFormViewModel().SaveProductsToDB();
+        }
+
+        [Fact]
         public void CategoriesDraggedIntoANewOrderAreSavedInIt()
         {
             foreach (string name in new[] { "Menu R1", "Menu R2", "Menu R3" })
