@@ -21,6 +21,14 @@ namespace TT.Tests
         }
 
         [Fact]
+        public void ProgramIdMonitorSkipsAnIdInUseBelowThree()
+        {
+            Repository.Instance.Programs = new ObservableCollection<Program> { Prog(1), Prog(3), Prog(4) };
+            Assert.Equal(5, new ProgIDMonitor().GetNextID());
+            Repository.Instance.Programs = null;
+        }
+
+        [Fact]
         public void CalendarIdMonitorAdvancesPastAnIdAndSkipsTheOnesInUse()
         {
             Repository.Instance.CalendarPrograms = new ObservableCollection<CalendarProgram>
