@@ -128,6 +128,18 @@ namespace TT.Tests
             }
         }
 
+        [Fact]
+        public void CoolingOptionsSavedOverLongerAndShorterKeepOnlyNewRows()
+        {
+            List<CoolingOption> Opts(params string[] names) => names.Select((n, i) => new CoolingOption((short)(i + 1), n, false, "", "")).ToList();
+            foreach (var list in new[] { Opts("A", "B"), Opts("C", "D", "E"), Opts("F") })
+            {
+                Db.SaveCoolingOptions(list);
+                Same(list, Db.GetCoolingOptions(), "SmallID Name");
+            }
+            Db.SaveCoolingOptions(Opts());
+        }
+
         // Rows the other lists point at; the repository's caches are dropped after saving, as the program does.
         static void SaveReferencedRows()
         {
