@@ -140,6 +140,16 @@ namespace TT.Tests
             Db.SaveCoolingOptions(Opts());
         }
 
+        [Fact]
+        public void NewCorrectiveOptionSkipsIdsInUseBelowTheStart()
+        {
+            List<DBReadyCorrectiveOption> Opts(params short[] ids) => ids.Select(id => new DBReadyCorrectiveOption(new CorrectiveOption(id, "O" + id, true, false, false, 0, 0, false, "", ""))).ToList();
+            Db.SaveCorrectiveOptions(Opts(1, 3));
+            Db.SaveCorrectiveOptions(Opts(1, 3, 0));
+            Assert.Equal(new short[] { 1, 3, 4 }, Db.GetCorrectiveOptions().Select(c => c.SmallID));
+            Db.SaveCorrectiveOptions(Opts());
+        }
+
         // Rows the other lists point at; the repository's caches are dropped after saving, as the program does.
         static void SaveReferencedRows()
         {
