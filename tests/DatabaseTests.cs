@@ -111,6 +111,13 @@ namespace TT.Tests
         }
 
         [Fact]
+        public void ItemWithAShelfLifePartLeftEmptyIsStoredAsZero()
+        {
+            var item = new DBReadyFoodItem(new FoodItem { Name = "No months", AssignedZones = Ids(), LifeMos = null, LifeDays = 3 });
+            Assert.Equal(((byte)0, (byte)3), (item.LifeMos, item.LifeDays));
+        }
+
+        [Fact]
         public void ListSavedOverLongerAndShorterKeepsOnlyNewRows()
         {
             List<DBReadyCategory> Cats(params string[] names) => names.Select((n, i) => new DBReadyCategory(new Category((short)(10 + i), n, null, Ids((short)i), false))).ToList();
@@ -119,6 +126,28 @@ namespace TT.Tests
                 Db.SaveCategories(list);
                 Same(list, Db.GetCategories().Select(c => new DBReadyCategory(c)));
             }
+        }
+
+        [Fact]
+        public void CoolingOptionsSavedOverLongerAndShorterKeepOnlyNewRows()
+        {
+            List<CoolingOption> Opts(params string[] names) => names.Select((n, i) => new CoolingOption((short)(i + 1), n, false, "", "")).ToList();
+            foreach (var list in new[] { Opts("A", "B"), Opts("C", "D", "E"), Opts("F") })
+            {
+                Db.SaveCoolingOptions(list);
+                Same(list, Db.GetCoolingOptions(), "SmallID Name");
+            }
+            Db.SaveCoolingOptions(Opts());
+        }
+
+        [Fact]
+        public void NewCorrectiveOptionSkipsIdsInUseBelowTheStart()
+        {
+            List<DBReadyCorrectiveOption> Opts(params short[] ids) => ids.Select(id => new DBReadyCorrectiveOption(new CorrectiveOption(id, "O" + id, true, false, false, 0, 0, false, "", ""))).ToList();
+            Db.SaveCorrectiveOptions(Opts(1, 3));
+            Db.SaveCorrectiveOptions(Opts(1, 3, 0));
+            Assert.Equal(new short[] { 1, 3, 4 }, Db.GetCorrectiveOptions().Select(c => c.SmallID));
+            Db.SaveCorrectiveOptions(Opts());
         }
 
         // Rows the other lists point at; the repository's caches are dropped after saving, as the program does.
