@@ -124,7 +124,7 @@ namespace GARLALIX
                             rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                             " encountered a save error.");
                     // A save failure is tolerated when email is also enabled. Email must already
-                    // have succeeded, because a double failure returns FILE_SAVE_EMAIL_ERROR
+                    // have succeeded, because a double failure returns Save_Email_Error
                     // instead, so the period is advanced.
                     if (rep.EmailReport)
                         goto SkipSaveError;
@@ -487,7 +487,7 @@ namespace GARLALIX
                 rep.LastReportDate = rep.LastReportDate.NextMonth().SetTime(GetHourIn24Clock(rep.ReportHour, rep.AMReport), (int)rep.ReportMin);
                 // Finds the scheduled day in the next month. DayType 0–6 is a DayOfWeek, 8 means
                 // "weekday", and any other value is treated as a calendar day. WeekIndex is used
-                // as an offset from the first match, or as LAST.
+                // as an offset from the first match, or as Last.
                 if (rep.WeekIndex != (byte)MonthWeekIndex.Last)
                 {
                     rep.LastReportDate = rep.LastReportDate.FirstDayOfMonth();
@@ -514,9 +514,9 @@ namespace GARLALIX
                     else // calendar day
                         rep.LastReportDate = rep.LastReportDate.AddDays(rep.WeekIndex);
                 }
-                else // MonthWeekIndex.LAST, i.e. last xxxxday of the month
+                else // MonthWeekIndex.Last, i.e. last xxxxday of the month
                 {
-                    // LAST walks backwards from the month's last day. For a weekday DayType it
+                    // Last walks backwards from the month's last day. For a weekday DayType it
                     // stops at the first matching weekday; for "weekday" (8) it stops at the last
                     // Monday–Friday.
                     rep.LastReportDate = rep.LastReportDate.LastDayOfMonth();
@@ -664,9 +664,9 @@ namespace GARLALIX
         }
 
         /// <summary>
-        /// Returns NO_DATA or NO_ACTION_SET before any template work. Otherwise the result is
+        /// Returns No_Data or No_Action_Set before any template work. Otherwise the result is
         /// combined with | across save and email, returns immediately on a generation failure or a
-        /// combined save+email failure, and ends as NO_TEMPLATE_SELECTED when no template matched.
+        /// combined save+email failure, and ends as No_Templates_Found when no template matched.
         /// With several templates the returned code reflects the last one processed, because it is
         /// reset per template.
         /// </summary>
@@ -932,7 +932,7 @@ namespace GARLALIX
         /// <summary>
         /// A configured sender account is required even for text-only alerts, because texts are
         /// sent as email to the SMS recipient addresses. Both messages share one SmtpClient, and a
-        /// failure of either yields FILE_EMAIL_ERROR.
+        /// failure of either yields Email_Error.
         /// </summary>
         private static async Task<AutoReportReturnCode> SendIANotification(IANotification ian, int eventCount, bool logIfFails = false)
         {
