@@ -115,7 +115,7 @@ namespace GARLALIX
                     // is regenerated when the retry time (15 minutes) is reached and no day is
                     // skipped.
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
-                    break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
+                    break; // current day data failed - break out of loop and try again in X minutes so we don't lose a day
                 }
                 else if (resultCode == AutoReportReturnCode.Save_Error)
                 {
@@ -129,7 +129,7 @@ namespace GARLALIX
                     if (rep.EmailReport)
                         goto SkipSaveError;
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
-                    break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
+                    break; // current day data failed - break out of loop and try again in X minutes so we don't lose a day
                 }
                 else if (resultCode == AutoReportReturnCode.Email_Error)
                 {
@@ -142,7 +142,7 @@ namespace GARLALIX
                     if (rep.SaveReport)
                         goto SkipSaveError;
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
-                    break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
+                    break; // current day data failed - break out of loop and try again in X minutes so we don't lose a day
                 }
                 else if (resultCode == AutoReportReturnCode.Save_Email_Error)
                 {
@@ -151,7 +151,7 @@ namespace GARLALIX
                             rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                             " encountered save and email errors.");
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
-                    break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
+                    break; // current day data failed - break out of loop and try again in X minutes so we don't lose a day
                 }
                 else if (resultCode == AutoReportReturnCode.No_Data)
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + fileNameDate.ToString("yyyy-MM-dd") + " data scheduled for " +
@@ -268,7 +268,7 @@ namespace GARLALIX
                             " at " + rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                             " encountered a file-generation error.");
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
-                    break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
+                    break; // current day data failed - break out of loop and try again in X minutes so we don't lose a day
                 }
                 else if (resultCode == AutoReportReturnCode.Save_Error)
                 {
@@ -280,7 +280,7 @@ namespace GARLALIX
                     if (rep.EmailReport)
                         goto SkipSaveError;
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
-                    break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
+                    break; // current day data failed - break out of loop and try again in X minutes so we don't lose a day
                 }
                 else if (resultCode == AutoReportReturnCode.Email_Error)
                 {
@@ -292,7 +292,7 @@ namespace GARLALIX
                     if (rep.SaveReport)
                         goto SkipSaveError;
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
-                    break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
+                    break; // current day data failed - break out of loop and try again in X minutes so we don't lose a day
                 }
                 else if (resultCode == AutoReportReturnCode.Save_Email_Error)
                 {
@@ -302,7 +302,7 @@ namespace GARLALIX
                             " at " + rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                             " encountered save and email errors.");
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
-                    break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
+                    break; // current day data failed - break out of loop and try again in X minutes so we don't lose a day
                 }
                 else if (resultCode == AutoReportReturnCode.No_Data)
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " week's data scheduled for " +
@@ -412,7 +412,7 @@ namespace GARLALIX
                             " at " + rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                             " encountered a file-generation error.");
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
-                    break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
+                    break; // current day data failed - break out of loop and try again in X minutes so we don't lose a day
                 }
                 else if (resultCode == AutoReportReturnCode.Save_Error)
                 {
@@ -424,7 +424,7 @@ namespace GARLALIX
                     if (rep.EmailReport)
                         goto SkipSaveError;
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
-                    break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
+                    break; // current day data failed - break out of loop and try again in X minutes so we don't lose a day
                 }
                 else if (resultCode == AutoReportReturnCode.Email_Error)
                 {
@@ -436,7 +436,7 @@ namespace GARLALIX
                     if (rep.SaveReport)
                         goto SkipSaveError;
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
-                    break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
+                    break; // current day data failed - break out of loop and try again in X minutes so we don't lose a day
                 }
                 else if (resultCode == AutoReportReturnCode.Save_Email_Error)
                 {
@@ -446,7 +446,7 @@ namespace GARLALIX
                             " at " + rep.ReportHour.ToString() + ":" + rep.ReportMin.ToString("d2") + (rep.AMReport ? " AM" : " PM") +
                             " encountered save and email errors.");
                     MainWindow.AutoReportRetryTime = DateTime.Now.AddMinutes(AUTO_REPORT_RETRY_INTERVAL);
-                    break; // current day data failed - break out of loop and try again in X seconds so we don't lose a day
+                    break; // current day data failed - break out of loop and try again in X minutes so we don't lose a day
                 }
                 else if (resultCode == AutoReportReturnCode.No_Data)
                     App.Logger.Log(LogLevel.Trace, "Auto-report of " + startDate.ToString("yyyy-MM-dd") + " month's data scheduled for " +
