@@ -276,9 +276,9 @@ namespace GARLALIX
                 // 10 entries (20 bytes).
                 while (cqIdx < items[i].ConditionalQuestions.Length)
                 {
-                    if (translatedQuestionIds.ContainsKey((short)items[i].ConditionalQuestions[cqIdx]))
+                    if (translatedQuestionIds.ContainsKey(items[i].ConditionalQuestions[cqIdx]))
                     {
-                        uint16Convert = BitConverter.GetBytes(translatedQuestionIds[(short)items[i].ConditionalQuestions[cqIdx]]);
+                        uint16Convert = BitConverter.GetBytes(translatedQuestionIds[items[i].ConditionalQuestions[cqIdx]]);
                         dataBuffer[++j] = uint16Convert[0];
                         dataBuffer[++j] = uint16Convert[1];
                     }

@@ -80,7 +80,7 @@ namespace GARLALIX
 				errorDetail = "Timeout waiting for BomRev.";
 				return false;
 			}
-			currentUnit.BomRev = (byte) returnBuffer[0];
+			currentUnit.BomRev = returnBuffer[0];
 
 			if (!ReceiveBytes(3, out returnBuffer, readBuffer, READ_TIMEOUT_LONG))
 			{
