@@ -135,7 +135,7 @@ namespace GARLALIX
             // Clears leftover bytes so the next read sees only the reply to the pair command.
             PurgeWithWait(connectedDevice.ReadBuffer, 500);
 
-            byte[] data = new byte[1] { 0xB1 };
+            byte[] data = new byte[1] { CMD_INHOUSE_PAIR };
 
             bool isWrite = await WritePacket(data, writeGattChar);
             if (!isWrite)
@@ -153,7 +153,7 @@ namespace GARLALIX
             // The reply's first byte is ACK 0xF5 or NACK 0xFD; anything else or a timeout ends
             // pairing.
             isReply = ReceiveBytes(1, out data, connectedDevice.ReadBuffer, READ_TIMEOUT_LONG);
-            if (!isReply || (data[0] != 0xF5 && data[0] != 0xFD))
+            if (!isReply || (data[0] != ACK && data[0] != NACK))
             {
                 BLEManager.errorDetail = "Did not receive ACK/NACK after CMD_INHOUSE_PAIR  from " + dev.Name + ". [" + BLEManager.errorDetail + "] ";
                 App.Logger.Log(NLog.LogLevel.Trace, BLEManager.errorDetail);
@@ -164,7 +164,7 @@ namespace GARLALIX
 
             // NACK means the unit is bound to a different PC, and Paired2Another lets the caller
             // tell the user.
-            if (data[0] == 0xFD)
+            if (data[0] == NACK)
             {
                 device.Paired2Another = true;
                 BLEManager.errorDetail = "Device already paired to another PC.";

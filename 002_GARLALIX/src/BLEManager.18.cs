@@ -199,7 +199,7 @@ namespace GARLALIX
 
                 //Block until a read occurs to sync writing.
                 if (!ReceiveBytes(1, out var received, readBuffer, READ_TIMEOUT_LONG) ||
-                    received[0] != 245)
+                    received[0] != ACK)
                 {
                     errorDetail = "Problem loading item '" + items[i].Name + "'.  ";
                     // This reads received[0] even when ReceiveBytes failed, so it relies on

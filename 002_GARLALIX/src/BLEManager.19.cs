@@ -50,13 +50,13 @@ namespace GARLALIX
 
                     if (packetAck)
                     {
-                        if (!await WritePacket(new byte[] { 166 }, null))
+                        if (!await WritePacket(new byte[] { CMD_UNPAIR_DEVICE }, null))
                             App.Logger.Log(LogLevel.Trace, $"Error sending CMD_UNPAIR_DEVICE to device {currentConnectedDevice.TTSerialNum}. [{errorDetail}]");
 
                         // A send failure is only logged; the reply byte decides whether the unit
-                        // acknowledged, and anything but 245 counts as not unpaired on the unit's
+                        // acknowledged, and anything but ACK counts as not unpaired on the unit's
                         // end.
-                        if (!ReceiveBytes(1, out var bytes, currentConnectedDevice.ReadBuffer, READ_TIMEOUT_LONG) || bytes[0] != 245)
+                        if (!ReceiveBytes(1, out var bytes, currentConnectedDevice.ReadBuffer, READ_TIMEOUT_LONG) || bytes[0] != ACK)
                         {
                             errorDetail = $"Did not receive ACK after CMD_UNPAIR_DEVICE  from {currentConnectedDevice.TTSerialNum}. [{errorDetail}] ";
                             App.Logger.Log(LogLevel.Trace, errorDetail);

@@ -391,7 +391,7 @@ namespace GARLALIX
             else
             {
                 // Send negative ACK
-                cmdCodeSequence[0] = 253;
+                cmdCodeSequence[0] = NACK;
                 success = await WritePacket(cmdCodeSequence);
                 errorDetail = "Error storing data";
                 string msg = "WARNING\nA problem occurred storing data for unit " + currentUnitSerialNum
