@@ -249,27 +249,27 @@ namespace GARLALIX
             chkLstPackData.OutcomeCode = chkLstPackDataBuf[outcomeIndex];
             switch (chkLstPackDataBuf[outcomeIndex])
             {
-                case (byte)52:
+                case ANSWER_DESIRED_NO:
                     questionAnswerCode = 14;
                     break;
-                case (byte)50:
+                case ANSWER_DESIRED_YES:
                     questionAnswerCode = 15;
                     break;
-                case (byte)53:
+                case ANSWER_UNDESIRED_NO:
                     questionAnswerCode = 16;
                     break;
-                case (byte)51:
+                case ANSWER_UNDESIRED_YES:
                     questionAnswerCode = 17;
                     break;
-                case (byte)54:
+                case ANSWER_DESIRED_CUSTOM:
                     questionAnswerCode = 12;
                     isCorrectiveOptionRequired = true;
                     break;
-                case (byte)55:
+                case ANSWER_UNDESIRED_CUSTOM:
                     questionAnswerCode = 13;
                     isCorrectiveOptionRequired = true;
                     break;
-                case (byte)57:
+                case ANSWER_MULTI:
                     questionAnswerCode = 12;
                     isMultiResult = true;
                     break;
