@@ -83,7 +83,7 @@ namespace GARLALIX
 
             // The template type is the first thing sent. This buffer is reused later to send each
             // item's size byte.
-            byte[] command = {1};
+            byte[] command = {EE_ITEM_T};
             byte[] data = new byte[2];
             int totalSizeUsed = 0;
 

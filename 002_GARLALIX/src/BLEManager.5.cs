@@ -46,7 +46,7 @@ namespace GARLALIX
                 return success;
             }
             // 1 = Temp, 2 = ChkLst, 3 = Security
-            else if (readBytes[0] == 1)
+            else if (readBytes[0] == EE_TEMP_DATA)
             {
                 if (!GetTempPacket(500))
                 {
@@ -56,7 +56,7 @@ namespace GARLALIX
                 }
                 currentUnit.TotalEvents++;
             }
-            else if (readBytes[0] == 2)
+            else if (readBytes[0] == EE_CHKLST_DATA)
             {
                 // A checklist read failure is tolerated when a duplicate number was flagged, so
                 // the record still reaches StoreData and the ACK.
@@ -68,7 +68,7 @@ namespace GARLALIX
                 }
                 currentUnit.TotalEvents++;
             }
-            else if (readBytes[0] == 3)
+            else if (readBytes[0] == EE_SECURITY_DATA)
             {
                 if (!GetSecurityPacket(500))
                 {
@@ -251,7 +251,7 @@ namespace GARLALIX
                     return success;
                 }
                 // Determine packet type
-                if (readBytes[0] == 1) // Temp
+                if (readBytes[0] == EE_TEMP_DATA) // Temp
                 {
                     if (!GetTempPacket(READ_TIMEOUT_LONG))
                     {
@@ -263,7 +263,7 @@ namespace GARLALIX
                     currentUnit.TotalEvents++;
                     demoRecordCount++;
                 }
-                else if (readBytes[0] == 2) // Checklist
+                else if (readBytes[0] == EE_CHKLST_DATA) // Checklist
                 {
                     if (!GetChkLstPacket(READ_TIMEOUT_LONG))
                     {
@@ -275,7 +275,7 @@ namespace GARLALIX
                     currentUnit.TotalEvents++;
                     demoRecordCount++;
                 }
-                else if (readBytes[0] == 3) // Security
+                else if (readBytes[0] == EE_SECURITY_DATA) // Security
                 {
                     if (!GetSecurityPacket(READ_TIMEOUT_LONG))
                     {
@@ -289,7 +289,7 @@ namespace GARLALIX
 
                 // Only known packet types are followed by a 4-byte running byte count. Any other
                 // type byte ends the loop.
-                if (readBytes[0] == 1 || readBytes[0] == 2 || readBytes[0] == 3)
+                if (readBytes[0] == EE_TEMP_DATA || readBytes[0] == EE_CHKLST_DATA || readBytes[0] == EE_SECURITY_DATA)
                 {
                     success = ReceiveBytes(4, out intBytes, null, READ_TIMEOUT_LONG);
 
@@ -308,7 +308,7 @@ namespace GARLALIX
                             bytesProcessed * 100.0 / totalBytesToProcess);
                     }
                 }
-            } while (readBytes[0] == 1 || readBytes[0] == 2 || readBytes[0] == 3);
+            } while (readBytes[0] == EE_TEMP_DATA || readBytes[0] == EE_CHKLST_DATA || readBytes[0] == EE_SECURITY_DATA);
 
             if (isGuiLockedInSession)
                 parentWindow.Dispatcher.Invoke(() => statusWindow.Percent = 100.0);
