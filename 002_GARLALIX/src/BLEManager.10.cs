@@ -33,7 +33,7 @@ namespace GARLALIX
             short itemsCount = (short)items.Count;
             // Cleared on every run so that LoadQuestionZones sends only the zones gathered for
             // this checklist. The argument only sets the initial capacity.
-            questionZones = new List<Zone>(CONN_RETRY_THRESHOLD);
+            questionZones = new List<Zone>(100);
             
             byte[] dataBuffer = new byte[] { EE_QUES_T };
             byte[] responseBuf;

@@ -319,8 +319,8 @@ namespace GARLALIX
                 connectedDevice.Dispose();
                 return false;
             }
-            // Pauses the calling thread for CONN_RETRY_THRESHOLD before the unit is saved.
-            System.Threading.Thread.Sleep(CONN_RETRY_THRESHOLD);
+            // Pauses the calling thread for 100 ms before the unit is saved.
+            System.Threading.Thread.Sleep(100);
 
             currentUnit.BluetoothName = device.Name;
             currentUnit.BluetoothAddress = device.BluetoothAddressAsString;

@@ -66,7 +66,7 @@ namespace GARLALIX
                 // The event number is built as decimal fields. With expYear=24, expMonth=5,
                 // expDay=17, serial 1234567, a 16-bit value of 300 at offset 6 and byte 8 = 2, the
                 // result is 24·10^17 + 5·10^15 + 17·10^13 + 1234567·10^6 +
-                // 300·CONN_RETRY_THRESHOLD + 2. The year, month and day multiplications are done
+                // 300·100 + 2. The year, month and day multiplications are done
                 // in long because the literals exceed int range.
                 baseEventNum = Convert.ToInt64(expYear * 100000_000000_000000);
                 baseEventNum += Convert.ToInt64(expMonth * 1000_000000_000000);
@@ -77,7 +77,7 @@ namespace GARLALIX
                 // The 16-bit field at offsets 6–7 is read little-endian on x86, and the byte at
                 // offset 8 is added as the lowest digits. These fields must fit below the serial's
                 // 10^6 slot or they overlap the serial digits.
-                baseEventNum += BitConverter.ToUInt16(chkLstPackDataBuf, 6) * CONN_RETRY_THRESHOLD;
+                baseEventNum += BitConverter.ToUInt16(chkLstPackDataBuf, 6) * 100;
                 baseEventNum += (long)chkLstPackDataBuf[8];
 
                 // On a first collision the serial is offset by −4000000. If that number also
@@ -92,7 +92,7 @@ namespace GARLALIX
                     // int or uint below 4000000, the result goes negative or wraps before the
                     // multiply.
                     baseEventNum += Convert.ToInt64((currentUnit.SerialNum - 4000000) * 1000000L);
-                    baseEventNum += BitConverter.ToUInt16(chkLstPackDataBuf, 6) * CONN_RETRY_THRESHOLD;
+                    baseEventNum += BitConverter.ToUInt16(chkLstPackDataBuf, 6) * 100;
                     baseEventNum += (long)chkLstPackDataBuf[8];
 
                     if (idChecker.IsDuplicate(baseEventNum, out dataFound2))
@@ -102,7 +102,7 @@ namespace GARLALIX
 
                         baseEventNum = tmpEventNum;
                         baseEventNum += Convert.ToInt64((currentUnit.SerialNum - 3000000) * 1000000L);
-                        baseEventNum += BitConverter.ToUInt16(chkLstPackDataBuf, 6) * CONN_RETRY_THRESHOLD;
+                        baseEventNum += BitConverter.ToUInt16(chkLstPackDataBuf, 6) * 100;
                         baseEventNum += (long)chkLstPackDataBuf[8];
                     }
 
@@ -126,7 +126,7 @@ namespace GARLALIX
                 {
                     baseEventNum += Convert.ToInt64((currentUnit.SerialNum - 4000000) * 1000000L);
                 }
-                baseEventNum += BitConverter.ToUInt16(chkLstPackDataBuf, 6) * CONN_RETRY_THRESHOLD;
+                baseEventNum += BitConverter.ToUInt16(chkLstPackDataBuf, 6) * 100;
                 baseEventNum += (long)chkLstPackDataBuf[8];
             }
 
