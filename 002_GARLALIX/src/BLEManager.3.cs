@@ -452,11 +452,10 @@ namespace GARLALIX
 				else { return false; }
 			}
 
-			// Going by the branches below, 11 means the firmware is up to date and 10 means it is
-			// newer than this software supports. Any other value goes on toward an update.
+			// Any status other than CurrentFirmware and FutureFirmware goes on toward an update.
 			byte firmwareStatus = currentUnit.GetFirmwareStatus();
 
-			if (firmwareStatus == 11)
+			if (firmwareStatus == HandheldUnit.VersionStatus.CurrentFirmware)
 			{
 				status = currentUnit.IsDevPaired2Me;
 				if (!status)
@@ -470,7 +469,7 @@ namespace GARLALIX
 				else { return false; }
 			}
 
-			if (firmwareStatus == 10)
+			if (firmwareStatus == HandheldUnit.VersionStatus.FutureFirmware)
 			{
 				currentUnit.IsFirmwareFuture = true;
 				// FWMessageDisplayed limits the warning to once per unit object. The window name
