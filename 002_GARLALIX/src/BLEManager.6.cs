@@ -466,9 +466,9 @@ namespace GARLALIX
             // and unknown types leave Description unset.
             switch (dataBuf[targetLength])
             {
-                case 1: secEvent.Description = "PIN Reset"; break;
-                case 2: secEvent.Description = "3 Consecutive Login Failures"; break;
-                case 3:
+                case SEC_CODE_PIN_RESET: secEvent.Description = "PIN Reset"; break;
+                case SEC_CODE_3CONSEC_LOGIN_FAIL: secEvent.Description = "3 Consecutive Login Failures"; break;
+                case SEC_CODE_3CONSEC_SUP_PIN_FAIL:
                     secEvent.Description = "3 Consecutive Failures";
                     secEvent.Target = "Authorization PIN Request";
                     break;
