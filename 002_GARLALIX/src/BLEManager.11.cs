@@ -22,7 +22,7 @@ namespace GARLALIX {
             // Last day of the year three years back. For example, on 2024-06-15 this is
             // 2021-12-31, so every year before the last two full years is archived.
             DateTime lastDayOfLastYear = DateTime.Today.FirstDayOfYear().AddDays(-1).AddYears(-2);
-            bool d = false;
+            bool purged = false;
 
             // Each pass handles at most one calendar year. The pass ends on the first day of the
             // next year, which becomes the next purgeBegin. The loop ends once that date passes
@@ -97,7 +97,7 @@ namespace GARLALIX {
                     break;
 
                 Repository.Instance.TTDatabase.DeleteOldEvents(purgeStart, purgeEnd);
-                d = true;
+                purged = true;
                 purgeBegin = purgeEnd;
 
                 // The oldest date is moved forward after every year. If a later year fails, the
@@ -152,7 +152,7 @@ namespace GARLALIX {
             // Compaction runs when rows were deleted in this call, or when the last compaction is
             // more than a year old. A failed compaction overwrites any earlier status, including a
             // failed export.
-            if (d || (Repository.Instance.Configuration.LastCompaction < DateTime.Today.AddYears(-1))) {
+            if (purged || (Repository.Instance.Configuration.LastCompaction < DateTime.Today.AddYears(-1))) {
                 status = Repository.Instance.TTDatabase.CompactDatabase();
 
                 if (status)
