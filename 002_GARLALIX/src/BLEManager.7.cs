@@ -196,7 +196,7 @@ namespace GARLALIX
                             {
                                 // Cooling
                                 // Type.
-                                dataBuf[++stepper] = 13;
+                                dataBuf[++stepper] = EE_COOL_T;
                                 // ProgramElementID
                                 coolCount++;
                                 intBuf = BitConverter.GetBytes(coolCount);
@@ -208,7 +208,7 @@ namespace GARLALIX
                             {
                                 // Cooking
                                 // Type.
-                                dataBuf[++stepper] = 15;
+                                dataBuf[++stepper] = EE_COOK_T;
                                 // ProgramElementID
                                 cookCount++;
                                 intBuf = BitConverter.GetBytes(cookCount);
@@ -220,7 +220,7 @@ namespace GARLALIX
                             {
                                 // CheckList
                                 // Type.
-                                dataBuf[++stepper] = 9;
+                                dataBuf[++stepper] = EE_CHKLST_T;
                                 // ProgramElementID
                                 chklstCount++;
                                 intBuf = BitConverter.GetBytes(chklstCount);
@@ -286,7 +286,7 @@ namespace GARLALIX
                         break;
 
                     case MemberType.Question:
-                        dataBuf[++stepper] = 9;
+                        dataBuf[++stepper] = EE_CHKLST_T;
                         // ProgramElementID
                         chklstCount++;
                         intBuf = BitConverter.GetBytes(chklstCount);
@@ -296,7 +296,7 @@ namespace GARLALIX
                         break;
 
                     case MemberType.Cooking:
-                        dataBuf[++stepper] = 15;
+                        dataBuf[++stepper] = EE_COOK_T;
                         // ProgramElementID
                         cookCount++;
                         intBuf = BitConverter.GetBytes(cookCount);
@@ -306,7 +306,7 @@ namespace GARLALIX
                         break;
 
                     case MemberType.Cooling:
-                        dataBuf[++stepper] = 13;
+                        dataBuf[++stepper] = EE_COOL_T;
                         // ProgramElementID
                         coolCount++;
                         intBuf = BitConverter.GetBytes(coolCount);
