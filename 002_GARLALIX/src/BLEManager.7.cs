@@ -111,9 +111,9 @@ namespace GARLALIX
                 // the trailing size byte, and the size byte sent on its own. For example, a
                 // 10-char name, 2 elements and 1 reminder give 12+10+6+2 = 30, so the body sent
                 // below is 29 bytes. The cast to byte means the total must stay under 256.
-                int expectedRecordSize = 12 // all data fields
+                int expectedRecordSize = EE_PROG_T_BASE_SIZE // all data fields
                     + nameStrLen
-                    + (programElementsLen * 3)
+                    + (programElementsLen * EE_PROG_T_ELEM_SET_SIZE)
                     + (2 * remindersLen);
 
                 var size = (byte)expectedRecordSize;
@@ -392,7 +392,7 @@ namespace GARLALIX
 
                 // This uses the same 12 fixed bytes as a normal program record, with no elements
                 // and no reminders.
-                byte expectedRecordSize = (byte)(12 + size);
+                byte expectedRecordSize = (byte)(EE_PROG_T_BASE_SIZE + size);
 
                 size1Buf = new byte[] { expectedRecordSize };
 
@@ -543,7 +543,7 @@ namespace GARLALIX
                         // 1, item count 1, trailing size 2, and the 2-byte size prefix. Each item
                         // takes 4 bytes. For example, an 8-char name, 2 reminders and 3 items give
                         // 11+8+4+12 = 35, with a 33-byte body.
-                        Int16 size = (Int16)(11 + nameStrLen + (remindersLen * 2) + (itemsLen * 4));
+                        Int16 size = (Int16)(EE_EQUIP_T_BASE_SIZE + nameStrLen + (remindersLen * 2) + (itemsLen * 4));
                         intBuf = BitConverter.GetBytes(size);
                         if (!await WritePacket(intBuf, writeCharacteristic))
                         {
@@ -703,7 +703,7 @@ namespace GARLALIX
                         // name length 1, item count 1, and trailing size 2, which makes 14. The +2
                         // is the size prefix. For example, a 6-char name and 2 items give 14+6+6+2
                         // = 28, with a 26-byte body.
-                        Int16 size = (Int16)(14 + nameStrLen + (itemsLen * 3));
+                        Int16 size = (Int16)(EE_TILT_T_BASE_SIZE + nameStrLen + (itemsLen * 3));
                         size += 2;
                         intBuf = BitConverter.GetBytes(size);
                         if (!await WritePacket(intBuf, writeCharacteristic))

@@ -81,7 +81,7 @@ namespace GARLALIX
                 // which is 13 bytes plus the string lengths, and size is 2 more than that. For
                 // example, a 5-char name with empty directives gives size 20 and a body of 18
                 // bytes.
-                size = (short)(14 + nameStrLen + belowMinDirLen + aboveMaxDirLen);
+                size = (short)(EE_CORR_OPT_T_BASE_SIZE + nameStrLen + belowMinDirLen + aboveMaxDirLen);
                 size++;
                 writeBytes = BitConverter.GetBytes(size);
                 if (!await WritePacket(writeBytes, writeCharacteristic))
@@ -167,7 +167,7 @@ namespace GARLALIX
             string directive = string.Empty;
             int dirLength = directive.Length;
 
-            size = (short)(14 + optLength + dirLength + dirLength);
+            size = (short)(EE_CORR_OPT_T_BASE_SIZE + optLength + dirLength + dirLength);
             size++;
             writeBytes = BitConverter.GetBytes(size);
             if (!await WritePacket(writeBytes, writeCharacteristic))
@@ -312,7 +312,7 @@ namespace GARLALIX
 
                     // The body is 17 bytes plus the name, plus 3 bytes per item, and size adds 2
                     // for the size word. For example, a 10-char name with 4 items gives size 41.
-                    short size = (short)(19 + nameStrLen + (itemsLen * 3));
+                    short size = (short)(EE_COOL_T_BASE_SIZE + nameStrLen + (itemsLen * 3));
                     writeBytes = BitConverter.GetBytes(size);
                     if (!await WritePacket(writeBytes, writeCharacteristic))
                     {
@@ -492,7 +492,7 @@ namespace GARLALIX
 
                 // The body is 7 bytes plus the name and directive, and size adds 2 for the size
                 // word. For example, a 6-char name with a 20-char directive gives size 35.
-                short size = (short)(9 + nameStrLen + dirLen);
+                short size = (short)(EE_COOL_CORR_OPT_T_BASE_SIZE + nameStrLen + dirLen);
                 writeBytes = BitConverter.GetBytes(size);
                 if (!await WritePacket(writeBytes, writeCharacteristic))
                 {
@@ -623,7 +623,7 @@ namespace GARLALIX
                     // count, a name length, the name and a 2-byte size word. That comes to 7 bytes
                     // plus the name plus 7 per item, and size is 2 more. For example, a 10-char
                     // name with 3 items gives size 40.
-                    short size = (short)(9 + nameStrLen + (itemsLen * 7));
+                    short size = (short)(EE_COOK_T_BASE_SIZE + nameStrLen + (itemsLen * 7));
                     writeBytes = BitConverter.GetBytes(size);
                     if (!await WritePacket(writeBytes, writeCharacteristic))
                     {

@@ -89,7 +89,7 @@ namespace GARLALIX
                 // the name, and for each of three levels two 2-byte temps, two count bytes and 2
                 // bytes per option, then the trailing size byte. For a 5-byte name and one option
                 // in each of the six lists: 24 + 5 + 12 = 41.
-                Int16 totalSize = (Int16)(24 + storeStrLen + 
+                Int16 totalSize = (Int16)(EE_ZONE_T_BASE_SIZE + storeStrLen + 
                     l0BelowMinOptLen * 2 + l0AboveMaxOptLen * 2 +
                     l1BelowMinOptLen * 2 + l1AboveMaxOptLen * 2 +
                     l2BelowMinOptLen * 2 + l2AboveMaxOptLen * 2);
