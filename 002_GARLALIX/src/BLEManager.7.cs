@@ -117,7 +117,7 @@ namespace GARLALIX
                     + (2 * remindersLen);
 
                 var size = (byte)expectedRecordSize;
-                size1Buf = new byte[] { (byte)size };
+                size1Buf = new byte[] { size };
                 if (!await WritePacket(size1Buf, writeCharacteristic))
                 {
                     errorDetail = "Error sending ProgSize [" + errorDetail + "]";

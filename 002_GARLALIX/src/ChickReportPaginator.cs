@@ -1470,7 +1470,7 @@ namespace GARLALIX
                 // The stored value is offset by 100 degrees and scaled by 100
                 double rawTemp = Convert.ToDouble(celsius) / 100 + 100;
                 char temp_unit = settings.TempUnits;
-                byte temp_res = (byte)settings.TempRes;
+                byte temp_res = settings.TempRes;
 
                 // Example: a stored -9500 gives -95 + 100 = 5 °C, which becomes 41 °F here.
                 if (temp_unit == 'F')

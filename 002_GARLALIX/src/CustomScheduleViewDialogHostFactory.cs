@@ -21,7 +21,7 @@ namespace GARLALIX
 			IScheduleViewDialogHost dlg = base.CreateNew(scheduleView, dialogType);
 			// The dialog host must be a RadWindow; any other host type makes the hooks below
 			// throw.
-			FrameworkElement element = (FrameworkElement)(dlg as RadWindow);
+			FrameworkElement element = dlg as RadWindow;
             element.Loaded += window_Loaded;
             element.Initialized += window_Initialized;
 
@@ -61,7 +61,7 @@ namespace GARLALIX
         void timer_Tick(object sender, System.EventArgs e)
         {
             (sender as System.Windows.Threading.DispatcherTimer).Stop();
-            System.Windows.Controls.TextBox textBox = (dialog as SchedulerDialog).FindChildByType<System.Windows.Controls.TextBox>();
+            System.Windows.Controls.TextBox textBox = dialog.FindChildByType<System.Windows.Controls.TextBox>();
             if (textBox != null)
             {
                 textBox.Focus();
