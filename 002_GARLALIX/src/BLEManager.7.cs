@@ -89,8 +89,8 @@ namespace GARLALIX
                 if (Repository.Instance.GlobalSettings.DownloadProcSymbols)
                     nameStrLen++; // for the 'SmallID-less procedure symbol
 
-                // Single-member program types always carry exactly one element. Only Items and
-                // OneItem programs send their full element list.
+                // Single-member program types always carry exactly one element. Only Multi and
+                // Holding programs send their full element list.
                 byte programElementsLen = 1;
                 if (LoadedPrograms[i].ProgramMemberType == MemberType.Multi || LoadedPrograms[i].ProgramMemberType == MemberType.Holding)
                     programElementsLen = (byte)EnsureValidLength(LoadedPrograms[i].ProgramElements);
@@ -132,7 +132,7 @@ namespace GARLALIX
                 dataBuf[0] = intBuf[0];
                 dataBuf[1] = intBuf[1];
 
-                // For OneItem programs, 2 is added to the CheckOffItems byte, which is how the
+                // For Holding programs, 2 is added to the CheckOffItems byte, which is how the
                 // device tells them apart from plain item lists.
                 dataBuf[2] = (LoadedPrograms[i].ProgramMemberType == MemberType.Holding) ? Convert.ToByte(Convert.ToByte(LoadedPrograms[i].CheckOffItems) + 2) : Convert.ToByte(LoadedPrograms[i].CheckOffItems);
                 dataBuf[3] = Convert.ToByte(LoadedPrograms[i].AutoReset);

@@ -331,11 +331,11 @@ namespace GARLALIX
                     writeBytes[3] = wordBytes[1];
 
                     // This rewrites Stage1Temp on the loaded group object itself, not only in the
-                    // packet. Direct-sear groups are single-stage, so stage 1 takes on the final
-                    // values.
+                    // packet. Hot_1Stage and Room groups are single-stage, so stage 1 takes on the
+                    // final values.
                     if (group.FoodTemp == FoodTemp.Hot_1Stage || group.FoodTemp == FoodTemp.Room)
                         group.Stage1Temp = group.FinalTemp; //for single-stage cooking.
-                    // DirectSearIn sends the final temperature as its stage-1 temperature.
+                    // Hot_1Stage sends the final temperature as its stage-1 temperature.
                     wordBytes = BitConverter.GetBytes(CompressTemp((group.FoodTemp == FoodTemp.Hot_1Stage) ? group.FinalTemp : group.Stage1Temp));
                     writeBytes[4] = wordBytes[0];
                     writeBytes[5] = wordBytes[1];
@@ -346,7 +346,7 @@ namespace GARLALIX
                         group.Stage1Hours = group.TotalHours;
                     }
                     UInt16 time = (UInt16)(group.Stage1Mins * 60 + group.Stage1Hours * 60 * 60);
-                    // DirectSearOut always sends a stage-1 time of 0.
+                    // Room always sends a stage-1 time of 0.
                     wordBytes = BitConverter.GetBytes((group.FoodTemp == FoodTemp.Room) ? (UInt16)0 : time);
                     writeBytes[6] = wordBytes[0];
                     writeBytes[7] = wordBytes[1];
@@ -361,8 +361,8 @@ namespace GARLALIX
                     writeBytes[11] = wordBytes[1];
 
                     byte foodTemp;
-                    // Any food temperature mode other than the two sear modes is sent as code 2,
-                    // the same as Indirect.
+                    // Any food temperature mode other than Hot_1Stage and Room is sent as code 2,
+                    // the same as Hot_2Stage.
                     switch (group.FoodTemp)
                     {
                         case FoodTemp.Hot_2Stage:
