@@ -566,13 +566,13 @@ namespace GARLALIX
 
                         dataBuf[4] = (byte)nameStrLen;
 
-                        string device_properties_name;
-                        device_properties_name = equip.Name;
+                        string equipName;
+                        equipName = equip.Name;
                         if (Repository.Instance.GlobalSettings.DownloadProcSymbols && equip.SmallID < 10000)
-                            device_properties_name = ((char)0x1F) + equip.Name;
+                            equipName = ((char)0x1F) + equip.Name;
 
                         if (nameStrLen > 0)
-                            Buffer.BlockCopy(Encoding.ASCII.GetBytes(device_properties_name.Replace('°', (char)(byte)127)), 0, dataBuf, 5, (int)nameStrLen);
+                            Buffer.BlockCopy(Encoding.ASCII.GetBytes(equipName.Replace('°', (char)(byte)127)), 0, dataBuf, 5, (int)nameStrLen);
 
                         int stepper = 5 + nameStrLen;
 
@@ -741,14 +741,14 @@ namespace GARLALIX
 
                         dataBuf[++stepper] = (byte)nameStrLen;
 
-                        string device_properties_name;
-                        device_properties_name = tilt.Name;
+                        string tiltName;
+                        tiltName = tilt.Name;
                         if (Repository.Instance.GlobalSettings.DownloadProcSymbols)
-                            device_properties_name = ((char)0x1E) + tilt.Name;
+                            tiltName = ((char)0x1E) + tilt.Name;
 
                         ++stepper;
                         if (nameStrLen > 0)
-                            Buffer.BlockCopy(Encoding.ASCII.GetBytes(device_properties_name.Replace('°', (char)(byte)127)), 0, dataBuf, stepper, (int)nameStrLen);
+                            Buffer.BlockCopy(Encoding.ASCII.GetBytes(tiltName.Replace('°', (char)(byte)127)), 0, dataBuf, stepper, (int)nameStrLen);
 
                         stepper += nameStrLen;
 
