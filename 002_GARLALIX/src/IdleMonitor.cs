@@ -6,8 +6,8 @@ using BRADEVAN;
 namespace GARLALIX
 {
     /// <summary>
-    /// Raises IsIdle once when no mouse or keyboard input arrives within AutoLogOffSecs; Reset must
-    /// be called to arm it again.
+    /// Raises IsIdle once when no mouse or keyboard input arrives within AutoLogOffSecs; after
+    /// that it does not raise IsIdle again, even after Reset.
     /// </summary>
     public class IdleMonitor : IDisposable
     {
@@ -22,7 +22,7 @@ namespace GARLALIX
 
         public void Reset()
         {
-            // Each Reset adds another PreProcessInput handler, and none is ever removed, so
+            // Each Reset adds another PreProcessInput handler, and Dispose removes only one, so
             // handlers pile up across resets.
             InputManager.Current.PreProcessInput += OnActivity;
             _activityTimer.Stop();
