@@ -522,9 +522,9 @@ namespace GARLALIX
                         if (Repository.Instance.GlobalSettings.EnableTempGroupReminders)
                         {
                             remindersLen = (short)EnsureValidLength(equip.ReminderAlarms);
-                            if (remindersLen > CONN_RETRY_THRESHOLD)
+                            if (remindersLen > 100)
                             {
-                                errorDetail = "A holding group (" + equip.Name + ") was found to contain an excessive number of alarm reminders (max=" + CONN_RETRY_THRESHOLD.ToString() + ").";
+                                errorDetail = "A holding group (" + equip.Name + ") was found to contain an excessive number of alarm reminders (max=" + (100).ToString() + ").";
                                 return false;
                             }
                         }

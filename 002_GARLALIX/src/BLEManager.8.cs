@@ -144,7 +144,7 @@ namespace GARLALIX
 
                 parentWindow.Dispatcher.Invoke(() =>
                 {
-                    return statusWindow.Percent = (double)((i * CONN_RETRY_THRESHOLD) / corrOptsCount);
+                    return statusWindow.Percent = (double)((i * 100) / corrOptsCount);
                 });
 
                 // Waits for a single ACK byte per record. Any other byte or a timeout aborts the
@@ -414,7 +414,7 @@ namespace GARLALIX
 
                     parentWindow.Dispatcher.Invoke(() =>
                     {
-                        return statusWindow.Percent = (double)((++statusCounter * CONN_RETRY_THRESHOLD) / coolCount);
+                        return statusWindow.Percent = (double)((++statusCounter * 100) / coolCount);
                     });
 
                     if (!ReceiveBytes(1, out readBytes, readBuffer, READ_TIMEOUT_LONG) || readBytes[0] != ACK)
@@ -526,7 +526,7 @@ namespace GARLALIX
 
                 parentWindow.Dispatcher.Invoke(() =>
                 {
-                    return statusWindow.Percent = (double)((i * CONN_RETRY_THRESHOLD) / coolOptsCount);
+                    return statusWindow.Percent = (double)((i * 100) / coolOptsCount);
                 });
 
                 if (!ReceiveBytes(1, out readBytes, readBuffer, READ_TIMEOUT_LONG) || readBytes[0] != ACK)
@@ -690,7 +690,7 @@ namespace GARLALIX
                         return false;
                     }
 
-                    parentWindow.Dispatcher.Invoke(() => statusWindow.Percent = (double)((++statusCounter * CONN_RETRY_THRESHOLD) / cookCount));
+                    parentWindow.Dispatcher.Invoke(() => statusWindow.Percent = (double)((++statusCounter * 100) / cookCount));
 
                     if (!ReceiveBytes(1, out readBytes, readBuffer, READ_TIMEOUT_LONG) || readBytes[0] != ACK)
                     {

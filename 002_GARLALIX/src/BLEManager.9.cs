@@ -28,9 +28,9 @@ namespace GARLALIX
             UInt16 zonesCount = (UInt16)zones.Count;
 
             // Check if the number of zones exceeds the firmware limit
-            if (zonesCount > CONN_RETRY_THRESHOLD)
+            if (zonesCount > 100)
             {
-                errorDetail = $"The maximum number of temperature zones ({CONN_RETRY_THRESHOLD}) has been exceeded.";
+                errorDetail = $"The maximum number of temperature zones ({100}) has been exceeded.";
                 return false;
             }
 
