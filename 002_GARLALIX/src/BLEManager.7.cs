@@ -569,7 +569,7 @@ namespace GARLALIX
                         string equipName;
                         equipName = equip.Name;
                         if (Repository.Instance.GlobalSettings.DownloadProcSymbols && equip.SmallID < 10000)
-                            equipName = ((char)0x1F) + equip.Name;
+                            equipName = ((char)ASCII_CODE_HOLD) + equip.Name;
 
                         if (nameStrLen > 0)
                             Buffer.BlockCopy(Encoding.ASCII.GetBytes(equipName.Replace('°', (char)(byte)127)), 0, dataBuf, 5, (int)nameStrLen);
@@ -744,7 +744,7 @@ namespace GARLALIX
                         string tiltName;
                         tiltName = tilt.Name;
                         if (Repository.Instance.GlobalSettings.DownloadProcSymbols)
-                            tiltName = ((char)0x1E) + tilt.Name;
+                            tiltName = ((char)ASCII_CODE_TILT) + tilt.Name;
 
                         ++stepper;
                         if (nameStrLen > 0)

@@ -384,7 +384,7 @@ namespace GARLALIX
                     writeBytes[13] = (byte)(nameStrLen);
                     string name = group.Name;
                     if (Repository.Instance.GlobalSettings.DownloadProcSymbols)
-                        name = '\x001D' + group.Name;
+                        name = (char)ASCII_CODE_COOL + group.Name;
                     if (nameStrLen > 0)
                         Buffer.BlockCopy(Encoding.ASCII.GetBytes(name.Replace('°', (char)0x7F)), 0, writeBytes, 14, nameStrLen);
 
@@ -676,7 +676,7 @@ namespace GARLALIX
                     writeBytes[++k] = (byte)(nameStrLen);
                     string name = group.Name;
                     if (Repository.Instance.GlobalSettings.DownloadProcSymbols)
-                        name = '\x001C' + group.Name;
+                        name = (char)ASCII_CODE_COOK + group.Name;
                     if (nameStrLen > 0)
                         Buffer.BlockCopy(Encoding.ASCII.GetBytes(name.Replace('°', (char)0x7F)), 0, writeBytes, ++k, nameStrLen);
                     k += nameStrLen;

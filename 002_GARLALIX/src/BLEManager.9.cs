@@ -489,7 +489,7 @@ namespace GARLALIX
                         writeBuffer[2] = (byte)nameStrLen;
                         string checklistName = chklst.Name;
                         if (Repository.Instance.GlobalSettings.DownloadProcSymbols)
-                            checklistName = "\x1B" + chklst.Name;
+                            checklistName = (char)ASCII_CODE_QUES + chklst.Name;
 
                         // Insert the name string into the buffer
                         if (nameStrLen > 0)
