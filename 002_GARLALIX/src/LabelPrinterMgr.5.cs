@@ -814,17 +814,17 @@ namespace GARLALIX
                 }
             }
 
-            string phg2_2 = "0";
-            string phg3_2 = "0";
+            string fat2 = "0";
+            string fat3 = "0";
             string fat4 = "0";
             string fat5 = "0";
             if (!String.IsNullOrWhiteSpace(label.TotalFat))
             {
-                phg2_2 = label.TotalFat.Trim();
+                fat2 = label.TotalFat.Trim();
             }
             if (!String.IsNullOrWhiteSpace(label.TotalFatDV))
             {
-                phg3_2 = label.TotalFatDV.Trim();
+                fat3 = label.TotalFatDV.Trim();
             }
             if (!String.IsNullOrWhiteSpace(label.SatFat))
             {
@@ -836,7 +836,7 @@ namespace GARLALIX
             }
             // Blank fields print as 0. Sat. Fat is built into the same string, so it wraps
             // together with the Total Fat values.
-            estValue = phg2_2 + "g" + " (" + phg3_2 + "% DV), " + "Sat. Fat" + " " + fat4 + "g" + " (" + fat5 + "% DV),";
+            estValue = fat2 + "g" + " (" + fat3 + "% DV), " + "Sat. Fat" + " " + fat4 + "g" + " (" + fat5 + "% DV),";
             xPos = xPos + fontLatinD20.spaceDots;
             if (xPos >= xLimit)
             {            
@@ -1363,25 +1363,25 @@ namespace GARLALIX
                     return false;
                 }
             }
-            string min2 = "0";
+            string carb2 = "0";
             if (!String.IsNullOrWhiteSpace(label.TotalCarb))
             {
-                min2 = label.TotalCarb.Trim();
+                carb2 = label.TotalCarb.Trim();
             }
-            string min3 = "0";
+            string carb3 = "0";
             if (!String.IsNullOrWhiteSpace(label.TotalCarbDV))
             {
-                min3 = label.TotalCarbDV.Trim();
+                carb3 = label.TotalCarbDV.Trim();
             }
-            string din4 = "0";
+            string carb4 = "0";
             if (!String.IsNullOrWhiteSpace(label.Fiber))
             {
-                din4 = label.Fiber.Trim();
+                carb4 = label.Fiber.Trim();
             }
-            string din5 = "0";
+            string carb5 = "0";
             if (!String.IsNullOrWhiteSpace(label.FiberDV))
             {
-                din5 = label.FiberDV.Trim();
+                carb5 = label.FiberDV.Trim();
             }
             string sug2 = "0";
             if (!String.IsNullOrWhiteSpace(label.Sugars))
@@ -1398,7 +1398,7 @@ namespace GARLALIX
             {
                 sug4 = label.AddSugarsDV.Trim();
             }
-            estValue = min2 + "g" + " (" + min3 + "% DV), " + "Fiber" + " " + din4 + "g" + " (" + din5 + "% DV), " + "Total Sugars"
+            estValue = carb2 + "g" + " (" + carb3 + "% DV), " + "Fiber" + " " + carb4 + "g" + " (" + carb5 + "% DV), " + "Total Sugars"
             + " " + sug2 + "g" + " (Incl. " + sug3 + "g" + " Added Sugars" + ", " + sug4 + "% DV),";
             xPos = xPos + fontLatinD20.spaceDots;
             if (xPos >= xLimit)
