@@ -716,10 +716,10 @@ namespace GARLALIX
                 servings = label.TotalCarb.Trim();
             }
             // Same blank-to-"0" rule as the other %DV values.
-            string todaldv = "0";
+            string totalcarbdv = "0";
             if (!string.IsNullOrWhiteSpace(label.TotalCarbDV))
             {
-                todaldv = label.TotalCarbDV.Trim();
+                totalcarbdv = label.TotalCarbDV.Trim();
             }
 
             // output Total Carb.
@@ -740,7 +740,7 @@ namespace GARLALIX
             builder.AppendLine(string.Format("ATC,{0},{1},22,22,0,0,0,0,{2}g", s1 + CONST.FONT_ATC22.spaceDots,
                                              y + 437, servings));
             // right align DV value
-            BldStrRtAlign(builder, CONST.FONT_ATD22, 384, y + 437, todaldv + "%");
+            BldStrRtAlign(builder, CONST.FONT_ATD22, 384, y + 437, totalcarbdv + "%");
 
             // The total carbohydrate row ends here. Its separator below gets its own nudge point.
             adjCnt++;
