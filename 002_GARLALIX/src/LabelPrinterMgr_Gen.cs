@@ -271,14 +271,14 @@ namespace GARLALIX
 			builder.AppendLine(string.Format("R{0},{1},{2},{3},3,3", originalX, 7, x2, 394));
 
 			// These four are throwaway counters. The footnote does not use line count adjustments.
-			int and = 0, but = 0, cat = 0, cmd = 0;
+			int yAdj1 = 0, yAdj2 = 0, yAdj3 = 0, yAdj4 = 0;
 			const int lfCol = 70;
 			builder.AppendLine(string.Format("Lo,{0},{1},{2},{3}", originalX + 11, y += 40, rtMarg, y += 5));
 			// The asterisk sits 11 dots left of the footnote text, which starts at lfCol.
 			BldStrLfAlign(builder, CONST.FONT_ATC20, originalX + lfCol - 11, y + 2, "*");
 
 			string str = "The % Daily Value (DV) tells you how much a nutrient in a serving of food contributes to a daily diet. 2,000 calories a day is used for general nutrition advice. ";
-			BldStrMultiLine(builder, TextAlign.DisplayLeft, CONST.FONT_ATC20, originalX + lfCol, x2 - lfCol, y + 2, str, ref and, ref but, ref cat, ref cmd, out int totAdjCnt);
+			BldStrMultiLine(builder, TextAlign.DisplayLeft, CONST.FONT_ATC20, originalX + lfCol, x2 - lfCol, y + 2, str, ref yAdj1, ref yAdj2, ref yAdj3, ref yAdj4, out int totAdjCnt);
 			return adjCnt;
 		}
 
