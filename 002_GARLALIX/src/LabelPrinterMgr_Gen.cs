@@ -265,7 +265,7 @@ namespace GARLALIX
 			int x2 = rtMarg + 11 + 1;
 			// For example, originalX 0 gives x2 = 11+240+21+294+21+294+12 = 893 and a width of
 			// 894.
-			int adjCnt = x2 - originalX + 1;
+			int tableWidth = x2 - originalX + 1;
 			// The border rectangle spans all three columns and stays 7 to 394 dots high, whatever
 			// the content.
 			builder.AppendLine(string.Format("R{0},{1},{2},{3},3,3", originalX, 7, x2, 394));
@@ -279,7 +279,7 @@ namespace GARLALIX
 
 			string str = "The % Daily Value (DV) tells you how much a nutrient in a serving of food contributes to a daily diet. 2,000 calories a day is used for general nutrition advice. ";
 			BldStrMultiLine(builder, TextAlign.DisplayLeft, CONST.FONT_ATC20, originalX + lfCol, x2 - lfCol, y + 2, str, ref yAdj1, ref yAdj2, ref yAdj3, ref yAdj4, out int totAdjCnt);
-			return adjCnt;
+			return tableWidth;
 		}
 
 		#endregion
