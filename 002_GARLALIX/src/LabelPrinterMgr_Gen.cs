@@ -220,23 +220,23 @@ namespace GARLALIX
 
 			col1 = !string.IsNullOrWhiteSpace(label.AddSugars) ? label.AddSugars.Trim() : "0";
 			col2 = !string.IsNullOrWhiteSpace(label.AddSugarsDV) ? label.AddSugarsDV.Trim() : "0";
-			string color = "Incl. " + col1 + "g Added Sugars";
+			string addedSugarsText = "Incl. " + col1 + "g Added Sugars";
 			// The longer the added-sugar amount or DV, the narrower the font, so the line does not
 			// run into the right-aligned percentage. The narrower fonts also sit 1 dot lower. A DV
 			// of 4 or more characters switches to ATD20, 2 dots lower.
 			if (col1.Length == 1)
 			{
-				builder.AppendLine(string.Format("ATC,{0},{1},21,23,0,0,0,0,{2}", x + 27, y + 3, color));
+				builder.AppendLine(string.Format("ATC,{0},{1},21,23,0,0,0,0,{2}", x + 27, y + 3, addedSugarsText));
 				BldStrRtAlign(builder, nutrInfoFontData, rtMarg, y + 3, col2 + "%");
 			}
 			else if (col1.Length == 2 && col2.Length < 3)
 			{
-				builder.AppendLine(string.Format("ATC,{0},{1},20,22,0,0,0,0,{2}", x + 27, y + 3 + 1, color));
+				builder.AppendLine(string.Format("ATC,{0},{1},20,22,0,0,0,0,{2}", x + 27, y + 3 + 1, addedSugarsText));
 				BldStrRtAlign(builder, nutrInfoFontData, rtMarg, y + 3, col2 + "%");
 			}
 			else
 			{
-				builder.AppendLine(string.Format("ATC,{0},{1},18,22,0,0,0,0,{2}", x + 27, y + 3 + 1, color));
+				builder.AppendLine(string.Format("ATC,{0},{1},18,22,0,0,0,0,{2}", x + 27, y + 3 + 1, addedSugarsText));
 				if (col2.Length < 4)
 					BldStrRtAlign(builder, nutrInfoFontData, rtMarg, y + 3, col2 + "%");
 				else
