@@ -58,7 +58,7 @@ namespace GARLALIX
 					}
 					else
 					{
-						yNext += (9);
+						yNext += CONST.HEIGHT_NEXT_PARA;
 					}
 
 					// A blank line still counts as a line and still spends the yAdj budgets, so

@@ -328,7 +328,7 @@ namespace GARLALIX
 			if (!string.IsNullOrWhiteSpace(label.Ingredients))
 			{
 				yPos = BldStrMultiLine(builder, label.IngAlign, label.IngLgFont ? CONST.FONT_AB : CONST.FONT_AA, lfMarg, rtMarg, yPos, label.Ingredients, ref adjNl1, ref adjNl2, ref adjNl3, ref adjNl4, out int adjCnt);
-				yPos += 9 + GetLineHeightAdj(label, GngFontProp.Ingredients);
+				yPos += CONST.HEIGHT_NEXT_PARA + GetLineHeightAdj(label, GngFontProp.Ingredients);
 				totalAdjCnt += adjCnt;
 			}
 			if (!string.IsNullOrWhiteSpace(label.Warning))
@@ -344,7 +344,7 @@ namespace GARLALIX
 					font = label.WarningBold ? CONST.FONT_ATD22 : CONST.FONT_AB;
 				}
 				yPos = BldStrMultiLine(builder, label.WarningAlign, font, lfMarg, rtMarg, yPos, label.Warning, ref adjNl1, ref adjNl2, ref adjNl3, ref adjNl4, out int adjCnt);
-				yPos += 9 + GetLineHeightAdj(label, GngFontProp.Warning);
+				yPos += CONST.HEIGHT_NEXT_PARA + GetLineHeightAdj(label, GngFontProp.Warning);
 				totalAdjCnt += adjCnt;
 			}
 			if (!string.IsNullOrWhiteSpace(label.Weight))
@@ -359,13 +359,13 @@ namespace GARLALIX
 					font = label.WeightBold ? CONST.FONT_ATD22 : CONST.FONT_AB;
 				}
 				yPos = BldStrMultiLine(builder, label.WeightAlign, font, lfMarg, rtMarg, yPos, label.Weight, ref adjNl1, ref adjNl2, ref adjNl3, ref adjNl4, out int adjCnt);
-				yPos += 9 + GetLineHeightAdj(label, GngFontProp.Weight);
+				yPos += CONST.HEIGHT_NEXT_PARA + GetLineHeightAdj(label, GngFontProp.Weight);
 				totalAdjCnt += adjCnt;
 			}
 			if (!string.IsNullOrWhiteSpace(label.Instructions))
 			{
 				yPos = BldStrMultiLine(builder, label.InstAlign, label.InstLgFont ? CONST.FONT_AB : CONST.FONT_AA, lfMarg, rtMarg, yPos, label.Instructions, ref adjNl1, ref adjNl2, ref adjNl3, ref adjNl4, out int adjCnt);
-				yPos += 9 + GetLineHeightAdj(label, GngFontProp.Instructions);
+				yPos += CONST.HEIGHT_NEXT_PARA + GetLineHeightAdj(label, GngFontProp.Instructions);
 				totalAdjCnt += adjCnt;
 			}
 			if (!string.IsNullOrWhiteSpace(label.Footnote))
@@ -380,7 +380,7 @@ namespace GARLALIX
 					font = CONST.FONT_AB;
 				}
 				yPos = BldStrMultiLine(builder, label.FootnoteAlign, font, lfMarg, rtMarg, yPos, label.Footnote, ref adjNl1, ref adjNl2, ref adjNl3, ref adjNl4, out int adjCnt);
-				yPos += 9 + GetLineHeightAdj(label, GngFontProp.Footnote);
+				yPos += CONST.HEIGHT_NEXT_PARA + GetLineHeightAdj(label, GngFontProp.Footnote);
 				totalAdjCnt += adjCnt;
 			}
 			// The address block prints only if at least one of location, address 1 or address 2
@@ -530,7 +530,7 @@ namespace GARLALIX
 				}
 			}
 			// Adds the same 9-dot gap that follows the other footer blocks.
-			yPos += 9;
+			yPos += CONST.HEIGHT_NEXT_PARA;
 			return yPos;
 		}
 		#endregion
