@@ -135,7 +135,7 @@ namespace GARLALIX
 
                     // This probe mapping is only a test of the letter and is dropped straight
                     // away. The caller maps the share again on the letter returned.
-                    WNetCancelConnection2(localDrive, 1, true);
+                    WNetCancelConnection2(localDrive, CONNECT_UPDATE_PROFILE, true);
                     result = c + ":";
                     break;
                 }
@@ -272,9 +272,10 @@ namespace GARLALIX
 
             finally
             {
-                // Force-cancel with flag 1 removes the mapping even while files are open. It runs
-                // on every path after a successful map, so the letter is free for the next call.
-                WNetCancelConnection2(localDrive, 1, true);
+                // Force-cancel with CONNECT_UPDATE_PROFILE removes the mapping even while files are
+                // open. It runs on every path after a successful map, so the letter is free for the
+                // next call.
+                WNetCancelConnection2(localDrive, CONNECT_UPDATE_PROFILE, true);
             }
 
             return result;
@@ -363,7 +364,7 @@ namespace GARLALIX
 				}
             finally
             {
-                WNetCancelConnection2(localDrive, 1, true);
+                WNetCancelConnection2(localDrive, CONNECT_UPDATE_PROFILE, true);
             }
 
             return result;
@@ -423,7 +424,7 @@ namespace GARLALIX
             }
             finally
             {
-                WNetCancelConnection2(localDrive, 1, true);
+                WNetCancelConnection2(localDrive, CONNECT_UPDATE_PROFILE, true);
             }
 
             return result;
@@ -498,7 +499,7 @@ namespace GARLALIX
             }
             finally
             {
-                WNetCancelConnection2(localDrive, 1, true);
+                WNetCancelConnection2(localDrive, CONNECT_UPDATE_PROFILE, true);
             }
 
             return result;
@@ -631,7 +632,7 @@ namespace GARLALIX
             }
             finally
             {
-                WNetCancelConnection2(localDrive, 1, true);
+                WNetCancelConnection2(localDrive, CONNECT_UPDATE_PROFILE, true);
             }
 
             return result;
