@@ -131,7 +131,7 @@ namespace GARLALIX
 
         public void CheckPin(object param)
         {
-            int encodedPin;
+            int enteredPin;
             PasswordBox pinBox = param as PasswordBox;
 
             if (pinBox == null)
@@ -151,14 +151,14 @@ namespace GARLALIX
                 pinBox.Focus();
                 return;
             }
-            bool isValid = int.TryParse(pinBox.Password, out encodedPin);
-            if (encodedPin <= 0)
+            bool isValid = int.TryParse(pinBox.Password, out enteredPin);
+            if (enteredPin <= 0)
                 isValid = false;
 
             if ((!isValid) && IsNewPin)
             {
                 ErrorMsg = "Invalid PIN. Please choose another.";
-                encodedPin = 0;
+                enteredPin = 0;
                 pinBox.Clear();
                 pinBox.Focus();
                 return;
@@ -166,17 +166,17 @@ namespace GARLALIX
             else if (IsNewPin)
             {
                 //lets check for duplicates
-                if (Repository.Instance.PrivilegedUsers.Any(usr => usr.GetDecodedPin() == encodedPin))
+                if (Repository.Instance.PrivilegedUsers.Any(usr => usr.GetDecodedPin() == enteredPin))
                 {
                     ErrorMsg = "Invalid PIN. Please choose another.";
-                    encodedPin = 0;
+                    enteredPin = 0;
                     pinBox.Clear();
                     pinBox.Focus();
                     return;
                 }
                 selectedUser.LastPinReset = DateTime.Now;
-                selectedUser.Count = selectedUser.EncodePin(encodedPin);
-                encodedPin = 0;
+                selectedUser.Count = selectedUser.EncodePin(enteredPin);
+                enteredPin = 0;
                 Repository.Instance.TTDatabase.SaveUserPin(selectedUser);
                 //make sure pins are updated immediatly including in ppdb if this instance is syncable
                 Repository.Instance.SetPinsDirty();
@@ -185,10 +185,10 @@ namespace GARLALIX
                 Repository.Instance.LoggedInUser = selectedUser;
                 SelectedUser = null;
             }
-            else if ((!IsNewPin) && encodedPin != selectedUser.GetDecodedPin())
+            else if ((!IsNewPin) && enteredPin != selectedUser.GetDecodedPin())
             {
                 countLoginAttempts++;
-                encodedPin = 0;
+                enteredPin = 0;
                 ErrorMsg = "Incorrect User PIN";
                 pinBox.Clear();
                 pinBox.Focus();
@@ -218,7 +218,7 @@ namespace GARLALIX
             }
             else
             {
-                encodedPin = 0;
+                enteredPin = 0;
                 Repository.Instance.IsLoggingInOut = true;
                 Repository.Instance.LoggedInUser = selectedUser;
                 SelectedUser = null;
