@@ -366,9 +366,8 @@ namespace GARLALIX
                     // number of perf segments.
                     perfSegPerLabel = segCnt * CONST.PERF_SEG_MM;                   //actual length on label
                     pv.IsPrevLabelGngPort = false;
-                    // Half the unused dots go above the content, shifted up 3 dots. The result can
-                    // be negative only if length exceeds segCnt * PERF_SEG_DOTS, which segCnt
-                    // prevents.
+                    // Half the unused dots go above the content, shifted up 3 dots. With fewer than
+                    // 6 unused dots the result is negative, e.g. length 227 in one segment gives -3.
                     var yo = -3 + (segCnt * CONST.PERF_SEG_DOTS - length) / 2;      //offset to center the content
                     sb.Clear();
                     if (largeText)
