@@ -383,7 +383,7 @@ namespace GARLALIX
             UiServices.SetBusyState();
 
             // Undo reloads everything from the database and rebuilds the page, throwing away all
-            // pending template edits and deletions except the deletedTemplates list.
+            // pending template edits and deletions, including the deletedTemplates list.
             Repository.Instance.GlobalSettings = Repository.Instance.TTDatabase.GetGlobalSettings();
             onlyGlobalSettingDirty = false;
             Repository.Instance.ReportTemplates = null;
