@@ -560,7 +560,7 @@ namespace GARLALIX
                     // 120, so a 1 h 30 m total (90) against a 2 h stage 1 (120) is rejected. Hot
                     // food must fall from the start temperature to stage 1 and then to the final
                     // temperature, stage 1 must last at least one minute, and the total time must
-                    // cover stage 1. Raw and Both need a total of at least one minute.
+                    // cover stage 1. Room and Hot_1Stage need a total of at least one minute.
                     if (coolGrp.Name == null || coolGrp.Name.Trim() == ""
                         || (coolGrp.FoodTemp == FoodTemp.Hot_2Stage && coolGrp.Stage1Temp > coolGrp.MinStartTemp)
                         || (coolGrp.FoodTemp == FoodTemp.Hot_2Stage && coolGrp.FinalTemp > coolGrp.Stage1Temp)
@@ -633,10 +633,10 @@ namespace GARLALIX
                 // only checks the row in edit mode.
                 if (!(String.IsNullOrWhiteSpace(group.Name)) && (group.TotalHours * 60 + group.TotalMins) > 0)
                 {
-                    // Raw groups need only a name and a total time above zero. Both needs the
-                    // start temperature strictly above the final one; Hot needs start >= stage 1
-                    // >= final, a stage 1 time above zero and a total time no shorter than stage
-                    // 1. Groups that fail are left out of the save instead of blocking it.
+                    // Room groups need only a name and a total time above zero. Hot_1Stage needs
+                    // the start temperature strictly above the final one; Hot_2Stage needs start >=
+                    // stage 1 >= final, a stage 1 time above zero and a total time no shorter than
+                    // stage 1. Groups that fail are left out of the save instead of blocking it.
                     if (group.FoodTemp == FoodTemp.Room || (group.FoodTemp == FoodTemp.Hot_1Stage && group.MinStartTemp > group.FinalTemp)
                         || (group.FoodTemp == FoodTemp.Hot_2Stage && group.MinStartTemp >= group.Stage1Temp && group.Stage1Temp >= group.FinalTemp &&
                             (group.Stage1Hours * 60 + group.Stage1Mins) > 0 && (group.TotalHours * 60 + group.TotalMins) >= (group.Stage1Hours * 60 + group.Stage1Mins)))
