@@ -99,10 +99,9 @@ namespace GARLALIX
 			//Remove invalid dirty values
 			foreach (ProgramGroup group in grid.Items)
 			{
-				// A dirty value whose new name matches a group still in the grid is dropped, so
-				// that name counts as still existing. A rename A→B yields (A,B), which is removed
-				// because B is present. A deletion yields (A,null), which stays unless another
-				// group is still named A.
+				// A dirty value whose old name (CurrentValue) matches a group still in the grid is
+				// dropped, so that name counts as still existing. A rename A→B yields (A,B) and a
+				// deletion yields (A,null); either stays unless another group is still named A.
 				for (int x = dirtyValues.Count - 1; x >= 0; x--)
 				{
 					if (dirtyValues[x].CurrentValue == group.Name)
