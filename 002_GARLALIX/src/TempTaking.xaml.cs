@@ -291,8 +291,8 @@ namespace GARLALIX
             var viewSource = (sender as RadGridView).Items;
             if (viewSource == null) return;
 
-            // RowLimits is keyed by the grid's Tag, so the Tag must be set in XAML or this lookup
-            // throws.
+            // RowLimits is keyed by the grid's Tag, so the Tag must be set (SetUpGrid sets it) or
+            // this lookup throws.
             if (viewSource.Count > MainWindow.RowLimits[grid.Tag.ToString()] && viewSource.IsAddingNew)
             {
                 //do not allow edit to proceed - must also cancel new
