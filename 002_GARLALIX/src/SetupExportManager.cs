@@ -739,7 +739,7 @@ namespace GARLALIX
                     if (globSettings.AutoReportAtInterval)
                     {
                         var templates = (
-                            Repository.Instance.Configuration.IsSubway && (foodItems.Count < 20) // don't create FSR for Subway when no food items are imported
+                            Repository.Instance.Configuration.IsSubway && (foodItems.Count < TempTaking.SUBWAY_REPORT_ITEM_COUNT) // don't create FSR for Subway when no food items are imported
                             ? Repository.Instance.ReportTemplates
                             : Repository.Instance.Configuration.IsSubway ? Repository.Instance.SubwayReportTemplates
                             : Repository.Instance.ReportTemplates);

@@ -53,7 +53,7 @@ namespace GARLALIX
             // Items 0–14 are the sandwich-unit rows and items 15–19 the lower-table rows. With
             // fewer than 20 items, ElementAt throws ArgumentOutOfRangeException while page 1 is
             // drawn.
-            subwayItems = Repository.Instance.Items.Take(20);
+            subwayItems = Repository.Instance.Items.Take(TempTaking.SUBWAY_REPORT_ITEM_COUNT);
             this.PaginateData();
         }
 
