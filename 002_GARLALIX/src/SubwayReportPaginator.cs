@@ -672,19 +672,16 @@ namespace GARLALIX
                     double tableTop = topHeading + 42;
                     double dateWidth = 39.36;
                     double productWidth2 = 59.519999999999996;
-                    double HoldTempTimeWidth = 40.32;
-                    double HoldTempInitialsWidth = 42.24;
-                    double HoldTempActionTakenWidth = 42.24;
+                    double LoggedTempWidth = 40.32;
+                    double LoggedTimeWidth = 42.24;
+                    double LoggedInitialsWidth = 42.24;
                     double ReTempWidth = 52.800000000000004;
-                    // Three sections of four columns share the leftover width, and OMInitialsWidth
+                    // Three sections of four columns share the leftover width, and ActionTakenWidth
                     // takes that remainder. Example: width 1056 and margin 48 leave 433.92, so
                     // 433.92 / 3 = 144.64 and SectionWidth is 269.44.
-                    double OMInitialsWidth = (pageSize.Width - margin * 2 - dateWidth - productWidth2 - (HoldTempTimeWidth * 3) - (HoldTempInitialsWidth * 3) - (HoldTempActionTakenWidth * 3) - ReTempWidth) / 3;
-                    // The width names are one column off from their headings. HoldTempTimeWidth
-                    // holds "Temp", HoldTempInitialsWidth "Time", HoldTempActionTakenWidth
-                    // "Initials" and OMInitialsWidth "Action Taken". ReTempWidth is the
-                    // owner/manager initials column after the three sections.
-                    double SectionWidth = HoldTempTimeWidth + HoldTempInitialsWidth + HoldTempActionTakenWidth + OMInitialsWidth;
+                    double ActionTakenWidth = (pageSize.Width - margin * 2 - dateWidth - productWidth2 - (LoggedTempWidth * 3) - (LoggedTimeWidth * 3) - (LoggedInitialsWidth * 3) - ReTempWidth) / 3;
+                    // ReTempWidth is the owner/manager initials column after the three sections.
+                    double SectionWidth = LoggedTempWidth + LoggedTimeWidth + LoggedInitialsWidth + ActionTakenWidth;
                     double HeaderRowHeight = 18;
                     double rotatePathHeight2 = 54;
                     double subHeaderHeight = 36;
@@ -742,30 +739,30 @@ namespace GARLALIX
                         point.Y = tableTop;
                         dc.DrawRectangle(GetActionLogBrush(i), new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, SectionWidth, HeaderRowHeight));
                         point.Y += HeaderRowHeight;
-                        dc.DrawRectangle(GetActionLogBrush(i), new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, HoldTempTimeWidth, subHeaderHeight));
-                        point.X += HoldTempTimeWidth;
-                        dc.DrawRectangle(GetActionLogBrush(i), new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, HoldTempInitialsWidth, subHeaderHeight));
-                        point.X += HoldTempInitialsWidth;
-                        dc.DrawRectangle(GetActionLogBrush(i), new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, HoldTempActionTakenWidth, subHeaderHeight));
-                        point.X += HoldTempActionTakenWidth;
-                        dc.DrawRectangle(GetActionLogBrush(i), new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, OMInitialsWidth, subHeaderHeight));
+                        dc.DrawRectangle(GetActionLogBrush(i), new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, LoggedTempWidth, subHeaderHeight));
+                        point.X += LoggedTempWidth;
+                        dc.DrawRectangle(GetActionLogBrush(i), new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, LoggedTimeWidth, subHeaderHeight));
+                        point.X += LoggedTimeWidth;
+                        dc.DrawRectangle(GetActionLogBrush(i), new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, LoggedInitialsWidth, subHeaderHeight));
+                        point.X += LoggedInitialsWidth;
+                        dc.DrawRectangle(GetActionLogBrush(i), new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, ActionTakenWidth, subHeaderHeight));
 
                         text = GetFormattedText(GetSessionNumText(i) + "Logged Temperature", boldTypeface);
                         point.X = this.margin + dateWidth + productWidth2 + (SectionWidth * i) + (SectionWidth - text.Width) / 2;
                         point.Y = tableTop + (HeaderRowHeight - text.Height) / 2;
                         dc.DrawText(text, point);
                         text = GetFormattedText("Temp", boldTypeface);
-                        point.X = this.margin + dateWidth + productWidth2 + (SectionWidth * i) + (HoldTempTimeWidth - text.Width) / 2;
+                        point.X = this.margin + dateWidth + productWidth2 + (SectionWidth * i) + (LoggedTempWidth - text.Width) / 2;
                         point.Y = tableTop + HeaderRowHeight + (subHeaderHeight - text.Height) / 2;
                         dc.DrawText(text, point);
                         text = GetFormattedText("Time", boldTypeface);
-                        point.X = this.margin + dateWidth + productWidth2 + (SectionWidth * i) + HoldTempTimeWidth + (HoldTempInitialsWidth - text.Width) / 2;
+                        point.X = this.margin + dateWidth + productWidth2 + (SectionWidth * i) + LoggedTempWidth + (LoggedTimeWidth - text.Width) / 2;
                         dc.DrawText(text, point);
                         text = GetFormattedText("Initials", boldTypeface);
-                        point.X = this.margin + dateWidth + productWidth2 + (SectionWidth * i) + HoldTempTimeWidth + HoldTempInitialsWidth + (HoldTempActionTakenWidth - text.Width) / 2;
+                        point.X = this.margin + dateWidth + productWidth2 + (SectionWidth * i) + LoggedTempWidth + LoggedTimeWidth + (LoggedInitialsWidth - text.Width) / 2;
                         dc.DrawText(text, point);
                         text = GetFormattedText("Action Taken", boldTypeface);
-                        point.X = this.margin + dateWidth + productWidth2 + (SectionWidth * i) + HoldTempTimeWidth + HoldTempInitialsWidth + HoldTempActionTakenWidth + (OMInitialsWidth - text.Width) / 2;
+                        point.X = this.margin + dateWidth + productWidth2 + (SectionWidth * i) + LoggedTempWidth + LoggedTimeWidth + LoggedInitialsWidth + (ActionTakenWidth - text.Width) / 2;
                         dc.DrawText(text, point);
                     }
                     point.X = this.margin + dateWidth + productWidth2 + (SectionWidth * 3);
@@ -785,15 +782,15 @@ namespace GARLALIX
                     for (int i = 0; i < 3; i++)     // 3 sections across
                     {
                         point.X = this.margin + dateWidth + productWidth2 + (SectionWidth * i);
-                        dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, HoldTempTimeWidth, footerTop2 - (tableTop + rotatePathHeight2)));
-                        point.X += HoldTempTimeWidth;
-                        dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, HoldTempInitialsWidth, footerTop2 - (tableTop + rotatePathHeight2)));
-                        point.X += HoldTempInitialsWidth;
-                        dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, HoldTempActionTakenWidth, footerTop2 - (tableTop + rotatePathHeight2)));
-                        point.X += HoldTempActionTakenWidth;
-                        dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, OMInitialsWidth, footerTop2 - (tableTop + rotatePathHeight2)));
+                        dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, LoggedTempWidth, footerTop2 - (tableTop + rotatePathHeight2)));
+                        point.X += LoggedTempWidth;
+                        dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, LoggedTimeWidth, footerTop2 - (tableTop + rotatePathHeight2)));
+                        point.X += LoggedTimeWidth;
+                        dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, LoggedInitialsWidth, footerTop2 - (tableTop + rotatePathHeight2)));
+                        point.X += LoggedInitialsWidth;
+                        dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, ActionTakenWidth, footerTop2 - (tableTop + rotatePathHeight2)));
                     }
-                    point.X += OMInitialsWidth;
+                    point.X += ActionTakenWidth;
                     dc.DrawRectangle(null, new Pen(Brushes.Black, 1), new Rect(point.X, point.Y, ReTempWidth, footerTop2 - (tableTop + rotatePathHeight2)));
                     point.X = this.margin;
                     point.Y = tableTop + rotatePathHeight2;
@@ -885,26 +882,26 @@ namespace GARLALIX
                             point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                             dc.DrawText(text, point);
                             text = GetFormattedText(BuildTempValue(orEvent.Temp));
-                            point.X = margin + dateWidth + productWidth2 + (HoldTempTimeWidth - text.Width) / 2;
+                            point.X = margin + dateWidth + productWidth2 + (LoggedTempWidth - text.Width) / 2;
                             point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                             dc.DrawText(text, point);
                             // The single "t" gives a one-letter AM/PM designator, which keeps the
                             // time narrow.
                             text = GetFormattedText(orEvent.EventDateTime.ToString("h:mm t"), typeface);
-                            point.X = margin + dateWidth + productWidth2 + HoldTempTimeWidth + (HoldTempInitialsWidth - text.Width) / 2;
+                            point.X = margin + dateWidth + productWidth2 + LoggedTempWidth + (LoggedTimeWidth - text.Width) / 2;
                             point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                             dc.DrawText(text, point);
                             string userInit = GetInitials(orEvent.User);
                             text = GetFormattedText(userInit);
                             if (userInit.Length > 3)
                                 text.SetFontSize(actionLogInitialsFontSize);
-                            text.MaxTextWidth = HoldTempActionTakenWidth - margin2;
-                            point.X = margin + dateWidth + productWidth2 + HoldTempTimeWidth + HoldTempInitialsWidth + (HoldTempActionTakenWidth - text.Width) / 2;
+                            text.MaxTextWidth = LoggedInitialsWidth - margin2;
+                            point.X = margin + dateWidth + productWidth2 + LoggedTempWidth + LoggedTimeWidth + (LoggedInitialsWidth - text.Width) / 2;
                             point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                             dc.DrawText(text, point);
                             text = GetFormattedText(orEvent.CorrectiveOption, typeface);
-                            text.MaxTextWidth = OMInitialsWidth;
-                            point.X = margin + dateWidth + productWidth2 + HoldTempTimeWidth + HoldTempInitialsWidth + HoldTempActionTakenWidth + (OMInitialsWidth - text.Width) / 2;
+                            text.MaxTextWidth = ActionTakenWidth;
+                            point.X = margin + dateWidth + productWidth2 + LoggedTempWidth + LoggedTimeWidth + LoggedInitialsWidth + (ActionTakenWidth - text.Width) / 2;
                             point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                             dc.DrawText(text, point);
                             orEvent = null;
@@ -924,19 +921,19 @@ namespace GARLALIX
                                     {
                                         // Second logged temperature
                                         text = GetFormattedText(BuildTempValue(orEvent.Temp));
-                                        point.X = margin + dateWidth + productWidth2 + SectionWidth + (HoldTempTimeWidth - text.Width) / 2;
+                                        point.X = margin + dateWidth + productWidth2 + SectionWidth + (LoggedTempWidth - text.Width) / 2;
                                         point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                                         dc.DrawText(text, point);
                                         text = GetFormattedText(orEvent.EventDateTime.ToString("h:mm t"), typeface);
-                                        point.X = margin + dateWidth + productWidth2 + SectionWidth + HoldTempTimeWidth + (HoldTempInitialsWidth - text.Width) / 2;
+                                        point.X = margin + dateWidth + productWidth2 + SectionWidth + LoggedTempWidth + (LoggedTimeWidth - text.Width) / 2;
                                         point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                                         dc.DrawText(text, point);
                                         userInit = GetInitials(orEvent.User);
                                         text = GetFormattedText(userInit);
                                         if (userInit.Length > 3)
                                             text.SetFontSize(actionLogInitialsFontSize);
-                                        text.MaxTextWidth = HoldTempActionTakenWidth - margin2;
-                                        point.X = margin + dateWidth + productWidth2 + SectionWidth + HoldTempTimeWidth + HoldTempInitialsWidth + (HoldTempActionTakenWidth - text.Width) / 2;
+                                        text.MaxTextWidth = LoggedInitialsWidth - margin2;
+                                        point.X = margin + dateWidth + productWidth2 + SectionWidth + LoggedTempWidth + LoggedTimeWidth + (LoggedInitialsWidth - text.Width) / 2;
                                         point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                                         dc.DrawText(text, point);
                                         // An outcome 70 reading shows "(recovered)" instead of a
@@ -945,8 +942,8 @@ namespace GARLALIX
                                             text = GetFormattedText("(recovered)", typeface);
                                         else
                                             text = GetFormattedText(orEvent.CorrectiveOption, typeface);
-                                        text.MaxTextWidth = OMInitialsWidth;
-                                        point.X = margin + dateWidth + productWidth2 + SectionWidth + HoldTempTimeWidth + HoldTempInitialsWidth + HoldTempActionTakenWidth + (OMInitialsWidth - text.Width) / 2;
+                                        text.MaxTextWidth = ActionTakenWidth;
+                                        point.X = margin + dateWidth + productWidth2 + SectionWidth + LoggedTempWidth + LoggedTimeWidth + LoggedInitialsWidth + (ActionTakenWidth - text.Width) / 2;
                                         point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                                         dc.DrawText(text, point);
                                         break;
@@ -967,27 +964,27 @@ namespace GARLALIX
                                             if (orEvent.OutcomeID == 70 || orEvent.OutcomeID == 10 || orEvent.OutcomeID == 20)
                                             {
                                                 text = GetFormattedText(BuildTempValue(orEvent.Temp));
-                                                point.X = margin + dateWidth + productWidth2 + (SectionWidth * 2) + (HoldTempTimeWidth - text.Width) / 2;
+                                                point.X = margin + dateWidth + productWidth2 + (SectionWidth * 2) + (LoggedTempWidth - text.Width) / 2;
                                                 point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                                                 dc.DrawText(text, point);
                                                 text = GetFormattedText(orEvent.EventDateTime.ToString("h:mm t"), typeface);
-                                                point.X = margin + dateWidth + productWidth2 + (SectionWidth * 2) + HoldTempTimeWidth + (HoldTempInitialsWidth - text.Width) / 2;
+                                                point.X = margin + dateWidth + productWidth2 + (SectionWidth * 2) + LoggedTempWidth + (LoggedTimeWidth - text.Width) / 2;
                                                 point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                                                 dc.DrawText(text, point);
                                                 userInit = GetInitials(orEvent.User);
                                                 text = GetFormattedText(userInit);
                                                 if (userInit.Length > 3)
                                                     text.SetFontSize(actionLogInitialsFontSize);
-                                                text.MaxTextWidth = HoldTempActionTakenWidth - margin2;
-                                                point.X = margin + dateWidth + productWidth2 + (SectionWidth * 2) + HoldTempTimeWidth + HoldTempInitialsWidth + (HoldTempActionTakenWidth - text.Width) / 2;
+                                                text.MaxTextWidth = LoggedInitialsWidth - margin2;
+                                                point.X = margin + dateWidth + productWidth2 + (SectionWidth * 2) + LoggedTempWidth + LoggedTimeWidth + (LoggedInitialsWidth - text.Width) / 2;
                                                 point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                                                 dc.DrawText(text, point);
                                                 if (orEvent.OutcomeID == 70)
                                                     text = GetFormattedText("(recovered)", typeface);
                                                 else
                                                     text = GetFormattedText(orEvent.CorrectiveOption, typeface);
-                                                text.MaxTextWidth = OMInitialsWidth;
-                                                point.X = margin + dateWidth + productWidth2 + (SectionWidth * 2) + HoldTempTimeWidth + HoldTempInitialsWidth + HoldTempActionTakenWidth + (OMInitialsWidth - text.Width) / 2;
+                                                text.MaxTextWidth = ActionTakenWidth;
+                                                point.X = margin + dateWidth + productWidth2 + (SectionWidth * 2) + LoggedTempWidth + LoggedTimeWidth + LoggedInitialsWidth + (ActionTakenWidth - text.Width) / 2;
                                                 point.Y = rn + (ActionLogRowHeight - text.Height) / 2;
                                                 dc.DrawText(text, point);
                                                 break;
