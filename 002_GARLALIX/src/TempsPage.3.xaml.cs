@@ -345,7 +345,7 @@ namespace GARLALIX
             var grid = (sender as Button).ParentOfType<Grid>().FindChildByType<RadGridView>();
 
             // Let's make sure there are no blank rows
-            bool blnBlankRow = true;
+            bool blnNoBlanks = true;
             if (grid != null)
             {
                 if (grid.Items.IsAddingNew)
@@ -369,13 +369,13 @@ namespace GARLALIX
                             // Ensure an enabled report contains mandatory info
                             if (report.TargetTemplates == null || report.TargetTemplates.Length == 0)
                             {
-                                blnBlankRow = false;
+                                blnNoBlanks = false;
                                 grid.GetRowForItem(item).IsSelected = true;
                             }
                         }
                     }
                 }
-                if (!blnBlankRow || grid.HasErrors())
+                if (!blnNoBlanks || grid.HasErrors())
                 {
                     MyMessageBox.Show("Please correct errors before saving changes.",
                         "Unable to Save", MessageBoxButton.OK, MessageBoxImage.Exclamation);
