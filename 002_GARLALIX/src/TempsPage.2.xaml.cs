@@ -139,8 +139,8 @@ namespace GARLALIX
             {
                 // A true result means there are errors; the pending edit is committed and checked
                 // before a new row may start.
-                bool editorsValid = TemplatesGridViewHasErrors(radGridView);
-                if (editorsValid)
+                bool hasErrors = TemplatesGridViewHasErrors(radGridView);
+                if (hasErrors)
                 {
                     MyMessageBox.Show("Please correct errors before adding new row.", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return;
