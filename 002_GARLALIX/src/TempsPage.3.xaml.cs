@@ -177,9 +177,9 @@ namespace GARLALIX
             {
                 App.Logger.Log(NLog.LogLevel.Trace, "Email connection test failed: " + ex.ToString());
                 sbMsg.AppendLine("Test email failed.  Please verify your settings.");
-                // The extra advice is added only when EmailProvider is 2 and the server reply
+                // The extra advice is added only when the provider is Gmail and the server reply
                 // contains this exact authentication text.
-                if (settings.EmailProvider == 2 && ex.Message.ToString().Contains("The server response was: 5.5.1 Authentication Required"))
+                if (settings.EmailProvider == (byte)EmailProvider.Gmail && ex.Message.ToString().Contains("The server response was: 5.5.1 Authentication Required"))
                 {
                     sbMsg.Append("If your Gmail account settings are correct, Google may be blocking sign-in attempts made outside the Gmail program.");
                     sbMsg.AppendLine(" If so, check your Gmail inbox for an email with instructions on how to unblock signing-in from other applications.");
