@@ -249,7 +249,7 @@ namespace BRADEVAN
                                                                             Name = itm.Name,
                                                                             FullImagePath = itm.FullImagePath,
                                                                             TileHeader = itm.LabelHeader,
-                                                                            LabelTypeStr = ((Enum)itm.LabelType).ReplaceUnderscores(),
+                                                                            LabelTypeStr = itm.LabelType.ReplaceUnderscores(),
                                                                             LifeStr = this.BuildLifeSpanString(itm),
                                                                             Owner = this
                                                                         }).ToList());
