@@ -229,8 +229,8 @@ namespace GARLALIX
                                     // cell's Y is unchanged.
                                     if (col.UniqueName == "Question" || (col.UniqueName == "Answer" && usingMultipleAnswers))
                                     {
-                                        string colVal = ((GridViewBoundColumnBase)(col as GridViewDataColumn)).GetValueForItem(qGroup.Items[eventId]) == null ?
-                                          null : ((GridViewBoundColumnBase)(col as GridViewDataColumn)).GetValueForItem(qGroup.Items[eventId]).ToString();
+                                        string colVal = (col as GridViewDataColumn).GetValueForItem(qGroup.Items[eventId]) == null ?
+                                          null : (col as GridViewDataColumn).GetValueForItem(qGroup.Items[eventId]).ToString();
                                         formatedText = GetFormattedText(colVal, regularTypeface);
                                         formatedText.SetFontSize(fontSize * .88);
                                         // Leaves 6 units of room before the next column.
@@ -242,8 +242,8 @@ namespace GARLALIX
                                     }
                                     else if (col is GridViewDataColumn)
                                     {
-                                        string colVal = ((GridViewBoundColumnBase)(col as GridViewDataColumn)).GetValueForItem(qGroup.Items[eventId]) == null ?
-                                          null : ((GridViewBoundColumnBase)(col as GridViewDataColumn)).GetValueForItem(qGroup.Items[eventId]).ToString();
+                                        string colVal = (col as GridViewDataColumn).GetValueForItem(qGroup.Items[eventId]) == null ?
+                                          null : (col as GridViewDataColumn).GetValueForItem(qGroup.Items[eventId]).ToString();
                                         formatedText = GetFormattedText(colVal, regularTypeface);
                                         formatedText.SetFontSize(fontSize);
                                         formatedText.SetForegroundBrush(textColor);
@@ -306,8 +306,8 @@ namespace GARLALIX
                             var col = columns[j];
                             if (col.UniqueName == "Question" || (col.UniqueName == "Answer" && usingMultipleAnswers))
                             {
-                                string colVal = ((GridViewBoundColumnBase)(col as GridViewDataColumn)).GetValueForItem(grid.Items[row]) == null ?
-                                  null : ((GridViewBoundColumnBase)(col as GridViewDataColumn)).GetValueForItem(grid.Items[row]).ToString();
+                                string colVal = (col as GridViewDataColumn).GetValueForItem(grid.Items[row]) == null ?
+                                  null : (col as GridViewDataColumn).GetValueForItem(grid.Items[row]).ToString();
                                 formatedText = GetFormattedText(colVal, regularTypeface);
                                 formatedText.SetFontSize(fontSize * .88);
                                 formatedText.MaxTextWidth = columnWidths[j] - 6;
@@ -318,8 +318,8 @@ namespace GARLALIX
                             }
                             else if (col is GridViewDataColumn)
                             {
-                                string colVal = ((GridViewBoundColumnBase)(col as GridViewDataColumn)).GetValueForItem(grid.Items[row]) == null ?
-                                  null : ((GridViewBoundColumnBase)(col as GridViewDataColumn)).GetValueForItem(grid.Items[row]).ToString();
+                                string colVal = (col as GridViewDataColumn).GetValueForItem(grid.Items[row]) == null ?
+                                  null : (col as GridViewDataColumn).GetValueForItem(grid.Items[row]).ToString();
                                 formatedText = GetFormattedText(colVal, regularTypeface);
                                 formatedText.SetFontSize(fontSize);
                                 formatedText.SetForegroundBrush(textColor);
