@@ -11,7 +11,7 @@ namespace GARLALIX
     public class ValidateMultiAnswerTextBoxBehavior : Behavior<TextBox>
     {
         public static readonly DependencyProperty MaxLengthProperty =
-            DependencyProperty.Register("MaxLength", typeof(int), typeof(ValidateMultiAnswerTextBoxBehavior), new FrameworkPropertyMetadata((int)-1));
+            DependencyProperty.Register("MaxLength", typeof(int), typeof(ValidateMultiAnswerTextBoxBehavior), new FrameworkPropertyMetadata(-1));
 
         public int MaxLength
         {
@@ -77,7 +77,7 @@ namespace GARLALIX
         {
             // Pasted text always uses 28, whatever the global setting.
             byte MaxLength = 28;
-            var sb = new StringBuilder((int)MaxLength);
+            var sb = new StringBuilder(MaxLength);
             byte MAX_TEXT_LENGTH = 122; //5 pix per caratter + 1 pix spatiu intre caractere
             Int16 pixLength = -1;  //-1 => nu exista spatiu dupa ultimul caracter
             foreach (char c in value.ToCharArray())
