@@ -220,8 +220,8 @@ namespace GARLALIX {
                     textBox.LostFocus += textbox_LostFocus;
                     break;
                 }
-                // A PasswordBox has no bindable password, so SourceUpdated here fires only for
-                // whatever other properties are bound on it.
+                // The password is bound through PasswordBoxAssistant.BoundPassword, and its source
+                // updates raise SourceUpdated here like the other account fields.
                 case 69: {
                     PasswordBox passwordBox = (PasswordBox)target;
                     passwordBox.SourceUpdated += GlobalSetting_SourceUpdated;
