@@ -340,7 +340,7 @@ namespace BRADEVAN
             this.itemsBackup = this.SelectedList.ToArray();
         }
 
-        /// <summary>Restores the Selected state array to what it was when the object was instantiated.</summary>
+        /// <summary>Restores the Selected state array to what it was at the last BackupSelections, or when the object was instantiated.</summary>
         public void RestoreSelections()
         {
             // Make a copy for internal processing.
