@@ -65,7 +65,7 @@ namespace BRADEVAN
                     // Each step is guarded by the old minor and build values, then raises them.
                     // That lets a database at any earlier build run exactly the steps it lacks, in
                     // order.
-                    if (Repository.Instance.Configuration.VersionMinor < 1 && Repository.Instance.Configuration.VersionBuild < SUBWAY_REPORT_ITEM_COUNT)
+                    if (Repository.Instance.Configuration.VersionMinor < 1 && Repository.Instance.Configuration.VersionBuild < 20)
                     {
                         string cmdText = "ALTER TABLE Security ADD ReadOnlyStation bit DEFAULT 0 NOT NULL";
                         using (SqlCeCommand command = new SqlCeCommand(cmdText, globalConn))
@@ -74,7 +74,7 @@ namespace BRADEVAN
                         }
                         // Recording the new build right after its ALTERs makes the following guard
                         // skip this step. It is persisted only when SaveConfiguration runs later.
-                        Repository.Instance.Configuration.VersionBuild = SUBWAY_REPORT_ITEM_COUNT;
+                        Repository.Instance.Configuration.VersionBuild = 20;
                         configUpdated = true;
                     }
                     if (Repository.Instance.Configuration.VersionMinor < 1 && Repository.Instance.Configuration.VersionBuild < 35)
@@ -1440,7 +1440,7 @@ namespace BRADEVAN
                     {
                         needsTtrUpdate = true;
                     }
-                    if (Repository.Instance.Configuration.VersionMinor2 < 1 && Repository.Instance.Configuration.VersionBuild2 < SUBWAY_REPORT_ITEM_COUNT)
+                    if (Repository.Instance.Configuration.VersionMinor2 < 1 && Repository.Instance.Configuration.VersionBuild2 < 20)
                     {
                         string cmdText = "ALTER TABLE GlobalSettings ADD AppScale real NOT NULL DEFAULT 1";
                         using (SqlCeCommand command = new SqlCeCommand(cmdText, globalConn))
@@ -2018,8 +2018,7 @@ namespace BRADEVAN
 
                     if (Repository.Instance.Checklists.Count > 0 && Repository.Instance.ChecklistItems.Count > 0)
                     {
-                        // SUBWAY_REPORT_ITEM_COUNT is only used as the initial list capacity here.
-                        List<DBReadyChecklist> _dbReadyChecklists = new List<DBReadyChecklist>(SUBWAY_REPORT_ITEM_COUNT);
+                        List<DBReadyChecklist> _dbReadyChecklists = new List<DBReadyChecklist>(20);
                         short[] _arrOfShorts;
 
                         foreach (Checklist _cklst in Repository.Instance.Checklists)
