@@ -392,7 +392,7 @@ namespace BRADEVAN
             if (text == null)
             return null;
 
-            int maxLength = (length < 0) ? 29 : length;
+            int maxLength = (length < 0) ? MAX_STRING_LEN : length;
 
             string newText = text;
             if (text.Length > maxLength)
@@ -407,8 +407,8 @@ namespace BRADEVAN
                 return null;
 
             string newText = text;
-            if (text.Length > 135)
-                newText = text.Remove(135, text.Length - 135);
+            if (text.Length > MAX_LONGSTRING_LEN)
+                newText = text.Remove(MAX_LONGSTRING_LEN, text.Length - MAX_LONGSTRING_LEN);
 
             return newText;
         }
