@@ -2171,9 +2171,9 @@ namespace BRADEVAN
                                     Repository.Instance.GlobalSettings.SftpEnabled = false;
                                 }
                             }
-                            catch (Exception _eEy)
+                            catch (Exception _ex)
                             {
-                                logger.Log(NLog.LogLevel.Trace, Repository.Instance.Configuration.GetCurrentVersionNum() + "  –  Exception attempting to retrieve config.ini from " + _v44Name + ": " + _eEy.ToString());
+                                logger.Log(NLog.LogLevel.Trace, Repository.Instance.Configuration.GetCurrentVersionNum() + "  –  Exception attempting to retrieve config.ini from " + _v44Name + ": " + _ex.ToString());
                                 Repository.Instance.GlobalSettings.SftpEnabled = false;
                             }
                         }
