@@ -2105,12 +2105,12 @@ namespace BRADEVAN
                         // this release's folder. The Temp-Taker 4 folder is tried first, then
                         // Temp-Taker 3.
                         DirectoryInfo _prepNTemp7CsvDir = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Prep n Temp 7\\AutoGenCsv"));
-                        string _v44Name = "Temp-Taker 4";
+                        string _prevVerName = "Temp-Taker 4";
                         DirectoryInfo _prevVerCsvDir = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Temp-Taker 4\\AutoGenCsv"));
                         if (!_prevVerCsvDir.Exists)
                         {
                             _prevVerCsvDir = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Temp-Taker 3\\AutoGenCsv"));
-                            _v44Name = "Temp-Taker 3";
+                            _prevVerName = "Temp-Taker 3";
                         }
                         if (_prevVerCsvDir.Exists)
                         {
@@ -2130,7 +2130,7 @@ namespace BRADEVAN
                                         // carried over.
                                         if (_s.Contains("example.server.com"))
                                         {
-                                            logger.Log(NLog.LogLevel.Trace, Repository.Instance.Configuration.GetCurrentVersionNum() + "  –  Config.ini not configured in " + _v44Name + ". Disabling SFTP...");
+                                            logger.Log(NLog.LogLevel.Trace, Repository.Instance.Configuration.GetCurrentVersionNum() + "  –  Config.ini not configured in " + _prevVerName + ". Disabling SFTP...");
                                             Repository.Instance.GlobalSettings.SftpEnabled = false;
                                         }
                                         else
@@ -2149,10 +2149,10 @@ namespace BRADEVAN
                                             string _psftpScript = _sr.ReadToEnd();
                                             _sr.Close();
                                             // Folder references in the script are rewritten to the
-                                            // new product folder, ignoring case. _v44Name is used
+                                            // new product folder, ignoring case. _prevVerName is used
                                             // as a regex pattern; the hyphen and space in it have
                                             // no special meaning.
-                                            _psftpScript = Regex.Replace(_psftpScript, _v44Name, "Prep n Temp 7", RegexOptions.IgnoreCase);
+                                            _psftpScript = Regex.Replace(_psftpScript, _prevVerName, "Prep n Temp 7", RegexOptions.IgnoreCase);
                                             StreamWriter _sw = new StreamWriter(Path.Combine(_prepNTemp7CsvDir.FullName, "psftpScript.src"));
                                             _sw.Write(_psftpScript);
                                             _sw.Close();
@@ -2167,13 +2167,13 @@ namespace BRADEVAN
                                 }
                                 else
                                 {
-                                    logger.Log(NLog.LogLevel.Trace, Repository.Instance.Configuration.GetCurrentVersionNum() + "  –  Config.ini not found in " + _v44Name + " folder. Disabling SFTP...");
+                                    logger.Log(NLog.LogLevel.Trace, Repository.Instance.Configuration.GetCurrentVersionNum() + "  –  Config.ini not found in " + _prevVerName + " folder. Disabling SFTP...");
                                     Repository.Instance.GlobalSettings.SftpEnabled = false;
                                 }
                             }
                             catch (Exception _ex)
                             {
-                                logger.Log(NLog.LogLevel.Trace, Repository.Instance.Configuration.GetCurrentVersionNum() + "  –  Exception attempting to retrieve config.ini from " + _v44Name + ": " + _ex.ToString());
+                                logger.Log(NLog.LogLevel.Trace, Repository.Instance.Configuration.GetCurrentVersionNum() + "  –  Exception attempting to retrieve config.ini from " + _prevVerName + ": " + _ex.ToString());
                                 Repository.Instance.GlobalSettings.SftpEnabled = false;
                             }
                         }
