@@ -28,12 +28,12 @@ namespace BRADEVAN
             int numCorrOptions = TableRowCounts["CorrectiveOptions"];
             // The monitor is created against the same connection before any branch, so IDs handed
             // out by GetNextID and by AssignSmallIDs come from one source within this save.
-            SmallIDMonitor AlertMonitor = new SmallIDMonitor("CorrectiveOptions", globalConn);
+            SmallIDMonitor idMonitor = new SmallIDMonitor("CorrectiveOptions", globalConn);
             if (numCorrOptions == 0)
             {
                 // An empty table needs no rewrite pass; every option is inserted after SmallIDs
                 // are assigned.
-                InsertRows("CorrectiveOptions", AlertMonitor.AssignSmallIDs(corrOptions));
+                InsertRows("CorrectiveOptions", idMonitor.AssignSmallIDs(corrOptions));
             }
             else
             {
@@ -57,7 +57,7 @@ namespace BRADEVAN
                                     // A SmallID of 0 means none has been assigned yet, so a fresh
                                     // one is drawn from the monitor; a non-zero SmallID is written
                                     // back unchanged, so existing IDs survive rewriting.
-                                    resultSet.SetInt16(resultSet.GetOrdinal("SmallID"), ((i.SmallID != 0) ? i.SmallID : AlertMonitor.GetNextID()));
+                                    resultSet.SetInt16(resultSet.GetOrdinal("SmallID"), ((i.SmallID != 0) ? i.SmallID : idMonitor.GetNextID()));
                                     resultSet.SetValue(resultSet.GetOrdinal("Name"), EnforceLength(i.Name));
                                     resultSet.SetBoolean(resultSet.GetOrdinal("LogEvent"), i.LogEvent);
                                     resultSet.SetBoolean(resultSet.GetOrdinal("RequireSuperPin"), i.RequireSuperPin);
@@ -87,7 +87,7 @@ namespace BRADEVAN
                                 // The loop is driven by rows, not by the list; this branch is
                                 // entered only when the list is strictly longer than the table, so
                                 // tempOptions[0] always exists while a row remains.
-                                resultSet.SetInt16(resultSet.GetOrdinal("SmallID"), ((tempOptions[0].SmallID != 0) ? tempOptions[0].SmallID : AlertMonitor.GetNextID()));
+                                resultSet.SetInt16(resultSet.GetOrdinal("SmallID"), ((tempOptions[0].SmallID != 0) ? tempOptions[0].SmallID : idMonitor.GetNextID()));
                                 resultSet.SetValue(resultSet.GetOrdinal("Name"), EnforceLength(tempOptions[0].Name));
                                 resultSet.SetBoolean(resultSet.GetOrdinal("LogEvent"), tempOptions[0].LogEvent);
                                 resultSet.SetBoolean(resultSet.GetOrdinal("RequireSuperPin"), tempOptions[0].RequireSuperPin);
@@ -103,7 +103,7 @@ namespace BRADEVAN
                             // Leftover options go through AssignSmallIDs before insert, the same
                             // as the empty-table branch, so new rows get SmallIDs just as
                             // rewritten rows do on the read loop above.
-                            InsertRows("CorrectiveOptions", AlertMonitor.AssignSmallIDs(tempOptions));
+                            InsertRows("CorrectiveOptions", idMonitor.AssignSmallIDs(tempOptions));
                         }
                     }
                 }
