@@ -485,7 +485,7 @@ namespace BRADEVAN
 						{
 							foreach (DBReadyCookingGroup cookingGroup in cookingGroups)
 							{
-								// Cooling groups, like checklists, are matched to rows by
+								// Cooking groups, like checklists, are matched to rows by
 								// position, and a SmallID of 0 gets the next free id.
 								if (rs.Read())
 								{
