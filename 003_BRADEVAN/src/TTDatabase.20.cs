@@ -359,7 +359,7 @@ namespace BRADEVAN
                     var trackable = (ITrackSmallID)item;
                     if (trackable.SmallID <= 0)
                     {
-                        trackable.SmallID = (short)GetNextID();
+                        trackable.SmallID = GetNextID();
                     }
                 }
                 return items;
