@@ -16,9 +16,10 @@ namespace BRADEVAN
     public partial class TTDatabase
     {
         /// <summary>
-        /// Expected row count per table, used only as the starting capacity of the ID list in the
-        /// sequential monitors. Every table name passed to SmallIDMonitor or SmallIDMonitor2 must
-        /// be a key here, or GetUsedIDs throws KeyNotFoundException.
+        /// Cached row count per table, refreshed by GetTableRowCounts. The save methods choose
+        /// between overwriting and inserting by it, and the sequential monitors use it as the
+        /// starting capacity of their ID list. Every table name passed to SmallIDMonitor or
+        /// SmallIDMonitor2 must be a key here, or GetUsedIDs throws KeyNotFoundException.
         /// </summary>
         public static Dictionary<string, int> TableRowCounts = new Dictionary<string, int>()
         {
