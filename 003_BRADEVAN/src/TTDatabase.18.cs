@@ -423,8 +423,8 @@ namespace BRADEVAN
                     cmd.CommandType = CommandType.TableDirect;
                     cmd.IndexName = "PK_ViewSettings";
 
-                    // Every save and load of view settings uses key 2, so only one settings row is
-                    // ever matched.
+                    // Every save and load of the user's view settings uses key 2 (the admin's use
+                    // key 1), so only one settings row is ever matched.
                     cmd.SetRange(DbRangeOptions.Match, new object[] { 2 /* RefID is always static*/}, null);
                     resultSet = cmd.ExecuteResultSet(ResultSetOptions.Scrollable | ResultSetOptions.Updatable);
 
