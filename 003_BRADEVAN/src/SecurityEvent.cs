@@ -23,7 +23,7 @@ namespace BRADEVAN
             this.Description = desc;
             // Only events that ask for it reach the system log; the others just fill the fields.
             if (writeToSystemLog)
-                TTDatabase.logger.Trace($"SecurityEvent – S:{source}, U:{loggedInUser}, DT:{new DateTime(Convert.ToInt64(eventDateTimeTicks)).ToLocalTime()}, T:{target}, D:{desc}");
+                TTDatabase.logger.Trace($"SecurityEvent – S:{source}, U:{loggedInUser}, DT:{new DateTime(eventDateTimeTicks).ToLocalTime()}, T:{target}, D:{desc}");
         }
         public SecurityEvent() { }
     }
