@@ -78,7 +78,7 @@ namespace BRADEVAN
         /// </summary>
         public List<DynamicChecklist> GetDynamicChecklists()
         {
-            List<DynamicChecklist> djf = new List<DynamicChecklist>();
+            List<DynamicChecklist> checklists = new List<DynamicChecklist>();
             SqlCeDataReader reader = null;
 
             try
@@ -92,7 +92,7 @@ namespace BRADEVAN
 
                     while (reader.Read())
                     {
-                        djf.Add(new DynamicChecklist(
+                        checklists.Add(new DynamicChecklist(
                             Convert.ToInt16(reader["ProgramID"]),
                             reader["Items"] is DBNull ? new short[0] : DeserializeIDArray(((byte[])reader["Items"]))
                             ));
@@ -112,7 +112,7 @@ namespace BRADEVAN
                 }
             }
 
-            return djf;
+            return checklists;
         }
 
         /// <summary>
