@@ -35,7 +35,7 @@ namespace BRADEVAN
             {
                 correctiveOption = value;
                 Outcome = ComputeOutcome(OutcomeID, correctiveOption);
-                this.ColorCode = ComputeColorCode((byte)OutcomeID);
+                this.ColorCode = ComputeColorCode(OutcomeID);
             }
         }
         public string Comments { get; set; }
