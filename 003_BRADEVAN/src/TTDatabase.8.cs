@@ -558,7 +558,7 @@ namespace BRADEVAN
                         (byte)2, true, (byte)3, true, (byte)4, false, (byte)5, false, (byte)6, true, (byte)7,
                         false, (byte)8, true, (byte)9, true, (byte)10, false, (byte)11, true, (byte)12,
                         true, (byte)13, true, (byte)14, true, (byte)15, true, (byte)16, true, (byte)17, false,
-                        (byte)18, false, (byte)19, false, (byte)SUBWAY_REPORT_ITEM_COUNT, false, (byte)21, false, 200, 200, false);
+                        (byte)18, false, (byte)19, false, (byte)20, false, (byte)21, false, 200, 200, false);
                 }
             }
             catch (System.Exception ex)
