@@ -297,13 +297,12 @@ namespace BRADEVAN
                         // they are passed to the constructor in the same positional way.
                         var DemoModeOn = !(reader["IsDemoMode"] is DBNull) && (bool)reader["IsDemoMode"];
                         var AutoClearDemoData = !(reader["AutoClearDemoData"] is DBNull) && (bool)reader["AutoClearDemoData"];
-                        // The fallback for a NULL is the SUBWAY_REPORT_ITEM_COUNT constant, cast
-                        // to short, so the constant must fit in a short.
-                        short AutoClearCount = reader["AutoClearCount"] is DBNull ? (short)SUBWAY_REPORT_ITEM_COUNT : Convert.ToInt16(reader["AutoClearCount"]);
+                        // A NULL here falls back to 20.
+                        short AutoClearCount = reader["AutoClearCount"] is DBNull ? (short)20 : Convert.ToInt16(reader["AutoClearCount"]);
                         var IsFacCalMode = !(reader["IsFactCalMode"] is DBNull) && (bool)reader["IsFactCalMode"];
-                        // This fallback is also SUBWAY_REPORT_ITEM_COUNT. The factory-defaults
-                        // branch passes 30 for this position instead.
-                        short TempStabilityElapsedTime = reader["TempStabilityElapsedTime"] is DBNull ? (short)SUBWAY_REPORT_ITEM_COUNT : Convert.ToInt16(reader["TempStabilityElapsedTime"]);
+                        // A NULL here also falls back to 20. The factory-defaults branch passes 30
+                        // for this position instead.
+                        short TempStabilityElapsedTime = reader["TempStabilityElapsedTime"] is DBNull ? (short)20 : Convert.ToInt16(reader["TempStabilityElapsedTime"]);
                         bool TiltShowExpTime = !(reader["TiltShowExpTime"] is DBNull) && (bool)reader["TiltShowExpTime"];
                         bool IsPrepPal = !(reader["IsPrepPal"] is DBNull) && (bool)reader["IsPrepPal"];
                         bool PrepPalEnabled = !(reader["PrepPalEnabled"] is DBNull) && (bool)reader["PrepPalEnabled"];
@@ -512,7 +511,7 @@ namespace BRADEVAN
                         IsFacCalMode,TempStabilityElapsedTime,TiltShowExpTime,IsPrepPal,PrepPalEnabled,TempTakerEnabled);
                     }
                     else
-                        settings = new GlobalSettings((short)10, true, false, true, (short)3, true, (short)30, (byte)5, (short)30, (byte)5, true, "All Items", false, true, "Filtered Items", false, false, false, (short)60, false, (short)15, true, false, (short)30, (byte)5, (short)30, (byte)5, true, (byte)5, (short)180, (byte)5, (short)10, (short)60, (byte)1, (byte)1, (byte)0, (byte)2, false, false, false, true, true, true, true, true, true, true, "Restaurant/Cafeteria Name", null, 0, false, false, false, false, true, true, false, false, true, false, false, true, false, false, 2, 0, false, false, false, 50, (short)10, true, true, "Users", false, false, false, false, false, (byte)0, null, (byte)9, (byte)0, (byte)3, (byte)0, false, false, null, null, null, null, null, null, false, false, false, false, false, false, true, false, (byte)4, false, true, (short)28, (short)30, (byte)5, (byte)4, false, 73.89F, false, 0, null, 0, null, true, false, null, true, false, false, false, true, false, true, 5, 0, false, 4, 5, 5, false, null, null, false, true, false, true, false, false, true, false, false, true, false, null, null, false, 1, 5, 0, false, 4, 5, 5, "Timer 1", "Timer 2", "Timer 3", true, (short)60, true, true, true, false, false, false, "Program Groups", false, null, null, null, null,true,false,true,1F,false,false,false,false,false,false,false,false,false,false,null,false,15, false, false, false, 127, false, false, false,(short)SUBWAY_REPORT_ITEM_COUNT, false,(short)30, false, false,false,true);
+                        settings = new GlobalSettings((short)10, true, false, true, (short)3, true, (short)30, (byte)5, (short)30, (byte)5, true, "All Items", false, true, "Filtered Items", false, false, false, (short)60, false, (short)15, true, false, (short)30, (byte)5, (short)30, (byte)5, true, (byte)5, (short)180, (byte)5, (short)10, (short)60, (byte)1, (byte)1, (byte)0, (byte)2, false, false, false, true, true, true, true, true, true, true, "Restaurant/Cafeteria Name", null, 0, false, false, false, false, true, true, false, false, true, false, false, true, false, false, 2, 0, false, false, false, 50, (short)10, true, true, "Users", false, false, false, false, false, (byte)0, null, (byte)9, (byte)0, (byte)3, (byte)0, false, false, null, null, null, null, null, null, false, false, false, false, false, false, true, false, (byte)4, false, true, (short)28, (short)30, (byte)5, (byte)4, false, 73.89F, false, 0, null, 0, null, true, false, null, true, false, false, false, true, false, true, 5, 0, false, 4, 5, 5, false, null, null, false, true, false, true, false, false, true, false, false, true, false, null, null, false, 1, 5, 0, false, 4, 5, 5, "Timer 1", "Timer 2", "Timer 3", true, (short)60, true, true, true, false, false, false, "Program Groups", false, null, null, null, null,true,false,true,1F,false,false,false,false,false,false,false,false,false,false,null,false,15, false, false, false, 127, false, false, false,(short)20, false,(short)30, false, false,false,true);
             }
             catch (Exception ex)
             {
