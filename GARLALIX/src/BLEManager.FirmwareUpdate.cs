@@ -702,12 +702,7 @@ namespace GARLALIX
                         // with a separator, or with none, are skipped.
                         int splitIndex = line.IndexOfAny(new char[] { ':', '=', ' ' });
                         if (splitIndex > 0)
-                        {
-                            string value = line.Substring(splitIndex + 1).Trim();
-                            if (line[splitIndex] == ' ' && value.Length > 0 && (value[0] == ':' || value[0] == '='))
-                                value = value.Substring(1).Trim();
-                            configDict.Add(line.Substring(0, splitIndex).ToLower(), value);
-                        }
+                            configDict.Add(line.Substring(0, splitIndex).ToLower(), ConfigValue(line, splitIndex));
                     }
 
                     // Execute sftp batch script

@@ -79,12 +79,7 @@ namespace GARLALIX
                             // Keys are lower-cased and values trimmed, so "Port = 22" becomes port
                             // -> "22". A repeated key makes Add throw, which ends the batch
                             // through the catch below.
-                            string rest = line.Substring(idx + 1).Trim();
-                            if (line[idx] == ' ' && rest.Length > 0 && (rest[0] == ':' || rest[0] == '='))
-                            {
-                                rest = rest.Substring(1).Trim();
-                            }
-                            dict.Add(line.Substring(0, idx).ToLower(), rest);
+                            dict.Add(line.Substring(0, idx).ToLower(), ConfigValue(line, idx));
                         }
                     }
                     string port;
@@ -136,6 +131,18 @@ namespace GARLALIX
                 MainWindow.IsSftpBatchInUse = false;
             }
             (sender as Process).Close();
+        }
+
+        /// <summary>
+        /// The trimmed value of a config.ini line split at splitIndex. After a space split, a
+        /// ':' or '=' that follows is dropped, so "Port = 22" gives "22".
+        /// </summary>
+        private static string ConfigValue(string line, int splitIndex)
+        {
+            string value = line.Substring(splitIndex + 1).Trim();
+            if (line[splitIndex] == ' ' && value.Length > 0 && (value[0] == ':' || value[0] == '='))
+                value = value.Substring(1).Trim();
+            return value;
         }
 
         // Wraps a value as a single command line argument, escaping quotes and trailing backslashes
