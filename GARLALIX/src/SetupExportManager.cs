@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
@@ -1378,6 +1381,7 @@ namespace GARLALIX
         {
             BinaryFormatter bformat = new BinaryFormatter();
             bformat.AssemblyFormat = FormatterAssemblyStyle.Simple;
+            bformat.Binder = new SettingsBinder();
             calProgs = (List<DBReadyCalendarProgram>)bformat.Deserialize(fStream);
             cats = (List<DBReadyCategory>)bformat.Deserialize(fStream);
             chklstItems = (List<DBReadyChecklistItem>)bformat.Deserialize(fStream);
@@ -1601,6 +1605,7 @@ namespace GARLALIX
 
             BinaryFormatter bformat = new BinaryFormatter();
             bformat.AssemblyFormat = FormatterAssemblyStyle.Simple;
+            bformat.Binder = new SettingsBinder();
 
             try
             {
@@ -2111,6 +2116,38 @@ namespace GARLALIX
             return (Repository.Instance.CurrentPage == "Temps.xaml") ||
                    (Repository.Instance.CurrentPage == "TempTaking.xaml") ||
                    (Repository.Instance.CurrentPage == "ProcOpts.xaml");
+        }
+
+        /// <summary>
+        /// Lets an imported file name only the settings classes (BRADEVAN), the lists they are
+        /// written in and plain values; any other type stops the import.
+        /// </summary>
+        private sealed class SettingsBinder : SerializationBinder
+        {
+            private static readonly Type[] listTypes =
+            {
+                typeof(List<>), typeof(ObservableCollection<>), typeof(ObservableCollection<>).GetNestedType("SimpleMonitor", BindingFlags.NonPublic)
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                // Assemblies are found by simple name, as FormatterAssemblyStyle.Simple does.
+                Type type = Type.GetType(typeName + ", " + assemblyName, name => Assembly.Load(new AssemblyName(name.Name)), null);
+                if (!IsSettingsType(type))
+                    throw new SerializationException("The file holds a type that is not part of the settings: " + typeName);
+                return type;
+            }
+
+            private static bool IsSettingsType(Type type)
+            {
+                if (type == null)
+                    return false;
+                if (type.IsArray)
+                    return IsSettingsType(type.GetElementType());
+                if (type.IsGenericType)
+                    return listTypes.Contains(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsSettingsType);
+                return type.Assembly == typeof(GlobalSettings).Assembly || type.IsPrimitive || type == typeof(string) || type == typeof(DateTime);
+            }
         }
     }
 }
