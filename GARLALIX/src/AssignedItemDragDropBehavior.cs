@@ -4,6 +4,7 @@ using Telerik.Windows.DragDrop.Behaviors;
 using System.Windows;
 using BRADEVAN;
 using Telerik.Windows.DragDrop;
+using Telerik.Windows.Controls;
 
 namespace GARLALIX
 {
@@ -23,10 +24,12 @@ namespace GARLALIX
             obj.SetValue(ViewModelProperty, value);
         }
 
-        private static CatDataFormViewModel viewModel = null;
+        private CatDataFormViewModel viewModel = null;
         private static void ViewModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            viewModel = e.NewValue as CatDataFormViewModel;
+            // Kept by the list box's own behavior, so another list box's value doesn't replace it.
+            if ((d as RadListBox)?.DragDropBehavior is AssignedItemDragDropBehavior behavior)
+                behavior.viewModel = e.NewValue as CatDataFormViewModel;
         }
         public override void DragDropCompleted(Telerik.Windows.DragDrop.Behaviors.DragDropState state)
         {            
