@@ -6,8 +6,8 @@ using BRADEVAN;
 namespace GARLALIX
 {
     /// <summary>
-    /// Raises IsIdle once when no mouse or keyboard input arrives within AutoLogOffSecs; after
-    /// that it does not raise IsIdle again, even after Reset.
+    /// Raises IsIdle once when no mouse or keyboard input arrives within AutoLogOffSecs; Reset
+    /// arms it again.
     /// </summary>
     public class IdleMonitor : IDisposable
     {
@@ -22,9 +22,12 @@ namespace GARLALIX
 
         public void Reset()
         {
-            // Each Reset adds another PreProcessInput handler, and Dispose removes only one, so
-            // handlers pile up across resets.
+            // Removed before it is added, so one handler stays across resets for Dispose to remove.
+            InputManager.Current.PreProcessInput -= OnActivity;
             InputManager.Current.PreProcessInput += OnActivity;
+            // OnInactivity unhooks Tick, so it is hooked again here (once).
+            _activityTimer.Tick -= OnInactivity;
+            _activityTimer.Tick += OnInactivity;
             _activityTimer.Stop();
             // Read on every Reset, so a changed log-off setting takes effect at the next reset.
             _activityTimer.Interval = TimeSpan.FromSeconds(Repository.Instance.SecuritySettings.AutoLogOffSecs);
@@ -34,8 +37,7 @@ namespace GARLALIX
         private void OnInactivity(object sender, EventArgs e)
         {
             _activityTimer.Stop();
-            // Unhooking Tick here means a later Reset restarts the timer, but it will not raise
-            // IsIdle again.
+            // Reset hooks Tick again.
             _activityTimer.Tick -= OnInactivity;
             IsIdle?.Invoke(this, new EventArgs());
         }
