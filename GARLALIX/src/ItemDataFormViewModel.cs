@@ -393,9 +393,7 @@ namespace GARLALIX
             var cookingItemIdsToDelete = Repository.Instance.CookingItems.Where(itm => itm.ItemID == idToDelete).Select(itm => itm.SmallID).ToArray();
             if (cookingItemIdsToDelete.Length > 0)
             {
-                // The CookingItems removed here are not restored when the user cancels; only the
-                // group collections are nulled. The same goes for a cancel while Temp-Taker is
-                // disabled, which takes the save branch below.
+                // When the user cancels, CookingItems is nulled with the groups below, so it reloads.
                 Repository.Instance.CookingItems.RemoveAll(itm => Array.Exists(cookingItemIdsToDelete, id => id == itm.SmallID));
                 foreach (CookingGroup cookingGroup in Repository.Instance.CookingGroups)
                 {
@@ -491,6 +489,10 @@ namespace GARLALIX
                     if (didFindOneItem)
                     {
                         Repository.Instance.OneItemGroups = null;
+                    }
+                    if (cookingItemIdsToDelete.Length > 0)
+                    {
+                        Repository.Instance.CookingItems = null;
                     }
                     return false;
                 }
